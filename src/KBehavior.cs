@@ -58,7 +58,17 @@ public abstract class KBehavior : MonoBehaviour {
         /// </summary>
         Sounds = AdditionalFunctionality | Effects,
         Unserializable = 1 << 5,
-        Hidden = 1 << 8
+        Hidden = 1 << 8,
+        MultipleBehaviors = MultipleAllowed,
+        Singular = 1 << 6,
+        Unique = 1 << 7,
+        ExecuteAsPartOfGroup = 1 << 9,
+        MultiLevelApply = 1 << 10,
+        RigidBodyPhysics = 1 << 11,
+        Visible = 1 << 12,
+        DragAndDrop = 1 << 13,
+        Movement = 1 << 14,
+        Joint = 1 << 15
     }
 
     // Use this for initialization
@@ -452,6 +462,10 @@ public abstract class KBehavior : MonoBehaviour {
 
     public virtual void ObjectAddedToScene(string asset_uuid, string name) {
 
+    }
+
+    public virtual void ObjectAddedToScene() {
+        ObjectAddedToScene((Dictionary<string, object>)null);
     }
 
     /// <summary>

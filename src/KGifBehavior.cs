@@ -83,7 +83,7 @@ public class KGifBehavior : KBehavior {
           TextAsset themeAsset = Resources.Load<TextAsset> (string.Format ("Gifs/{0}", asset_uuid));
           
           Stream gifStream = new MemoryStream (themeAsset.bytes);
-          RBGifDecoder rBGifDecoder = new RBGifDecoder ();
+          RBGifDecoder.RBGifDecoder rBGifDecoder = new RBGifDecoder.RBGifDecoder ();
           rBGifDecoder.ReadGif (gifStream);
 
           rBGifDecoder.NextFrame ();
@@ -238,7 +238,7 @@ public class KGifBehavior : KBehavior {
         }
         // The KSprite on the rotation child is registered with the base behaviour's camera view
         // callback.
-        kSprite.SetCallback(ref ThisObject.baseBehavior.cameraViewDelegate);
+        kSprite.SetCallback(ref ThisSceneObject.baseBehavior.cameraViewDelegate);
 
         sprite = rotationGameObject.GetComponent<SpriteRenderer>();
 
