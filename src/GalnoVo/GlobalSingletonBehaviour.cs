@@ -3,57 +3,14 @@ using UnityEngine;
 namespace GalnoVo
 {
     /// <summary>
-    /// One instance that outlives scene loads, reached through I. I finds the instance, or creates
-    /// one on a new GameObject, the first time it is asked, so it can be used while other objects
-    /// run Awake. A second instance destroys itself in Awake.
+    /// Like LocalSingletonBehaviour, but the one instance outlives scene loads.
     /// </summary>
-    public class GlobalSingletonBehaviour<T> : MonoBehaviour where T : GlobalSingletonBehaviour<T>
+    public class GlobalSingletonBehaviour<T> : LocalSingletonBehaviour<T> where T : GlobalSingletonBehaviour<T>
     {
-        private static T instance;
-
-        public static T I
+        protected override void Awake()
         {
-            get
-            {
-                if (instance == null)
-                {
-                    instance = FindObjectOfType<T>();
-                    if (instance == null)
-                    {
-                        instance = new GameObject(typeof(T).Name).AddComponent<T>();
-                    }
-                }
-                return instance;
-            }
-        }
-
-        private void Awake()
-        {
-            if (instance != null && instance != this)
-            {
-                Destroy(this);
-                return;
-            }
-            instance = (T)this;
+            base.Awake();
             DontDestroyOnLoad(gameObject);
-            DoAwake();
-        }
-
-        private void OnDestroy()
-        {
-            if (instance == this)
-            {
-                instance = null;
-                DoDestroy();
-            }
-        }
-
-        public virtual void DoAwake()
-        {
-        }
-
-        public virtual void DoDestroy()
-        {
         }
     }
 }

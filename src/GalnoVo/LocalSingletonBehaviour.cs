@@ -27,7 +27,7 @@ namespace GalnoVo
             }
         }
 
-        private void Awake()
+        protected virtual void Awake()
         {
             if (instance != null && instance != this)
             {
