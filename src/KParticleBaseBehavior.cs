@@ -87,7 +87,7 @@ public class KParticleBaseBehavior : KBehavior
                         List<KObject> _objs = _group.groupObjects;
                         foreach(KObject o in _objs)
                         {
-                            KParticleBaseBehavior _part = (KParticleBaseBehavior) o.gameObject.GetComponent<KParticleBaseBehavior>();
+                            KParticleBaseBehavior _part = (KParticleBaseBehavior) o.gameObject.GetComponent(behaviorClassName);
 							if( _part!= null && (bool)_part.GetProperty("AddedByGroupOwner").value == true)
                             {
                                 DestroyObject(_part) ;
@@ -107,7 +107,7 @@ public class KParticleBaseBehavior : KBehavior
 
 	/// <summary>
 	/// Does nothing unless this object owns a group, the option is on and the effect exists.
-	/// Members without a particle behavior are skipped.
+	/// Members without this effect are skipped.
 	/// </summary>
 	public void ApplyPropertyToMembersIfNecessary(string propertyName, object value)
 	{
@@ -128,7 +128,7 @@ public class KParticleBaseBehavior : KBehavior
             List<KObject> _objs = _group.groupObjects;
 			foreach(KObject o in _objs)
 			{
-                KParticleBaseBehavior _part = (KParticleBaseBehavior) o.gameObject.GetComponent<KParticleBaseBehavior>();
+                KParticleBaseBehavior _part = (KParticleBaseBehavior) o.gameObject.GetComponent(behaviorClassName);
 				if(_part != null)
 				{
 					_part.SetProperty(propertyName, value); 
