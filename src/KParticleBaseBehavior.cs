@@ -137,6 +137,11 @@ public class KParticleBaseBehavior : KBehavior
 		}
 	}
 
+	public void SetDepthIndex(string s)
+	{
+		SetProperty("Depth Index", s) ;
+	}
+
 	/// <summary>
 	/// Removes the member copies this owner created before destroying its own particle object.
 	/// </summary>
