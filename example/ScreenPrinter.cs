@@ -6,7 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>What the screen shows after the last frame: the camera, the background, then every active
-/// object under Root and UIRoot with its place, look, text, sound, particles, body and joints.</summary>
+/// object under Root and UIRoot with its place, look, text, sound, particles, body and joints, then the
+/// particle effects left at the top of the scene.</summary>
 public static partial class ExampleScene
 {
     static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
@@ -25,7 +26,18 @@ public static partial class ExampleScene
             Transform top = GameObject.FindGameObjectWithTag(tag).transform;
             foreach (Transform child in top) Describe(child, top, 0, sb);
         }
+        // Particle effects left at the top of the scene, in the units of Root.
+        Transform units = GameObject.FindGameObjectWithTag("Root").transform;
+        foreach (ParticleSystem ps in Object.FindObjectsOfType<ParticleSystem>())
+            if (ps.transform.parent == null) Describe(ps.transform, units, 0, sb);
         return sb.ToString();
+    }
+
+    // The way a particle system emits (its local z axis) as an angle on the screen, when it is turned into the screen plane.
+    static string Flow(Transform t)
+    {
+        Vector3 d = t.rotation * Vector3.forward;
+        return d.x * d.x + d.y * d.y < 0.01f ? "" : " flow=" + N((Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg + 360f) % 360f);
     }
 
     static void Describe(Transform t, Transform top, int depth, StringBuilder sb)
@@ -51,7 +63,8 @@ public static partial class ExampleScene
         ParticleSystem ps = go.GetComponent<ParticleSystem>();
         if (ps != null)
             sb.Append(" particles=" + (ps.isPlaying ? "playing" : "stopped") + " color=" + C(ps.main.startColor.color)
-                + " rate=" + N(ps.emission.rateOverTime.constant) + (ps.emission.enabled ? "" : " emission-off"));
+                + " rate=" + N(ps.emission.rateOverTime.constant) + (ps.emission.enabled ? "" : " emission-off")
+                + Flow(t) + (r != null && r.material.shader != null ? " shader=" + r.material.shader.name : ""));
         Rigidbody2D body = go.GetComponent<Rigidbody2D>();
         if (body != null && !body.isKinematic) sb.Append(" velocity=" + V(body.velocity));
         foreach (Joint2D j in go.GetComponents<Joint2D>())
