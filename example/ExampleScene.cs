@@ -105,7 +105,7 @@ public static partial class ExampleScene
                 Input.SetMouseButton(e.Length > 4 ? int.Parse(e[4]) : 0, e[1] == "mousedown");
                 break;
             case "mousemove": Input.SetMousePosition(new Vector3(F(e[2]), F(e[3]), 0)); break;
-            case "axis": Input.SetAxis(e[2], F(e[3])); break;
+            case "axis": Input.SetAxis(string.Join(" ", e.Skip(2).Take(e.Length - 3)), F(e[e.Length - 1])); break; // the name may hold spaces
             case "buttondown": Input.SetButton(e[2], true); break;
             case "buttonup": Input.SetButton(e[2], false); break;
             case "accel": Input.SetAcceleration(new Vector3(F(e[2]), F(e[3]), F(e[4]))); break;
