@@ -1969,9 +1969,9 @@ public class KBaseBehavior : KBehavior,
 		if (rends == null)
 			rends = GetComponentsInChildren<Renderer>();
 
-		// When the first renderer is disabled the object counts as not seen, whatever the other
-		// renderers are doing.
-		if (rends[0].enabled)
+		// With no renderer, or when the first renderer is disabled, the object counts as not seen,
+		// whatever the other renderers are doing.
+		if (rends.Length > 0 && rends[0].enabled)
 		{
 			// Starts with a box that extends past any expected bounds, then widens it to the union
 			// of the renderer bounds in X and Y.
