@@ -20,6 +20,8 @@ public static partial class ExampleScene
         sb.Append("camera pos=" + V(cam.transform.position) + " angle=" + N(cam.transform.eulerAngles.z) + " size=" + N(cam.orthographicSize) + "\n");
         SpriteRenderer bg = GameObject.FindGameObjectWithTag("Background").GetComponent<SpriteRenderer>();
         sb.Append("background color=" + C(bg.color) + " image=" + (bg.sprite != null && bg.sprite.texture != null ? bg.sprite.texture.name : "none") + "\n");
+        AudioSource effects = Object.FindObjectOfType<GalnoVo.AudioManager>()?.GetComponent<AudioSource>();
+        if (effects != null) sb.Append("sound effect=" + (effects.isPlaying ? "playing " + effects.clip.name : "stopped") + "\n");
         foreach (string tag in new[] { "Root", "UIRoot" })
         {
             Transform top = GameObject.FindGameObjectWithTag(tag).transform;

@@ -506,8 +506,14 @@ namespace UnityEngine
             playing = false;
         }
 
+        // A null clip plays nothing and leaves the sound that is playing.
         public void PlayOneShot(AudioClip oneShot)
         {
+            if (oneShot == null)
+            {
+                Debug.LogWarning("PlayOneShot was called with a null AudioClip.");
+                return;
+            }
             clip = oneShot;
             loop = false;
             Play();
