@@ -131,6 +131,7 @@ namespace UnityEngine
                 go.tag = (string)desc["tag"];
             if (desc["layer"] != null)
                 go.layer = (int)desc["layer"];
+            var settled = new List<KeyValuePair<Component, JObject>>();
             if (desc["components"] is JArray components)
             {
                 foreach (JToken entry in components)
@@ -138,7 +139,7 @@ namespace UnityEngine
                     JObject settings = entry as JObject;
                     Component component = go.AddComponent(ComponentType(settings != null ? (string)settings["type"] : (string)entry));
                     if (settings != null)
-                        Apply(component, settings);
+                        settled.Add(new KeyValuePair<Component, JObject>(component, settings));
                 }
                 // A particle system always comes with its renderer.
                 if (go.GetComponent<ParticleSystem>() != null && go.GetComponent<Renderer>() == null)
@@ -149,6 +150,9 @@ namespace UnityEngine
                 foreach (JToken child in children)
                     BuildObject((JObject)child, "GameObject", go.transform);
             }
+            // Settings go on after the children exist, so a component member can name one of them.
+            foreach (var pair in settled)
+                Apply(pair.Key, pair.Value);
             return go;
         }
 
@@ -169,6 +173,14 @@ namespace UnityEngine
             throw new InvalidOperationException("No component type named " + name);
         }
 
+        // A component-typed member is given as the path of a descendant that holds one: "Fill", "Bar/Fill".
+        static object Value(Component component, JToken value, Type type)
+        {
+            if (typeof(Component).IsAssignableFrom(type) && value.Type == JTokenType.String)
+                return component.transform.Find((string)value).GetComponent(type);
+            return value.ToObject(type);
+        }
+
         static void Apply(Component component, JObject settings)
         {
             foreach (JProperty setting in settings.Properties())
@@ -177,11 +189,11 @@ namespace UnityEngine
                     continue;
                 PropertyInfo property = component.GetType().GetProperty(setting.Name);
                 if (property != null)
-                    property.SetValue(component, setting.Value.ToObject(property.PropertyType));
+                    property.SetValue(component, Value(component, setting.Value, property.PropertyType));
                 else
                 {
                     FieldInfo field = component.GetType().GetField(setting.Name);
-                    field.SetValue(component, setting.Value.ToObject(field.FieldType));
+                    field.SetValue(component, Value(component, setting.Value, field.FieldType));
                 }
             }
         }
