@@ -338,13 +338,20 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TMP_InputField : Selectable
+    // A press on the field (while interactable) focuses it; a press elsewhere or DeactivateInputField ends that.
+    // While focused, each key pressed this frame types: letters (Shift for capitals), digits, Space, Backspace.
+    public class TMP_InputField : Selectable, UnityEngine.EventSystems.IPointerDownHandler
     {
         public class OnChangeEvent : UnityEvent<string> { }
 
         string current = "";
+        bool focused;
+        int pressFrame = -1;
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+
+        // Shows the text.
+        public TMP_Text textComponent { get; set; }
 
         // Setting a different text fires onValueChanged with it.
         public string text
@@ -355,10 +362,33 @@ namespace TMPro
                 string v = value ?? "";
                 if (v == current) return;
                 current = v;
+                if (textComponent != null) textComponent.text = v;
                 onValueChanged.Invoke(v);
             }
         }
 
-        public void DeactivateInputField() { }
+        public void DeactivateInputField() { focused = false; }
+
+        public void OnPointerDown(UnityEngine.EventSystems.PointerEventData eventData)
+        {
+            focused = interactable;
+            pressFrame = Time.frameCount;
+        }
+
+        void Update()
+        {
+            if (Input.GetMouseButtonDown(0) && pressFrame != Time.frameCount) focused = false;
+            if (!focused || !interactable) return;
+            bool shift = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
+            string typed = current;
+            for (KeyCode k = KeyCode.Backspace; k <= KeyCode.Z; k++)
+            {
+                if (!Input.GetKeyDown(k)) continue;
+                if (k == KeyCode.Backspace && typed.Length > 0) typed = typed.Substring(0, typed.Length - 1);
+                else if (k == KeyCode.Space || (k >= KeyCode.Alpha0 && k <= KeyCode.Alpha9)) typed += (char)k;
+                else if (k >= KeyCode.A) typed += shift ? char.ToUpperInvariant((char)k) : (char)k;
+            }
+            text = typed;
+        }
     }
 }
