@@ -333,7 +333,16 @@ namespace UnityEngine
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
         static Vector3 Unscale(Vector3 a, Vector3 b) { return new Vector3(Div(a.x, b.x), Div(a.y, b.y), Div(a.z, b.z)); }
 
-        public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
+        // A position that is not a finite number is refused with an error message, and the old one kept.
+        public Vector3 localPosition
+        {
+            get { return localPos; }
+            set
+            {
+                if (float.IsFinite(value.x) && float.IsFinite(value.y) && float.IsFinite(value.z)) localPos = value;
+                else Console.Error.WriteLine("Error: localPosition assign attempt for '" + gameObject.name + "' is not valid: " + value);
+            }
+        }
         public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
         public Vector3 localScale { get { return localScl; } set { localScl = value; } }
         public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value.x, value.y, value.z); } }
