@@ -176,7 +176,7 @@ public class KScoreBarBehavior:KBehavior
                     // Relies on the prefab layout: the first child holds ProgressBar and
                     // CanvasGroup, and its first child holds the fill Image.
                     ProgressBar barPropertyScript = (ProgressBar)progressBarObject.transform.GetChild(0).GetComponent<ProgressBar>();
-                    barPropertyScript.RefreshUI(value, maxValue);
+                    barPropertyScript.RefreshUI(value - minValue, maxValue - minValue);
                 }
 
                 break;
