@@ -342,8 +342,9 @@ public class KCounterBehavior : KBehavior
     {
         float num;
         float controlValue = (float)this.GetProperty("Value").value;
-        // val stays 0 when the amount does not parse, and the stored value is then left unchanged.
-        float val = 0;
+        // val stays the current value when the amount does not parse, and the stored value is then
+        // left unchanged.
+        float val = controlValue;
         if (float.TryParse(rightValueStr, out num))
         {
             val = controlValue + num;
@@ -362,7 +363,7 @@ public class KCounterBehavior : KBehavior
         float num;
         float controlValue = (float)this.GetProperty("Value").value;
 
-        float val = 0;
+        float val = controlValue;
         if (float.TryParse(rightValueStr, out num))
         {
             val = controlValue - num;
