@@ -46,6 +46,7 @@ public static partial class ExampleScene
         TMP_Text text = go.GetComponent<TMP_Text>();
         if (text != null) sb.Append(" text=\"" + text.text + "\" color=" + C(text.color));
         else if (g != null) sb.Append(" color=" + C(g.color));
+        if (text != null && text.enableVertexGradient) sb.Append(" gradient=" + C(text.colorGradient.topLeft) + "/" + C(text.colorGradient.bottomLeft));
         AudioSource audio = go.GetComponent<AudioSource>();
         if (audio != null) sb.Append(" sound=" + (audio.isPlaying ? "playing " + (audio.clip != null ? audio.clip.name : "") : "stopped"));
         ParticleSystem ps = go.GetComponent<ParticleSystem>();
