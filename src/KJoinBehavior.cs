@@ -133,7 +133,7 @@ public class KJoinBehavior : KBehavior {
 
 	public void JoinTo (KSceneObject obj) {
 		
-		SetProperty("Join To", obj);
+		SetProperty("Join To", obj.name);
 	}
 
 	public void UnJoin () {
