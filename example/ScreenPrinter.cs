@@ -55,7 +55,8 @@ public static partial class ExampleScene
         Rigidbody2D body = go.GetComponent<Rigidbody2D>();
         if (body != null && !body.isKinematic) sb.Append(" velocity=" + V(body.velocity));
         foreach (Joint2D j in go.GetComponents<Joint2D>())
-            sb.Append(" " + j.GetType().Name + "->" + (j.connectedBody != null ? j.connectedBody.gameObject.name : "none"));
+            sb.Append(" " + j.GetType().Name + "->" + (j.connectedBody != null ? j.connectedBody.gameObject.name : "none")
+                + (j is HingeJoint2D h ? (h.useMotor ? " motor=" + N(h.motor.motorSpeed) : " motor=off") : j is SpringJoint2D s ? " distance=" + N(s.distance) : ""));
         sb.Append("\n");
         foreach (Transform child in t) Describe(child, top, depth + 1, sb);
     }
