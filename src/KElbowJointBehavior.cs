@@ -221,7 +221,7 @@ public class KElbowJointBehavior : KBehavior
     public override void PropertyUpdated(string propertyName)
     {
         // if we are joining to something
-        if (propertyName == "Join To" && GetProperty("Join To") != null && GetProperty("Join To").value != null)
+        if (propertyName == "Join To" && GetProperty("Join To") != null)
         {
             KObject o = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
 

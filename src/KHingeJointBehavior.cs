@@ -189,7 +189,7 @@ public class KHingeJointBehavior : KBehavior
     {
         if (propertyName == "Join To")
         {
-            if (GetProperty("Join To").value != null)
+            if (GetProperty("Join To") != null)
             {
                 KObject obj = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
                 if (obj == null)
@@ -322,7 +322,7 @@ public class KHingeJointBehavior : KBehavior
 
     public void UnJoin()
     {
-        // Null triggers the "Join To" handling in PropertyUpdated for a null value.
+        // A null name matches no object, so PropertyUpdated removes the joint.
         SetProperty("Join To", null);
     }
 

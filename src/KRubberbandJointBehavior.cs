@@ -178,9 +178,8 @@ public class KRubberbandJointBehavior : KBehavior {
 	public override void PropertyUpdated (string propertyName)
 	{
 		if (propertyName == "Join To") {
-			// A null target leaves the joint untouched; a name with no match removes the joint and
-			// hides the line.
-			if (GetProperty ("Join To") != null && GetProperty ("Join To").value != null) {
+			// A null target or a name with no match removes the joint and hides the line.
+			if (GetProperty ("Join To") != null) {
 				KObject obj = KBaseEnviromentManager.GetInstance ().GetObject ((string)GetProperty ("Join To").value);
 
 				if (obj == null) {

@@ -152,7 +152,7 @@ public class KStrutBehavior : KBehavior
 
     public override void PropertyUpdated(string propertyName)
     {
-        if (GetProperty("Join To") != null && GetProperty("Join To").value != null)
+        if (GetProperty("Join To") != null)
         {
             KObject newJoin = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
             if (newJoin == null)
