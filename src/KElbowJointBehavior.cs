@@ -310,7 +310,7 @@ public class KElbowJointBehavior : KBehavior
     /// </summary>
     public bool UsingMotor(bool rightValueStr)
     {
-        return joint.useMotor == rightValueStr;
+        return (joint != null && joint.useMotor) == rightValueStr;
     }
 
     /// <summary>

@@ -273,16 +273,16 @@ public class KHingeJointBehavior : KBehavior
     }
 
     /// <summary>
-    /// These conditions read the joint directly and need a joint to exist.
+    /// These conditions read the joint; with no joint the motor counts as off.
     /// </summary>
     public bool UsingMotor(bool rightValueStr)
     {
-        return joint.useMotor == rightValueStr;
+        return (joint != null && joint.useMotor) == rightValueStr;
     }
 
     public bool MotorSpeedGreaterThan(float rightValue)
     {
-        if (joint.motor.motorSpeed > rightValue)
+        if (joint != null && joint.motor.motorSpeed > rightValue)
         {
             return true;
         }
@@ -292,7 +292,7 @@ public class KHingeJointBehavior : KBehavior
 
     public bool MotorSpeedLessThan(float rightValue)
     {
-        if (joint.motor.motorSpeed < rightValue)
+        if (joint != null && joint.motor.motorSpeed < rightValue)
         {
             return true;
         }
