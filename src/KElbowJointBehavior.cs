@@ -322,6 +322,14 @@ public class KElbowJointBehavior : KBehavior
     }
 
     /// <summary>
+    /// sets the strength of the motor to the angle
+    /// </summary>
+    public void SetMotorAnglePower(float val)
+    {
+        SetProperty("MotorToAngleStrength", val);
+    }
+
+    /// <summary>
     /// sets the collideConnected flag
     /// </summary>
     public void SetCollideConnected(bool val)
