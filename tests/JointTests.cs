@@ -1,0 +1,201 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static ProjectJson;
+
+/// <summary>Join, hinge, elbow, rubber-band and strut joints, their actions and their lines.</summary>
+public class JointTests
+{
+    static string KeyRule(string key, params string[] actions)
+    {
+        return Rule(new[] { Condition("System", "System", "KeyPressed", System.Enum.Parse<KeyCode>(key)) }, actions);
+    }
+
+    static string Every(params string[] actions) { return Rule(new[] { Condition("System", "System", "EveryFrame") }, actions); }
+
+    /// <summary>An action whose parameter is a scene object, saved by its name.</summary>
+    static string ObjectAction(string obj, string behavior, string method, string target)
+    {
+        return Action(obj, behavior, method, target).Replace("System.String", "KSceneObject");
+    }
+
+    static GameObject Go(string name) { return ExampleScene.Manager.GetObject(name).gameObject; }
+
+    static string Line(string name)
+    {
+        return ExampleScene.Describe().Split('\n').First(l => l.StartsWith(name + " "));
+    }
+
+    /// <summary>A joins B by its behaviour's properties; C stands by.</summary>
+    static string Scene(string cls, string behavior, object[] props, params string[] rules)
+    {
+        return Project(new[] {
+            Object("A", new Vector3(-1, 0, 0), Behavior(cls, behavior, props)),
+            Object("B", new Vector3(1, 0, 0)),
+            Object("C", new Vector3(0, -1, 0)) }, rules);
+    }
+
+    [Fact]
+    public void JoinedObjectBecomesAChildAndFollows()
+    {
+        Run(Scene("KJoinBehavior", "Join", new object[] { "Join To", "B" },
+            Every(Action("A", "Base", "MoveRight", 0.05f))), 20);
+
+        Assert.Same(Go("A").transform, Go("B").transform.parent);
+        Assert.Contains("\n  B pos=(1.9, 0)", ExampleScene.Describe());
+        Assert.Null(Go("C").transform.parent.GetComponent<KObject>());
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void HingeJoinsWithItsMotorAndDrawsABlueLine()
+    {
+        Run(Scene("KHingeJointBehavior", "behavior", new object[] { "Join To", "B", "MotorSpeed", 300f }), 5);
+
+        Assert.Contains("HingeJoint2D->B motor=300", Line("A"));
+        Assert.False(Go("B").GetComponent<Rigidbody2D>().isKinematic);
+        LineRenderer line = Go("A").GetComponentInChildren<LineRenderer>();
+        Assert.True(line.enabled);
+        Assert.NotNull(line.material);
+        Assert.Equal(Color.blue, line.startColor);
+        Assert.Equal(0.1f, line.startWidth, 4);
+        Assert.Equal(Go("A").transform.position.x, line.bounds.min.x, 3);
+        Assert.Equal(Go("B").transform.position.x, line.bounds.max.x, 3);
+    }
+
+    [Fact]
+    public void HingeMotorActionsAndConditions()
+    {
+        // Keys act from the frame after the press. S adds 200 to the speed (700 > 600 moves C right);
+        // M turns the motor off (C moves up).
+        Run(Scene("KHingeJointBehavior", "behavior", new object[] { "Join To", "B" },
+            KeyRule("S", Action("A", "behavior", "ChangeMotorSpeed", 200f)),
+            KeyRule("M", Action("A", "behavior", "SetUseMotor", false)),
+            Rule(new[] { Condition("A", "behavior", "MotorSpeedGreaterThan", 600f) }, Action("C", "Base", "MoveRight", 0.1f)),
+            Rule(new[] { Condition("A", "behavior", "UsingMotor", false) }, Action("C", "Base", "MoveUp", 0.1f))),
+            10, "3 keydown S", "4 keyup S", "6 keydown M", "7 keyup M");
+
+        Assert.Contains("HingeJoint2D->B motor=off", Line("A"));
+        Assert.Contains("C pos=(0.7, -0.6)", ExampleScene.Describe());
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Theory]
+    [InlineData(false, 1285.71f)]
+    [InlineData(true, 3857.14f)]
+    public void ElbowDrivesTheMotorTowardTheAngle(bool strong, float speed)
+    {
+        // B lies to the right of A; the target 0 gives no push, the target 90 pushes toward
+        // 0.3 s + (300 + 600 * strength) = s.
+        string[] actions = { Action("A", "behavior", "SetMotorAngle", 90f), Action("A", "behavior", "SetMotorAnglePower", 4f) };
+        Run(Scene("KElbowJointBehavior", "behavior", new object[] { "Join To", "B" },
+            KeyRule("P", strong ? actions : actions.Take(1).ToArray())), 3);
+        var joint = Go("A").GetComponent<HingeJoint2D>();
+        Assert.Equal(0f, joint.motor.motorSpeed, 1);
+
+        ExampleScene.Run(30, new[] { "1 keydown P" });
+        Assert.True(joint.useMotor);
+        Assert.Equal(speed, joint.motor.motorSpeed, 1);
+    }
+
+    [Fact]
+    public void RubberbandSpringTakesItsElasticityAsDistance()
+    {
+        Run(Scene("KRubberbandJointBehavior", "behavior", new object[] { "Join To", "B", "Elasticity", 2f },
+            KeyRule("E", Action("A", "behavior", "SetElasticity", 3.5f))), 5);
+        var spring = Go("A").GetComponent<SpringJoint2D>();
+        Assert.Equal(0.2f, spring.dampingRatio);
+        Assert.Equal(2f, spring.frequency);
+        Assert.False(spring.autoConfigureDistance);
+        Assert.Contains("SpringJoint2D->B distance=2", Line("A"));
+
+        ExampleScene.Run(2, new[] { "1 keydown E" });
+        Assert.Contains("SpringJoint2D->B distance=3.5", Line("A"));
+        Assert.True(Go("A").GetComponentInChildren<LineRenderer>().enabled);
+    }
+
+    [Fact]
+    public void StrutCarriesThePartnerAroundWhenTurned()
+    {
+        Run(Scene("KStrutBehavior", "behavior", new object[] { "Join To", "B", "ShowPathPlay", true },
+            KeyRule("R", Action("A", "Base", "SetRotation", 90f))), 10, "3 keydown R");
+
+        float angle = Go("A").transform.eulerAngles.z;
+        Assert.Contains(System.MathF.Round(angle), new[] { 90f, 270f });
+        // B was 2 to the right of A; it is now 2 along A's new direction, and turned with it.
+        Assert.Contains("B pos=(-1, " + (angle < 180 ? "2" : "-2") + ") angle=" + angle, ExampleScene.Describe());
+        Assert.True(Go("B").GetComponent<Rigidbody2D>().isKinematic);
+        Assert.True(Go("A").GetComponentInChildren<LineRenderer>().enabled);
+    }
+
+    [Theory]
+    [InlineData("KJoinBehavior", "Join", "\n  C pos")]
+    [InlineData("KHingeJointBehavior", "behavior", "HingeJoint2D->C")]
+    [InlineData("KElbowJointBehavior", "behavior", "HingeJoint2D->C")]
+    [InlineData("KRubberbandJointBehavior", "behavior", "SpringJoint2D->C")]
+    [InlineData("KStrutBehavior", "behavior", "C pos=(0, -1) angle=0 scale=(1, 1)\n")]
+    public void JoinToActionMovesTheJoinToAnotherObject(string cls, string behavior, string shown)
+    {
+        Run(Scene(cls, behavior, new object[] { "Join To", "B" },
+            KeyRule("J", ObjectAction("A", behavior, "JoinTo", "C"))), 6, "3 keydown J");
+
+        Assert.Equal("C", ExampleScene.Manager.GetObject("A").GetBehaviorByName(behavior).GetProperty("Join To").value);
+        Assert.Contains(shown, ExampleScene.Describe());
+        Assert.DoesNotContain("->B", ExampleScene.Describe());
+        Assert.NotSame(Go("A").transform, Go("B").transform.parent);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Theory]
+    [InlineData("KJoinBehavior", "Join")]
+    [InlineData("KHingeJointBehavior", "behavior")]
+    [InlineData("KElbowJointBehavior", "behavior")]
+    [InlineData("KRubberbandJointBehavior", "behavior")]
+    [InlineData("KStrutBehavior", "behavior")]
+    public void UnJoinRemovesTheJointAndHidesTheLine(string cls, string behavior)
+    {
+        Run(Scene(cls, behavior, new object[] { "Join To", "B", "ShowPathPlay", true },
+            KeyRule("U", Action("A", behavior, "UnJoin")),
+            Every(Action("A", "Base", "MoveLeft", 0.05f))), 10, "5 keydown U");
+
+        Assert.Empty(Go("A").GetComponents<Joint2D>());
+        Assert.NotSame(Go("A").transform, Go("B").transform.parent);
+        Assert.All(Go("A").GetComponentsInChildren<LineRenderer>(), l => Assert.False(l.enabled));
+        Assert.Contains("A pos=(-1.5, 0)", ExampleScene.Describe());
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Theory]
+    [InlineData("KJoinBehavior", "Join")]
+    [InlineData("KHingeJointBehavior", "behavior")]
+    [InlineData("KElbowJointBehavior", "behavior")]
+    [InlineData("KRubberbandJointBehavior", "behavior")]
+    [InlineData("KStrutBehavior", "behavior")]
+    public void JoinToANameWithNoObjectJoinsNothing(string cls, string behavior)
+    {
+        Run(Scene(cls, behavior, new object[] { "Join To", "Nobody", "ShowPathPlay", true },
+            Every(Action("A", "Base", "RotateClockwise", 3f))), 10);
+
+        Assert.Empty(Go("A").GetComponents<Joint2D>());
+        Assert.All(Go("A").GetComponentsInChildren<LineRenderer>(), l => Assert.False(l.enabled));
+        Assert.Contains("B pos=(1, 0) angle=0", ExampleScene.Describe());
+        Assert.Contains("A pos=(-1, 0) angle=330", ExampleScene.Describe());
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Theory]
+    [InlineData("KHingeJointBehavior", "UsingMotor", false, true)]
+    [InlineData("KHingeJointBehavior", "MotorSpeedGreaterThan", -1000f, false)]
+    [InlineData("KHingeJointBehavior", "MotorSpeedLessThan", 1000f, false)]
+    [InlineData("KElbowJointBehavior", "UsingMotor", false, true)]
+    public void MotorConditionsWithNoJointCountTheMotorOff(string cls, string condition, object value, bool holds)
+    {
+        Run(Scene(cls, "behavior", new object[0],
+            Rule(new[] { Condition("A", "behavior", condition, value) }, Action("B", "Base", "MoveUp", 0.1f)),
+            Every(Action("C", "Base", "MoveRight", 0.1f))), 5);
+
+        Assert.Empty(EngineLoop.Errors);
+        Assert.Contains("B pos=(1, " + (holds ? "0.5" : "0") + ")", ExampleScene.Describe());
+        Assert.Contains("C pos=(0.5, -1)", ExampleScene.Describe());
+    }
+}
