@@ -221,7 +221,7 @@ public class KElbowJointBehavior : KBehavior
     public override void PropertyUpdated(string propertyName)
     {
         // if we are joining to something
-        if (propertyName == "Join To" && GetProperty("Join To") != null && GetProperty("Join To").value != null)
+        if (propertyName == "Join To" && GetProperty("Join To") != null)
         {
             KObject o = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
 
@@ -310,7 +310,7 @@ public class KElbowJointBehavior : KBehavior
     /// </summary>
     public bool UsingMotor(bool rightValueStr)
     {
-        return joint.useMotor == rightValueStr;
+        return (joint != null && joint.useMotor) == rightValueStr;
     }
 
     /// <summary>
@@ -319,6 +319,14 @@ public class KElbowJointBehavior : KBehavior
     public void SetMotorAngle(float val)
     {
         SetProperty("MotorToAngle", val);
+    }
+
+    /// <summary>
+    /// sets the strength of the motor to the angle
+    /// </summary>
+    public void SetMotorAnglePower(float val)
+    {
+        SetProperty("MotorToAngleStrength", val);
     }
 
     /// <summary>

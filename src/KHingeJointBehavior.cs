@@ -189,7 +189,7 @@ public class KHingeJointBehavior : KBehavior
     {
         if (propertyName == "Join To")
         {
-            if (GetProperty("Join To").value != null)
+            if (GetProperty("Join To") != null)
             {
                 KObject obj = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
                 if (obj == null)
@@ -273,16 +273,16 @@ public class KHingeJointBehavior : KBehavior
     }
 
     /// <summary>
-    /// These conditions read the joint directly and need a joint to exist.
+    /// These conditions read the joint; with no joint the motor counts as off.
     /// </summary>
     public bool UsingMotor(bool rightValueStr)
     {
-        return joint.useMotor == rightValueStr;
+        return (joint != null && joint.useMotor) == rightValueStr;
     }
 
     public bool MotorSpeedGreaterThan(float rightValue)
     {
-        if (joint.motor.motorSpeed > rightValue)
+        if (joint != null && joint.motor.motorSpeed > rightValue)
         {
             return true;
         }
@@ -292,7 +292,7 @@ public class KHingeJointBehavior : KBehavior
 
     public bool MotorSpeedLessThan(float rightValue)
     {
-        if (joint.motor.motorSpeed < rightValue)
+        if (joint != null && joint.motor.motorSpeed < rightValue)
         {
             return true;
         }
@@ -322,7 +322,7 @@ public class KHingeJointBehavior : KBehavior
 
     public void UnJoin()
     {
-        // Null triggers the "Join To" handling in PropertyUpdated for a null value.
+        // A null name matches no object, so PropertyUpdated removes the joint.
         SetProperty("Join To", null);
     }
 
