@@ -985,6 +985,9 @@ public class KBaseEnviromentManager: MonoBehaviour {
 			string groupOwnerID = kObject.GetInstanceID().ToString();
 			newBeh.SetProperty("GroupOwnerID", groupOwnerID);
 			newGroup.groupID = groupOwnerID;
+			// The member clones are made where the members are, so the new owner stands where the
+			// old one does until the whole group is moved to cloneAtObj below.
+			kObject.transform.position = objectToDup.transform.position;
 			//Fill the owner up with the other group owner's items
 			foreach (KObject obj in otdGroup.groupObjects) {
 				// This recursive call passes the member as cloneAtObj, which places each member
