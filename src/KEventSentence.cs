@@ -132,8 +132,7 @@ public class KEventSentence {
 	}
 
 	/// <summary>
-	/// Actions accept only phrase blocks; any unknown block type makes the whole result null. Null
-	/// entries are skipped.
+	/// Any unknown block type makes the whole result null. Null entries are skipped.
 	/// </summary>
 	public static explicit operator KEventSentence (JSON value) {
 
@@ -157,6 +156,8 @@ public class KEventSentence {
 			KEventBlock block;
 			if (a.ToString ("Type") == "ActionBlock") {
 				block = (KEventBlockPhrase)a;
+			} else if (a.ToString ("Type") == "LogicBlock") {
+				block = (KEventBlockLogicalOp)a;
 			} else {
 				//Not supported
 				return null;
