@@ -125,7 +125,8 @@ public class KEventBlockPhrase : KEventBlock {
 
         if (groupEvent)
         {
-            var objectGroup = KBaseEnviromentManager.GetInstance().GetObjectClass(groupName);
+            // A copy, so an action that removes members (RemoveClone) does not skip the next one.
+            var objectGroup = new List<KSceneObject>(KBaseEnviromentManager.GetInstance().GetObjectClass(groupName));
             for (int i = 0; i < objectGroup.Count; i++)
             {
                 KSceneObject o = objectGroup[i];
