@@ -198,8 +198,6 @@ public class KEventManager : MonoBehaviour {
         }
 
 		sentences.Clear ();
-		stack.Clear ();
-		selectionStack.Clear ();
 		sentences.AddRange (events);
 	
 		foreach (var sentence in sentences) {
@@ -207,8 +205,10 @@ public class KEventManager : MonoBehaviour {
 				continue;
 
 
-            // Matches from the previous sentence must not leak into this one.
+            // Matches and truth values from the previous sentence must not leak into this one.
             ResetAffectedObjects();
+            stack.Clear ();
+            selectionStack.Clear ();
 
 			// Blocks are evaluated in postfix order: conditions push values, And/Or pop two and
 			// push one, Else pops one and stops the sentence when it was true.
