@@ -274,10 +274,11 @@ public class KEventManager : MonoBehaviour {
                         var results = action.RunAction();
                         var b = false;
                         // A group condition is true when any object in the group matched, e.g.
-                        // results [false, true, false] give true.
+                        // results [false, true, false] give true. A null result (a method that
+                        // failed or was not found) counts as false.
                         for(int i = 0; i < results.Count; i++)
                         {
-                            b |= (bool)results[i];
+                            b |= results[i] is bool && (bool)results[i];
                         }
 
                         if (action.groupEvent) {
