@@ -124,8 +124,8 @@ public class KEventManager : MonoBehaviour {
 
     List<KEventSentence> tempEvents;
     /// <summary>
-    /// Moves sentences containing a RestartScene action toward the front, swapping them with
-    /// earlier sentences in the order found, and keeps the original order in tempEvents for
+    /// Moves sentences containing a RestartScene action to the front, in the order found, leaving
+    /// the other sentences in their order, and keeps the original order in tempEvents for
     /// HackRestoreOrder.
     /// </summary>
     public void HackEventsOrder()
@@ -137,11 +137,11 @@ public class KEventManager : MonoBehaviour {
             int index = 0;
             for (int i = 0; i < events.Count; i++)
             {
-                if (events[i].Actions.Exists((a) => { return a.IsValid() && a is KEventBlockPhrase && (a as KEventBlockPhrase).methodName.Equals("RestartScene"); }) && i != 0)
+                if (events[i].Actions.Exists((a) => { return a.IsValid() && a is KEventBlockPhrase && (a as KEventBlockPhrase).methodName.Equals("RestartScene"); }))
                 {
-                    KEventSentence value = events[index];
-                    events[index] = events[i];
-                    events[i] = value;
+                    KEventSentence value = events[i];
+                    events.RemoveAt(i);
+                    events.Insert(index, value);
                     index++;
                 }
             }
