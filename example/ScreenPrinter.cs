@@ -38,6 +38,7 @@ public static partial class ExampleScene
         Graphic g = go.GetComponent<Graphic>();
         if (r != null) sb.Append(r.enabled ? " shown" : " hidden");
         else if (g != null) sb.Append(g.enabled ? " shown" : " hidden");
+        if (r != null && r.sortingOrder != 0) sb.Append(" order=" + r.sortingOrder);
         if (r is SpriteRenderer sr)
         {
             sb.Append(" sprite=" + (sr.sprite == null ? "none" : sr.sprite.texture != null ? sr.sprite.texture.name : "blank"));
