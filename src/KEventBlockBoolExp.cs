@@ -53,6 +53,7 @@ public class KEventBlockBoolExp : KEventBlock {
 
     public override bool IsValid()
     {
-        return leftExpVal != null && rightExpVal != null;
+        // Compared as objects: the value type's own == and != read both sides' values.
+        return (object)leftExpVal != null && (object)rightExpVal != null;
     }
 }
