@@ -226,6 +226,8 @@ public class KSystemBehavior : KBehavior
         {
             timerRepeat.Add(secs, false);
             StartCoroutine(SetTimerRepeat(secs));
+            // The timer has already raised its flag while starting; that is seen from the next frame.
+            return false;
         }
         return timerRepeat[secs];
     }
