@@ -13,12 +13,11 @@ public class RuleTests
     {
         string ps = args.Length == 0 ? "null" : "[" + string.Join(",", args.Select(a => a is string s && s.StartsWith("{") ? s : P.Value(a))) + "]";
         return "{\"Type\":\"ActionBlock\",\"Subscribed Object\":" + (obj == null ? "null" : "\"" + obj + "\"") + ",\"Behavior Name\":\"" + behavior
-            + "\",\"Method Name\":\"" + method + "\",\"Event Type\":\"" + type + "\",\"Group Name\":" + (group == null ? "null" : "\"" + group + "\"")
-            + ",\"Group Event\":\"" + (flag == "Group Event") + "\",\"Affected Object Event\":\"" + (flag == "Affected Object Event")
-            + "\",\"Affected Selection Event\":\"" + (flag == "Affected Selection Event") + "\",\"Parameter Group Event\":\"False\",\"Parameters\":" + ps + "}";
+            + "\",\"Method Name\":\"" + method + "\",\"Event Type\":\"" + type + "\",\"" + (flag == "Parameter Group Event" ? "Parameter " : "")
+            + "Group Name\":" + (group == null ? "null" : "\"" + group + "\"") + ",\"" + flag + "\":\"True\",\"Parameters\":" + ps + "}";
     }
-    static string Cond(string obj, string behavior, string method, params object[] args) { return Phrase("Condition", obj, behavior, method, null, "", args); }
-    static string Act(string obj, string behavior, string method, params object[] args) { return Phrase("Action", obj, behavior, method, null, "", args); }
+    static string Cond(string obj, string behavior, string method, params object[] args) { return Phrase("Condition", obj, behavior, method, null, "None", args); }
+    static string Act(string obj, string behavior, string method, params object[] args) { return Phrase("Action", obj, behavior, method, null, "None", args); }
     static string Sys(string method, params object[] args) { return Cond("System", "System", method, args); }
     static string[] When(params string[] conditions) { return conditions; }
     static string Base(string name, float x, float y = 0, string group = null)
@@ -69,12 +68,12 @@ public class RuleTests
         string project = P.Project(new[] { Base("C", 0) },
             P.Rule(When(Sys("KeyPressed", KeyCode.LeftArrow)), Act("C", "Base", "MoveUp", 0.1f), P.Logic("Else"), Act("C", "Base", "MoveLeft", 0.1f)));
         P.Run(project, 20, "10 keydown LeftArrow");
-        Assert.Equal(1, KEventManager.GetInstance().Events.Count);
+        Assert.Single(KEventManager.GetInstance().Events);
         Assert.Equal(new Vector3(-1f, 1f, 0), Pos("C"), new Vec3Comparer());
     }
 
     [Fact]
-    public void ARuleWithoutConditionsRunsWhateverTheRuleBeforeItGave()
+    public void ARuleWithoutConditionsRunsEveryFrameEvenAfterARuleThatDidNot()
     {
         string project = P.Project(new[] { Base("A", 0), Base("B", 1) },
             P.Rule(When(Sys("KeyPressed", KeyCode.LeftArrow)), Act("A", "Base", "MoveUp", 0.1f)),
@@ -170,18 +169,23 @@ public class RuleTests
     [Fact]
     public void ClassRulesActOnEveryMemberOrOnTheMembersAConditionPicked()
     {
-        string project = P.Project(new[] { Base("C1", 0, 0, "Coins"), Base("C2", 1, 0, "Coins"), Base("Rock", 2) },
+        string project = P.Project(new[] { Base("C1", 0, 0, "Coins"), Base("C2", 1, 0, "Coins"), Base("Rock", 2), Base("Player", 0.5f, -1) },
             P.Rule(When(), Phrase("Action", null, "Base", "MoveUp", "Coins", "Group Event", 0.1f)),
             P.Rule(When(Phrase("Condition", null, "Base", "IsRightOfCoordinate", "Coins", "Group Event", 0.5f)),
                 Phrase("Action", null, "Base", "RotateClockwise", "Coins", "Affected Object Event", 10f)),
             P.Rule(When(Phrase("Condition", null, "Base", "IsRightOfCoordinate", "Coins", "Group Event", 0.5f),
                     Phrase("Condition", null, "Base", "IsBelowCoordinate", "Coins", "Group Event", 0.55f), P.Logic("And")),
-                Phrase("Action", null, "Base", "MoveRight", "Coins", "Affected Selection Event", 0.1f)));
+                Phrase("Action", null, "Base", "MoveRight", "Coins", "Affected Selection Event", 0.1f)),
+            P.Rule(When(Phrase("Condition", "Player", "Base", "IsRightOfObject", "Coins", "Parameter Group Event")),
+                Phrase("Action", null, "Base", "Grow", "Coins", "Affected Object Event", 10f)));
         P.Run(project, 10);
         Assert.Equal(new Vector3(0, 1, 0), Pos("C1"), new Vec3Comparer());
         Assert.Equal(new Vector3(1.5f, 1, 0), Pos("C2"), new Vec3Comparer());
         Assert.Equal(0f, Find("C1").transform.eulerAngles.z, 1);
         Assert.Equal(260f, Find("C2").transform.eulerAngles.z, 1);
+        // Player is right of C1 only: C1 grows by 0.1 a frame.
+        Assert.Equal(Vector3.one, Find("C2").transform.localScale, new Vec3Comparer());
+        Assert.Equal(2f, Find("C1").transform.localScale.x, 3);
         Assert.Equal(Vector3.right * 2, Pos("Rock"), new Vec3Comparer());
     }
 
