@@ -124,8 +124,8 @@ public class KEventManager : MonoBehaviour {
 
     List<KEventSentence> tempEvents;
     /// <summary>
-    /// Moves sentences containing a RestartScene action toward the front, swapping them with
-    /// earlier sentences in the order found, and keeps the original order in tempEvents for
+    /// Moves sentences containing a RestartScene action to the front, in the order found, leaving
+    /// the other sentences in their order, and keeps the original order in tempEvents for
     /// HackRestoreOrder.
     /// </summary>
     public void HackEventsOrder()
@@ -137,11 +137,11 @@ public class KEventManager : MonoBehaviour {
             int index = 0;
             for (int i = 0; i < events.Count; i++)
             {
-                if (events[i].Actions.Exists((a) => { return a.IsValid() && a is KEventBlockPhrase && (a as KEventBlockPhrase).methodName.Equals("RestartScene"); }) && i != 0)
+                if (events[i].Actions.Exists((a) => { return a.IsValid() && a is KEventBlockPhrase && (a as KEventBlockPhrase).methodName.Equals("RestartScene"); }))
                 {
-                    KEventSentence value = events[index];
-                    events[index] = events[i];
-                    events[i] = value;
+                    KEventSentence value = events[i];
+                    events.RemoveAt(i);
+                    events.Insert(index, value);
                     index++;
                 }
             }
@@ -198,8 +198,6 @@ public class KEventManager : MonoBehaviour {
         }
 
 		sentences.Clear ();
-		stack.Clear ();
-		selectionStack.Clear ();
 		sentences.AddRange (events);
 	
 		foreach (var sentence in sentences) {
@@ -207,8 +205,10 @@ public class KEventManager : MonoBehaviour {
 				continue;
 
 
-            // Matches from the previous sentence must not leak into this one.
+            // Matches and truth values from the previous sentence must not leak into this one.
             ResetAffectedObjects();
+            stack.Clear ();
+            selectionStack.Clear ();
 
 			// Blocks are evaluated in postfix order: conditions push values, And/Or pop two and
 			// push one, Else pops one and stops the sentence when it was true.
@@ -274,10 +274,11 @@ public class KEventManager : MonoBehaviour {
                         var results = action.RunAction();
                         var b = false;
                         // A group condition is true when any object in the group matched, e.g.
-                        // results [false, true, false] give true.
+                        // results [false, true, false] give true. A null result (a method that
+                        // failed or was not found) counts as false.
                         for(int i = 0; i < results.Count; i++)
                         {
-                            b |= (bool)results[i];
+                            b |= results[i] is bool && (bool)results[i];
                         }
 
                         if (action.groupEvent) {
