@@ -14,9 +14,6 @@ public class BaseBehaviorTests
     static string Key(string method, KeyCode key) { return Condition(Sys, Sys, method, key); }
     static string Base(string obj, string method, params object[] args) { return Action(obj, "Base", method, args); }
     static string If(string obj, string method, params object[] args) { return Condition(obj, "Base", method, args); }
-    // Object and sound parameters are saved by name under their own type.
-    static string OfObject(string phrase) { return phrase.Replace("System.String", "KSceneObject"); }
-    static string OfSound(string phrase) { return phrase.Replace("System.String", "UnityEngine.AudioClip"); }
     static string Sprite() { return Behavior("KSpriteBehavior", "Sprite"); }
 
     static Transform T(string name) { return ExampleScene.Manager.GetObject(name).transform; }
@@ -74,8 +71,8 @@ public class BaseBehaviorTests
         Run(Project(new[] { Object("A", Vector3.zero), Object("B", new Vector3(1, 1, 0)), Object("C", Vector3.zero), Object("D", Vector3.zero) },
             Rule(new[] { Start() }, Base("A", "MoveRight", 1f), Base("A", "Grow", 10f), Base("B", "SetRotation", 90f), Base("B", "TranslateUp", 0.1f),
                 Base("C", "SetPosition", new Vector3(2, 3, 0)), Base("C", "SetScale", new Vector3(2000, 2, 0)), Base("C", "Shrink", 50f),
-                OfObject(Base("D", "SetPositionToObject", "B")), Base("D", "RotateCounterClockwise", 45f)),
-            Rule(new[] { OfObject(If("A", "IsLeftOfObject", "C")) }, Base("A", "MoveUp", 0.5f)),
+                Base("D", "SetPositionToObject", SceneObject("B")), Base("D", "RotateCounterClockwise", 45f)),
+            Rule(new[] { If("A", "IsLeftOfObject", SceneObject("C")) }, Base("A", "MoveUp", 0.5f)),
             Rule(new[] { If("C", "IsAboveCoordinate", 2.5f) }, Base("C", "MoveRight", 1f)),
             Rule(new[] { If("B", "IsAngleGreaterThan", 80f), If("B", "IsAngleLessThan", 100f), Logic("And") }, Base("B", "RotateClockwiseOverTime", 30f)),
             Rule(new[] { Every() }, Base("A", "MoveDownOverTime", 3f))), 3);
@@ -123,8 +120,8 @@ public class BaseBehaviorTests
     public void ABallFallingOnAFloorCollidesOnceAndTouchesWhileResting()
     {
         Run(Project(new[] { Object("Ball", Vector3.up, Behavior("KPhysicsBehavior", "Physics")), Object("Floor", new Vector3(0, -1, 0)), Object("Mark", new Vector3(3, 0, 0)) },
-            Rule(new[] { OfObject(If("Ball", "CollidedWithObject", "Floor")) }, Base("Mark", "MoveUp", 1f)),
-            Rule(new[] { OfObject(If("Floor", "IsTouchingObject", "Ball")) }, Base("Mark", "MoveRight", 0.01f))), 60);
+            Rule(new[] { If("Ball", "CollidedWithObject", SceneObject("Floor")) }, Base("Mark", "MoveUp", 1f)),
+            Rule(new[] { If("Floor", "IsTouchingObject", SceneObject("Ball")) }, Base("Mark", "MoveRight", 0.01f))), 60);
 
         Near(0, 0, Pos("Ball"));
         Assert.Equal(1f, Pos("Mark").y, 3);
@@ -178,7 +175,7 @@ public class BaseBehaviorTests
         Run(Project(new[] {
                 Object("Big", new[] { Behavior("KBaseBehavior", "Base", "Position", Vector3.zero, "Scale", new Vector3(3, 0.5f, 1)) }),
                 Object("Box", new Vector3(5, 0, 0)) },
-            Rule(new[] { OfObject(If("Big", method, "Box")) }, Base("Big", "MoveUp", 1f))), 1);
+            Rule(new[] { If("Big", method, SceneObject("Box")) }, Base("Big", "MoveUp", 1f))), 1);
 
         Assert.Equal(expected ? 1f : 0f, Pos("Big").y, 3);
     }
@@ -220,8 +217,8 @@ public class BaseBehaviorTests
     public void PlaySoundPlaysTheClipThroughTheAudioManagerAndAnUnknownNameLeavesItPlaying()
     {
         Run(Project(new[] { Object("A", Vector3.zero), Object("B", Vector3.zero) },
-            Rule(new[] { Key("KeyDown", KeyCode.Space) }, OfSound(Base("A", "PlaySound", "click"))),
-            Rule(new[] { Key("KeyDown", KeyCode.Return) }, OfSound(Base("B", "PlaySound", "no such sound")), Base("B", "MoveUp", 1f))),
+            Rule(new[] { Key("KeyDown", KeyCode.Space) }, Base("A", "PlaySound", Sound("click"))),
+            Rule(new[] { Key("KeyDown", KeyCode.Return) }, Base("B", "PlaySound", Sound("no such sound")), Base("B", "MoveUp", 1f))),
             5, "2 keydown Space", "4 keydown Return");
 
         Assert.Contains("sound effect=playing click\n", ExampleScene.Describe());

@@ -14,9 +14,6 @@ public class DataTests
     static string Line(string name) { return ExampleScene.Describe().Split('\n').First(l => l.TrimStart().StartsWith(name + " ")); }
     static void Near(Vector2 expected, Vector2 actual) { Assert.Equal(expected.x, actual.x, 3); Assert.Equal(expected.y, actual.y, 3); }
 
-    /// <summary>A phrase whose one parameter is the scene object of that name.</summary>
-    static string WithObject(string phrase, string name) { return phrase.Replace("\"System.String\",\"value\":\"" + name, "\"KSceneObject\",\"value\":\"" + name); }
-
     /// <summary>Where an object is, in the project's units.</summary>
     static Vector2 At(string name) { return ExampleScene.Manager.rootObject.transform.InverseTransformPoint(Obj(name).transform.position); }
 
@@ -125,7 +122,7 @@ public class DataTests
     [Fact]
     public void CloningAnOwnerWhileRunningClonesItsMembersAndStopRemovesThem()
     {
-        Run(GroupProject(Rule(new[] { Condition("System", "System", "KeyDown", KeyCode.C) }, WithObject(Action("Dock", "Base", "CloneObject", "Boat"), "Boat"))),
+        Run(GroupProject(Rule(new[] { Condition("System", "System", "KeyDown", KeyCode.C) }, Action("Dock", "Base", "CloneObject", SceneObject("Boat")))),
             12, "3 keydown C", "4 keyup C", "6 keydown RightArrow", "11 keyup RightArrow");
 
         KObject clone = ExampleScene.Manager.GameObjects.Single(o => o.Name == "Boat" && o.createdAtRuntime);
@@ -163,7 +160,7 @@ public class DataTests
             Object("Score", new Vector3(-1, 0.8f, 0), Behavior("KScoreLabelBehavior", "Score Label", "Value", "10")) },
             new[] {
                 Rule(new[] { Condition("System", "System", "KeyPressed", KeyCode.RightArrow) }, Action("Player", "Base", "MoveRight", 0.05f)),
-                Rule(new[] { WithObject(Condition("Ball", "Base", "CollidedWithObject", "Floor"), "Floor") }, Action("Score", "Score Label", "Add", "1"))
+                Rule(new[] { Condition("Ball", "Base", "CollidedWithObject", SceneObject("Floor")) }, Action("Score", "Score Label", "Add", "1"))
             }.Concat(extraRules).ToArray());
     }
 

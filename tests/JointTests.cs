@@ -16,7 +16,7 @@ public class JointTests
     /// <summary>An action whose parameter is a scene object, saved by its name.</summary>
     static string ObjectAction(string obj, string behavior, string method, string target)
     {
-        return Action(obj, behavior, method, target).Replace("System.String", "KSceneObject");
+        return Action(obj, behavior, method, SceneObject(target));
     }
 
     static GameObject Go(string name) { return ExampleScene.Manager.GetObject(name).gameObject; }

@@ -8,11 +8,17 @@ public static class ProjectJson
     static string Q(string s) { return s == null ? "null" : "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""; }
     static string F(float f) { return f.ToString("R", CultureInfo.InvariantCulture); }
 
+    /// <summary>A parameter saved by name under its own type: a scene object or a sound.</summary>
+    public struct Named { public string Type, Name; }
+    public static Named SceneObject(string name) { return new Named { Type = "KSceneObject", Name = name }; }
+    public static Named Sound(string name) { return new Named { Type = "UnityEngine.AudioClip", Name = name }; }
+
     public static string Value(object v)
     {
         switch (v)
         {
             case null: return "null";
+            case Named n: return "{\"type\":" + Q(n.Type) + ",\"value\":" + Q(n.Name) + "}";
             case float f: return "{\"type\":\"System.Single\",\"value\":" + F(f) + "}";
             case int i: return "{\"type\":\"System.Int32\",\"value\":" + i + "}";
             case bool b: return "{\"type\":\"System.Boolean\",\"value\":" + (b ? "true" : "false") + "}";

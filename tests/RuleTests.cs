@@ -8,10 +8,10 @@ using P = ProjectJson;
 public class RuleTests
 {
     // A phrase with the flags the editor writes for class-targeted rules; object parameters by name.
-    static string Obj(string name) { return "{\"type\":\"KSceneObject\",\"value\":\"" + name + "\"}"; }
+    static ProjectJson.Named Obj(string name) { return P.SceneObject(name); }
     static string Phrase(string type, string obj, string behavior, string method, string group, string flag, params object[] args)
     {
-        string ps = args.Length == 0 ? "null" : "[" + string.Join(",", args.Select(a => a is string s && s.StartsWith("{") ? s : P.Value(a))) + "]";
+        string ps = args.Length == 0 ? "null" : "[" + string.Join(",", args.Select(P.Value)) + "]";
         return "{\"Type\":\"ActionBlock\",\"Subscribed Object\":" + (obj == null ? "null" : "\"" + obj + "\"") + ",\"Behavior Name\":\"" + behavior
             + "\",\"Method Name\":\"" + method + "\",\"Event Type\":\"" + type + "\",\"" + (flag == "Parameter Group Event" ? "Parameter " : "")
             + "Group Name\":" + (group == null ? "null" : "\"" + group + "\"") + ",\"" + flag + "\":\"True\",\"Parameters\":" + ps + "}";
