@@ -70,7 +70,7 @@ namespace UnityEngine
             switch (ext)
             {
                 case ".png":
-                    asset = new Texture2D(BigEndian(data, 16), BigEndian(data, 20));
+                    asset = ReadTexture(data);
                     break;
                 case ".wav":
                     asset = new AudioClip(name, WavLength(data));
@@ -88,9 +88,23 @@ namespace UnityEngine
             return asset;
         }
 
-        static int BigEndian(byte[] data, int at)
+        // Textures keep their pixels (as with Read/Write enabled), rows bottom-up as the engine holds them.
+        static Texture2D ReadTexture(byte[] data)
         {
-            return data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
+            using (var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Rgba32>(data))
+            {
+                var raw = new byte[image.Width * image.Height * 4];
+                for (int y = 0; y < image.Height; y++)
+                    for (int x = 0; x < image.Width; x++)
+                    {
+                        var p = image[x, image.Height - 1 - y];
+                        int at = (y * image.Width + x) * 4;
+                        raw[at] = p.R; raw[at + 1] = p.G; raw[at + 2] = p.B; raw[at + 3] = p.A;
+                    }
+                var texture = new Texture2D(image.Width, image.Height);
+                texture.LoadRawTextureData(raw);
+                return texture;
+            }
         }
 
         static float WavLength(byte[] data)

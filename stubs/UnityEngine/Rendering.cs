@@ -170,6 +170,11 @@ namespace UnityEngine
             colors[name] = value;
         }
 
+        public Color GetColor(string name)
+        {
+            return colors.TryGetValue(name, out Color c) ? c : Color.clear;
+        }
+
         public void SetVector(string name, Vector4 value)
         {
             vectors[name] = value;
@@ -402,7 +407,7 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
     }
 
-    // Without pixel data (a texture read from a file keeps only its size) every pixel reads white.
+    // Without pixel data every pixel reads white.
     public sealed class Texture2D : Texture
     {
         Color[] pixels;
