@@ -40,14 +40,21 @@ public static partial class ExampleScene
         else if (g != null) sb.Append(g.enabled ? " shown" : " hidden");
         if (r is SpriteRenderer sr)
         {
-            sb.Append(" sprite=" + (sr.sprite == null ? "none" : sr.sprite.texture != null ? sr.sprite.texture.name : "blank"));
+            Texture2D tex = sr.sprite == null ? null : sr.sprite.texture;
+            // A texture made in code has no name: its size and middle pixel tell what it shows.
+            sb.Append(" sprite=" + (sr.sprite == null ? "none" : tex == null ? "blank" : !string.IsNullOrEmpty(tex.name) ? tex.name
+                : tex.width + "x" + tex.height + C(tex.GetPixel(tex.width / 2, tex.height / 2))));
             sb.Append(" color=" + C(sr.color));
+            Vector4 offset = sr.material.GetVector("_Offset");
+            if (offset.x != 0 || offset.y != 0) sb.Append(" offset=(" + N(offset.x) + ", " + N(offset.y) + ")");
         }
+        if (r is TrailRenderer trail)
+            sb.Append(" trail time=" + N(trail.time) + " width=" + N(trail.startWidth) + ".." + N(trail.endWidth) + " tint=" + C(trail.material.GetColor("_TintColor")));
         TMP_Text text = go.GetComponent<TMP_Text>();
         if (text != null) sb.Append(" text=\"" + text.text + "\" color=" + C(text.color));
         else if (g != null) sb.Append(" color=" + C(g.color));
-        AudioSource audio = go.GetComponent<AudioSource>();
-        if (audio != null) sb.Append(" sound=" + (audio.isPlaying ? "playing " + (audio.clip != null ? audio.clip.name : "") : "stopped"));
+        foreach (AudioSource audio in go.GetComponents<AudioSource>())
+            sb.Append(" sound=" + (audio.isPlaying ? "playing " + (audio.clip != null ? audio.clip.name : "") : "stopped") + (audio.volume != 1 ? " volume=" + N(audio.volume) : ""));
         ParticleSystem ps = go.GetComponent<ParticleSystem>();
         if (ps != null)
             sb.Append(" particles=" + (ps.isPlaying ? "playing" : "stopped") + " color=" + C(ps.main.startColor.color)
