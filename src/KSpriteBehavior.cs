@@ -247,7 +247,7 @@ public class KSpriteBehavior : KBehavior
             {
                 // Pixels within the margin on each side are left clear; the others take the source
                 // pixel offset by the margin.
-                if (x < margin || y < margin || x > newTexture.width - margin || y > newTexture.height - margin)
+                if (x < margin || y < margin || x >= newTexture.width - margin || y >= newTexture.height - margin)
                 {
                     newTexture.SetPixel(x, y, Color.clear);
                     continue;
