@@ -50,7 +50,7 @@ public class KTransitionBehavior : KBehavior
                                                                 "Scale in", "Spin in",
                                                                 "Out to left","Out to right","Out to top", "Out to bottom",
                                                                 "Scale out","Spin out"});
-        KProperty move = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_transition", "Move in from left", transitionTypeModifiers);
+        KProperty move = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_transition", "In from left", transitionTypeModifiers);
         AddProperty("Transition", move);
 
         Dictionary<string, object> styleModifiers = new Dictionary<string, object>();
