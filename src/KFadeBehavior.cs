@@ -132,7 +132,7 @@ public class KFadeBehavior : KBehavior
                             rendererObject.FadeOut();
                             break;
                         default:
-                            rendererObject.FadeToOpacity(((float)GetProperty("Fade To").value) / 100f);
+                            rendererObject.FadeToAlpha(((float)GetProperty("Fade To").value) / 100f);
                             break;
                     }
                 }
@@ -200,12 +200,20 @@ public class KFadeBehavior : KBehavior
 
 
 
-        FadeToOpacity(1.0f);
+        FadeToAlpha(1.0f);
     }
 
     public void FadeOut()
     {
-        FadeToOpacity(0.0f);
+        FadeToAlpha(0.0f);
+    }
+
+    /// <summary>
+    /// The action as registered, without a parameter: fades to the "Fade To" percentage.
+    /// </summary>
+    public void FadeToOpacity()
+    {
+        FadeToAlpha((float)GetProperty("Fade To").value / 100f);
     }
 
     /// <summary>
@@ -224,7 +232,7 @@ public class KFadeBehavior : KBehavior
     /// Starts one coroutine per child renderer, all sharing this behaviour's state flags. The
     /// target alpha f ranges from 0 to 1.
     /// </summary>
-    public void FadeToOpacity(float f)
+    public void FadeToAlpha(float f)
     {
         // double fade (fix)...
         if (transitioning)
