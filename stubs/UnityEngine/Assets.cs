@@ -120,6 +120,7 @@ namespace UnityEngine
         }
 
         // {"name","tag","layer","rect","components":["Type" or {"type":"Type", member: value...}],"children":[...]}
+        // A member of a component type takes the name of a descendant that carries that component.
         static GameObject BuildObject(JObject desc, string defaultName, Transform parent)
         {
             GameObject go = GameObject.CreateAsset((string)desc["name"] ?? defaultName);
@@ -131,6 +132,7 @@ namespace UnityEngine
                 go.tag = (string)desc["tag"];
             if (desc["layer"] != null)
                 go.layer = (int)desc["layer"];
+            var applied = new List<KeyValuePair<Component, JObject>>();
             if (desc["components"] is JArray components)
             {
                 foreach (JToken entry in components)
@@ -138,7 +140,7 @@ namespace UnityEngine
                     JObject settings = entry as JObject;
                     Component component = go.AddComponent(ComponentType(settings != null ? (string)settings["type"] : (string)entry));
                     if (settings != null)
-                        Apply(component, settings);
+                        applied.Add(new KeyValuePair<Component, JObject>(component, settings));
                 }
                 // A particle system always comes with its renderer.
                 if (go.GetComponent<ParticleSystem>() != null && go.GetComponent<Renderer>() == null)
@@ -149,7 +151,19 @@ namespace UnityEngine
                 foreach (JToken child in children)
                     BuildObject((JObject)child, "GameObject", go.transform);
             }
+            foreach (var pair in applied)
+                Apply(pair.Key, pair.Value);
             return go;
+        }
+
+        static Transform Descendant(Transform t, string name)
+        {
+            foreach (Transform child in t.Children())
+            {
+                Transform found = child.name == name ? child : Descendant(child, name);
+                if (found != null) return found;
+            }
+            return null;
         }
 
         static Type ComponentType(string name)
@@ -180,8 +194,10 @@ namespace UnityEngine
                     property.SetValue(component, setting.Value.ToObject(property.PropertyType));
                 else
                 {
-                    FieldInfo field = component.GetType().GetField(setting.Name);
-                    field.SetValue(component, setting.Value.ToObject(field.FieldType));
+                    FieldInfo field = component.GetType().GetField(setting.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    field.SetValue(component, typeof(Component).IsAssignableFrom(field.FieldType)
+                        ? Descendant(component.transform, (string)setting.Value).GetComponent(field.FieldType)
+                        : setting.Value.ToObject(field.FieldType));
                 }
             }
         }
