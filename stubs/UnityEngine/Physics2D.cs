@@ -327,6 +327,7 @@ namespace UnityEngine
                     if (amin.x > bmax.x || bmin.x > amax.x || amin.y > bmax.y || bmin.y > amax.y) continue;
                     long key = Key(a, b);
                     if (ignored.Contains(key) || Joined(ra, rb)) continue;
+                    if (!trigger && (PassesOneWay(a, bmin, bmax, rb) || PassesOneWay(b, amin, amax, ra))) continue;
                     var c = new Contact { a = a, b = b, trigger = trigger };
                     if (!trigger)
                     {
@@ -397,6 +398,16 @@ namespace UnityEngine
         }
 
         static bool Dynamic(Rigidbody2D body) { return body != null && !body.isKinematic; }
+
+        // A one-way platform (collider used by an enabled PlatformEffector2D) only holds a body that comes down on its top.
+        static bool PassesOneWay(Collider2D platform, Vector2 otherMin, Vector2 otherMax, Rigidbody2D other)
+        {
+            PlatformEffector2D effector = platform.GetComponent<PlatformEffector2D>();
+            if (!platform.usedByEffector || effector == null || !effector.enabled) return false;
+            Vector2 min, max;
+            platform.GetBox(out min, out max);
+            return (other != null && other.velocity.y > 0f) || (otherMin.y + otherMax.y) / 2f < max.y;
+        }
 
         static bool Joined(Rigidbody2D x, Rigidbody2D y)
         {
