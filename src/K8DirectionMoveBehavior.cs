@@ -233,6 +233,9 @@ public class K8DirectionMoveBehavior : KBehavior
 		// moved.
 		joystick.gameObject.SetActive (false);
 		yield return new WaitForFixedUpdate(); // wait a frame
+		// Another pad may have released the shared joystick on switching its controls.
+		if (joystick == null)
+			PropertiesUpdated ();
 		joystick.gameObject.SetActive (true);
 		float ortSize = environmentManager.cameraBehavior.ViewportSize ();
 		float propertyScale = (float)GetProperty ("scale").value;
@@ -475,7 +478,7 @@ public class K8DirectionMoveBehavior : KBehavior
 	}
 
 	//ACTION: SET MODIFY ANGLE
-	public void SetModifyAngle(string angle)
+	public void SetModifyAngle(bool angle)
 	{
 		SetProperty ("Modify Angle", angle);
 	}

@@ -229,12 +229,12 @@ public class KTiltToMoveBehavior : KBehavior
 
 	/**
 		* If true, the behavior can affect the object's orientation
-		* @param s
+		* @param b
 		* Sets the status of the orientation property
 		*/
-	public void SetAffectsOrientation(string s)
+	public void SetAffectsOrientation(bool b)
 	{
-		SetProperty("Affects Orientation", s);
+		SetProperty("Affects Orientation", b);
 	}
 
 	public void SetActive(bool b) {
