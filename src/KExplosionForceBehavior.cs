@@ -60,9 +60,7 @@ public class KExplosionForceBehavior : KBehavior
         // units and a Power of 500 N applies 5000.
         float radius = (float)GetProperty("Radius").value * 10;
         float power = (float)GetProperty("Power").value * 10;
-        // Uses the local position as the blast centre, which matches world space only while the
-        // object has no offset parent.
-        Vector2 explosionPosition = transform.localPosition;
+        Vector2 explosionPosition = transform.position;
 
         // OverlapCircleAll also returns this object's own collider, so a body on this object is
         // pushed too.
@@ -101,11 +99,7 @@ public class KExplosionForceBehavior : KBehavior
         return (float)GetProperty("Radius").value > f;
     }
 
-    /// <summary>
-    /// The condition registered above is "IsRadiusLessThan", while this method carries the doubled
-    /// name.
-    /// </summary>
-    public bool IsIsRadiusLessThan(float f)
+    public bool IsRadiusLessThan(float f)
     {
         return (float)GetProperty("Radius").value < f;
     }
