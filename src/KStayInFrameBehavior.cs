@@ -188,13 +188,6 @@ public class KStayInFrameBehavior : KBehavior
         return (bool)this.GetProperty("Active").value == b;
     }
 
-    public bool IsActive()
-    {
-        bool comparator = true;
-        bool actives = (bool)this.GetProperty("Active").value;
-        return actives == comparator;
-    }
-
     public bool IsReaction(string s)
     {
         bool comparator = true;
