@@ -134,6 +134,7 @@ namespace UnityEngine
         }
 
         // {"name","tag","layer","rect","components":["Type" or {"type":"Type", member: value...}],"children":[...]}
+        // A member of a component type takes the name of a descendant that carries that component.
         static GameObject BuildObject(JObject desc, string defaultName, Transform parent)
         {
             GameObject go = GameObject.CreateAsset((string)desc["name"] ?? defaultName);
@@ -170,6 +171,16 @@ namespace UnityEngine
             return go;
         }
 
+        static Transform Descendant(Transform t, string name)
+        {
+            foreach (Transform child in t.Children())
+            {
+                Transform found = child.name == name ? child : Descendant(child, name);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
         static Type ComponentType(string name)
         {
             if (componentTypes.TryGetValue(name, out Type found))
@@ -187,11 +198,11 @@ namespace UnityEngine
             throw new InvalidOperationException("No component type named " + name);
         }
 
-        // A component-typed member is given as the path of a descendant that holds one: "Fill", "Bar/Fill".
+        // A component-typed member is given as the name of a descendant that holds one.
         static object Value(Component component, JToken value, Type type)
         {
             if (typeof(Component).IsAssignableFrom(type) && value.Type == JTokenType.String)
-                return component.transform.Find((string)value).GetComponent(type);
+                return Descendant(component.transform, (string)value).GetComponent(type);
             return value.ToObject(type);
         }
 
@@ -206,7 +217,7 @@ namespace UnityEngine
                     property.SetValue(component, Value(component, setting.Value, property.PropertyType));
                 else
                 {
-                    FieldInfo field = component.GetType().GetField(setting.Name);
+                    FieldInfo field = component.GetType().GetField(setting.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     field.SetValue(component, Value(component, setting.Value, field.FieldType));
                 }
             }
