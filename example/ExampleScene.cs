@@ -41,6 +41,7 @@ public static partial class ExampleScene
 
         var background = new GameObject("Background") { tag = "Background" };
         background.AddComponent<SpriteRenderer>();
+        background.transform.SetParent(root.transform);
         background.transform.position = new Vector3(0, 0, 50);
 
         var uiCamera = new GameObject("_Scene UI Root (2D)");

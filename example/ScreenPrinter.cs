@@ -26,7 +26,7 @@ public static partial class ExampleScene
         foreach (string tag in new[] { "Root", "UIRoot" })
         {
             Transform top = GameObject.FindGameObjectWithTag(tag).transform;
-            foreach (Transform child in top) Describe(child, top, 0, sb);
+            foreach (Transform child in top) if (!child.CompareTag("Background")) Describe(child, top, 0, sb);
         }
         // Particle effects left at the top of the scene, in the units of Root.
         Transform units = GameObject.FindGameObjectWithTag("Root").transform;
