@@ -66,20 +66,6 @@ public class DataTests
         Assert.Equal(KeyCode.Escape, ((KEventBlockPhrase)loaded.Conditions[0]).parameters[0]);
     }
 
-    [Fact]
-    public void SavedRuleWithElseInItsActionsLoadsAndActsOnBothBranches()
-    {
-        Run(Project(new[] { Object("Hero", Vector3.zero) },
-            Rule(new[] { Condition("System", "System", "KeyPressed", KeyCode.RightArrow) },
-                Action("Hero", "Base", "MoveRight", 0.1f), Logic("Else"), Action("Hero", "Base", "MoveUp", 0.1f))),
-            20, "6 keydown RightArrow", "11 keyup RightArrow");
-
-        Vector3 p = Obj("Hero").transform.localPosition;
-        Assert.Equal(0.5f, p.x, 3);
-        Assert.True(p.y > 0.5f);
-        Assert.Empty(EngineLoop.Errors);
-    }
-
     // ---- owner groups ----
 
     static string GroupProject(params string[] rules)

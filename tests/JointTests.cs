@@ -19,6 +19,10 @@ public class JointTests
         return Action(obj, behavior, method, SceneObject(target));
     }
 
+    public static readonly TheoryData<string, string> Joints = new TheoryData<string, string> {
+        { "KJoinBehavior", "Join" }, { "KHingeJointBehavior", "behavior" }, { "KElbowJointBehavior", "behavior" },
+        { "KRubberbandJointBehavior", "behavior" }, { "KStrutBehavior", "behavior" } };
+
     static GameObject Go(string name) { return ExampleScene.Manager.GetObject(name).gameObject; }
 
     static string Line(string name)
@@ -147,11 +151,7 @@ public class JointTests
     }
 
     [Theory]
-    [InlineData("KJoinBehavior", "Join")]
-    [InlineData("KHingeJointBehavior", "behavior")]
-    [InlineData("KElbowJointBehavior", "behavior")]
-    [InlineData("KRubberbandJointBehavior", "behavior")]
-    [InlineData("KStrutBehavior", "behavior")]
+    [MemberData(nameof(Joints))]
     public void UnJoinRemovesTheJointAndHidesTheLine(string cls, string behavior)
     {
         Run(Scene(cls, behavior, new object[] { "Join To", "B", "ShowPathPlay", true },
@@ -166,11 +166,7 @@ public class JointTests
     }
 
     [Theory]
-    [InlineData("KJoinBehavior", "Join")]
-    [InlineData("KHingeJointBehavior", "behavior")]
-    [InlineData("KElbowJointBehavior", "behavior")]
-    [InlineData("KRubberbandJointBehavior", "behavior")]
-    [InlineData("KStrutBehavior", "behavior")]
+    [MemberData(nameof(Joints))]
     public void JoinToANameWithNoObjectJoinsNothing(string cls, string behavior)
     {
         Run(Scene(cls, behavior, new object[] { "Join To", "Nobody", "ShowPathPlay", true },
