@@ -243,7 +243,6 @@ namespace UnityEngine
             return SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
         public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return SceneObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
@@ -374,7 +373,6 @@ namespace UnityEngine
             Vector3 inParent = parentTransform == null ? p : parentTransform.InverseTransformPoint(p);
             return Unscale(Inverse(localRot) * (inParent - localPos), localScl);
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public void Translate(Vector3 translation) { position = position + rotation * translation; }
         public void Rotate(Vector3 eulers) { localRot = localRot * Quaternion.Euler(eulers.x, eulers.y, eulers.z); }
 

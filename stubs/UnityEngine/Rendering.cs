@@ -10,8 +10,6 @@ namespace UnityEngine
 
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
 
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     public class Renderer : Component
     {
         Material mat;
@@ -21,7 +19,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
-        public bool isVisible { get { return visible; } }
 
         // Reading gives this renderer its own copy of a shared material, as the engine does.
         public Material material
@@ -246,11 +243,6 @@ namespace UnityEngine
             return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            return ScreenToWorldPoint(new Vector3(position.x * Screen.width, position.y * Screen.height, position.z));
-        }
-
         internal bool Overlaps(Bounds b)
         {
             var corners = new List<Vector3>();
@@ -265,7 +257,6 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public Camera worldCamera { get; set; }
-        public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
     }
 
