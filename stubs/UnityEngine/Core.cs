@@ -242,10 +242,9 @@ namespace UnityEngine
             }
             return SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
+        public static GameObject FindGameObjectWithTag(string tag)
         {
-            return SceneObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+            return SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
         }
 
         internal void SendMessageToAll(string method, object arg)
@@ -712,8 +711,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    public abstract class UnityEventBase { }
-    public abstract class UnityEvent<T0> : UnityEventBase
+    public abstract class UnityEvent<T0>
     {
         readonly System.Collections.Generic.List<UnityAction<T0>> listeners = new System.Collections.Generic.List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }

@@ -60,9 +60,7 @@ namespace UnityEngine.EventSystems
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
-    public abstract class AbstractEventData { }
-
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
     }
