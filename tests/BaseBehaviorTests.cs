@@ -17,7 +17,6 @@ public class BaseBehaviorTests
     static string Sprite() { return Behavior("KSpriteBehavior", "Sprite"); }
 
     static Transform T(string name) { return ExampleScene.Manager.GetObject(name).transform; }
-    static Vector3 Pos(string name) { return T(name).localPosition; }
 
     static void Near(float x, float y, Vector3 v)
     {

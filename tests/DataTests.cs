@@ -11,7 +11,6 @@ public class DataTests
     static readonly Vector3 Small = new Vector3(0.2f, 0.2f, 1f);
 
     static KObject Obj(string name) { return ExampleScene.Manager.GetObject(name); }
-    static string Line(string name) { return ExampleScene.Describe().Split('\n').First(l => l.TrimStart().StartsWith(name + " ")); }
     static void Near(Vector2 expected, Vector2 actual) { Assert.Equal(expected.x, actual.x, 3); Assert.Equal(expected.y, actual.y, 3); }
 
     /// <summary>Where an object is, in the project's units.</summary>

@@ -23,13 +23,6 @@ public class JointTests
         { "KJoinBehavior", "Join" }, { "KHingeJointBehavior", "behavior" }, { "KElbowJointBehavior", "behavior" },
         { "KRubberbandJointBehavior", "behavior" }, { "KStrutBehavior", "behavior" } };
 
-    static GameObject Go(string name) { return ExampleScene.Manager.GetObject(name).gameObject; }
-
-    static string Line(string name)
-    {
-        return ExampleScene.Describe().Split('\n').First(l => l.StartsWith(name + " "));
-    }
-
     /// <summary>A joins B by its behaviour's properties; C stands by.</summary>
     static string Scene(string cls, string behavior, object[] props, params string[] rules)
     {

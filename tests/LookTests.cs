@@ -10,9 +10,7 @@ public class LookTests
     const string Sfx = "2b1f5c3e-8d4a-4f6b-9e7c-0a1d2c3b4e5f";   // 0.25 s
     static readonly string Sprite = P.Behavior("KSpriteBehavior", "Sprite", "SpriteUUID", Img);
 
-    static GameObject Go(string name) { return GameObject.Find(name); }
-    static SpriteRenderer Rend(string name) { return Go(name).GetComponentInChildren<SpriteRenderer>(); }
-    static string Line(string name) { return ExampleScene.Describe().Split('\n').First(l => l.TrimStart().StartsWith(name + " ")); }
+    static SpriteRenderer Rend(string name) { return P.Go(name).GetComponentInChildren<SpriteRenderer>(); }
     static string Gif(params object[] props) { return P.Behavior("KGifBehavior", "Gif", new object[] { "GifUUID", "sample" }.Concat(props).ToArray()); }
     static string Key(string key) { return P.Condition("System", "System", "KeyDown", (KeyCode)System.Enum.Parse(typeof(KeyCode), key)); }
     static string[] Every { get { return new[] { P.Condition("System", "System", "EveryFrame") }; } }
@@ -32,8 +30,8 @@ public class LookTests
         Assert.Equal(300f, tree.sprite.pixelsPerUnit);
         Assert.Equal(0.5f, tree.color.a);
         Assert.Equal(7, tree.sortingOrder);
-        Assert.Equal(new Vector2(-1, -1), (Vector2)Go("Tree").transform.Find("Sprite").localScale);
-        BoxCollider2D box = Assert.IsType<BoxCollider2D>(Go("Tree").GetComponents<Collider2D>().Single());
+        Assert.Equal(new Vector2(-1, -1), (Vector2)P.Go("Tree").transform.Find("Sprite").localScale);
+        BoxCollider2D box = Assert.IsType<BoxCollider2D>(P.Go("Tree").GetComponents<Collider2D>().Single());
         Assert.Equal(64 / 300f, box.size.x, 4);
         // A missing image leaves the object without one; its opacity stops at 0.
         Assert.Null(Rend("Rock").sprite);
@@ -66,7 +64,7 @@ public class LookTests
     {
         P.Run(P.Project(new[] { P.Object("Tree", P.Behavior("KSpriteBehavior", "Sprite", "Collider", shape, "SpriteUUID", Img)) },
             P.Rule(Every, P.Action("Tree", "Sprite", "SetFlippedHorizontally", true))), 3);
-        Collider2D c = Go("Tree").GetComponents<Collider2D>().Single();
+        Collider2D c = P.Go("Tree").GetComponents<Collider2D>().Single();
         Assert.IsType(type, c);
         Assert.Equal(64 / 300f * 10, c.bounds.size.x, 3);
         Assert.Empty(EngineLoop.Errors);
@@ -102,7 +100,7 @@ public class LookTests
         Assert.Equal(Color.blue, Frame("Anim"));
         ExampleScene.Run(20);
         Assert.Equal(Color.blue, Frame("Anim"));
-        Assert.Equal(true, Go("Anim").GetComponent<KObject>().GetBehaviorByName("Gif").InvokeMethod("IsPlaying", new object[] { false }));
+        Assert.Equal(true, P.Go("Anim").GetComponent<KObject>().GetBehaviorByName("Gif").InvokeMethod("IsPlaying", new object[] { false }));
         Assert.Equal(Color.red, Frame("Still"));
         Assert.Null(Rend("Empty").sprite);
         Assert.Contains("sprite=none", Line("Rotation", "Empty"));
@@ -169,13 +167,13 @@ public class LookTests
         ExampleScene.Run(1);
         Assert.True(Rend("Default").enabled);
         float halfWidth = Camera.main.orthographicSize * Camera.main.aspect / 10;
-        Assert.True(Go("Default").transform.localPosition.x < -halfWidth, Line("Default"));
-        Assert.Equal(0.3f, Go("Default").transform.localPosition.y, 3);
+        Assert.True(P.Go("Default").transform.localPosition.x < -halfWidth, P.Line("Default"));
+        Assert.Equal(0.3f, P.Go("Default").transform.localPosition.y, 3);
         ExampleScene.Run(20);
-        Assert.Equal(0.2f, Go("Default").transform.localPosition.x, 3);
+        Assert.Equal(0.2f, P.Go("Default").transform.localPosition.x, 3);
         Assert.True(Rend("Default").enabled);
-        Assert.Equal(180f, Go("Spinner").transform.eulerAngles.z, 1);
-        Assert.True(Go("Spinner").transform.localScale.x < 0.001f);
+        Assert.Equal(180f, P.Go("Spinner").transform.eulerAngles.z, 1);
+        Assert.True(P.Go("Spinner").transform.localScale.x < 0.001f);
         Assert.False(Rend("Spinner").enabled);
     }
 
@@ -187,7 +185,7 @@ public class LookTests
             P.Object("Plain", P.Behavior("KTrailEffectBehavior", "Trail Effect")),
         }, P.Rule(new[] { Key("T") }, P.Action("Plain", "Trail Effect", "SetLength", 20f), P.Action("Plain", "Trail Effect", "SetStartWidth", 50f),
                 P.Action("Plain", "Trail Effect", "SetEndWidth", 10f), P.Action("Plain", "Trail Effect", "SetColor", Color.blue))), 4, "2 keydown T");
-        TrailRenderer comet = Go("Comet").GetComponentInChildren<TrailRenderer>();
+        TrailRenderer comet = P.Go("Comet").GetComponentInChildren<TrailRenderer>();
         Assert.Equal(0.8f, comet.time, 4);
         Assert.Equal(Color.red, comet.material.GetColor("_TintColor"));
         Assert.Equal("Swoosh01", comet.material.mainTexture.name);
@@ -224,12 +222,12 @@ public class LookTests
            P.Rule(new[] { Key("S") }, P.Action("Hero", "Music", "StopSound"))));
         ExampleScene.Run(3, new[] { "2 keydown P" });
         Assert.Contains("Hero pos=(0, 0) angle=0 scale=(1, 1) sound=playing " + Sfx + " sound=playing " + Sfx + "\n", ExampleScene.Describe());
-        Assert.Contains("sound=playing bell", Line("Tower"));
+        Assert.Contains("sound=playing bell", P.Line("Tower"));
         ExampleScene.Run(15, new[] { "1 keydown V" });   // the clip lasts 0.25 s
-        Assert.EndsWith("sound=stopped sound=playing " + Sfx + " volume=0.4", Line("Hero"));
-        Assert.DoesNotContain("sound", Line("Nameless"));   // no name within 0.5 s: the behaviour removes itself
+        Assert.EndsWith("sound=stopped sound=playing " + Sfx + " volume=0.4", P.Line("Hero"));
+        Assert.DoesNotContain("sound", P.Line("Nameless"));   // no name within 0.5 s: the behaviour removes itself
         ExampleScene.Run(2, new[] { "1 keydown S" });
-        Assert.EndsWith("sound=stopped sound=stopped volume=0.4", Line("Hero"));
+        Assert.EndsWith("sound=stopped sound=stopped volume=0.4", P.Line("Hero"));
         Assert.Empty(EngineLoop.Errors);
     }
 }

@@ -18,10 +18,8 @@ public class MotionTests
     static string[] When(params string[] conditions) { return conditions; }
     static string Mark(string name, float degrees = 1f) { return P.Action(name, "Base", "RotateClockwise", degrees); }
 
-    static GameObject Go(string name) { return ExampleScene.Manager.GetObject(name).gameObject; }
-    static Vector3 Pos(string name) { return Go(name).transform.localPosition; }
-    static Vector2 Vel(string name) { return Go(name).GetComponent<Rigidbody2D>().velocity; }
-    static float Angle(string name) { return Go(name).transform.eulerAngles.z; }
+    static Vector2 Vel(string name) { return P.Go(name).GetComponent<Rigidbody2D>().velocity; }
+    static float Angle(string name) { return P.Go(name).transform.eulerAngles.z; }
     static Transform UI(string name) { return GameObject.FindGameObjectWithTag("UIRoot").transform.Find(name); }
 
     // The screen point of a UI element, seen through its canvas camera, shifted by a local offset.
@@ -46,9 +44,9 @@ public class MotionTests
                 Obj("D", 0, 1, B("KMoveBehavior", "Move Towards", "Object", "Nobody")) },
             P.Rule(When(P.Condition("A", "Move Towards", "IsSpeedGreaterThan", 0.4f), P.Condition("A", "Move Towards", "IsDirection", "Towards")), Mark("B"))), 30);
         Assert.Equal(new Vector2(5, 0), Vel("A"));
-        Assert.InRange(Pos("A").x, 0.4f, 0.5f);
+        Assert.InRange(P.Pos("A").x, 0.4f, 0.5f);
         Assert.Equal(new Vector2(-5, 0), Vel("C"));
-        Assert.Equal(new Vector3(0, 1, 0), Pos("D"));
+        Assert.Equal(new Vector3(0, 1, 0), P.Pos("D"));
         Assert.Equal(Vector2.zero, Vel("D"));
         Assert.InRange(Angle("B"), 300f, 359f);
         Assert.Empty(EngineLoop.Errors);
@@ -140,10 +138,10 @@ public class MotionTests
             Obj("B1", 0, 0, B("KBulletMovementBehavior", "Bullet Movement", "Angle", 90f)),
             Obj("B2", -4, -3, B("KBulletMovementBehavior", "Bullet Movement", "Speed", 2f, "Bounce Off Solids", true)), Obj("Wall", -1, -3),
             Obj("B3", 3, 0, B("KBulletMovementBehavior", "Bullet Movement", "Active", false)) }), 61);
-        Assert.Equal(12f, Pos("B1").y, 0);
-        Assert.Equal(0f, Pos("B1").x, 3);
-        Assert.InRange(Pos("B2").x, -4.2f, -3.5f);
-        Assert.Equal(new Vector3(3, 0, 0), Pos("B3"));
+        Assert.Equal(12f, P.Pos("B1").y, 0);
+        Assert.Equal(0f, P.Pos("B1").x, 3);
+        Assert.InRange(P.Pos("B2").x, -4.2f, -3.5f);
+        Assert.Equal(new Vector3(3, 0, 0), P.Pos("B3"));
     }
 
     [Fact]
@@ -173,12 +171,12 @@ public class MotionTests
             "5 mousedown " + Screen(1, 0), "6 mousemove " + Screen(1.5f, 0.2f), "7 mousemove " + Screen(2, 0.5f), "8 mouseup " + Screen(2, 0.5f),
             "10 mousedown " + Screen(-1, 0), "11 mousemove " + Screen(-1, 0.2f), "12 mousemove " + Screen(-1, 0.5f), "20 mouseup " + Screen(-1, 0.5f),
             "22 mousedown " + Screen(0, -1), "23 mousemove " + Screen(0, -2), "24 mouseup " + Screen(0, -2) });
-        Assert.Equal(2f, Pos("D").x, 1);
-        Assert.Equal(0.5f, Pos("D").y, 1);
+        Assert.Equal(2f, P.Pos("D").x, 1);
+        Assert.Equal(0.5f, P.Pos("D").y, 1);
         Assert.Equal(330f, Angle("D"), 1);
-        Assert.InRange(Pos("E").y, 0.4f, 0.8f);
+        Assert.InRange(P.Pos("E").y, 0.4f, 0.8f);
         Assert.Equal(351f, Angle("E"), 1);
-        Assert.Equal(new Vector3(0, -1, 0), Pos("F"));
+        Assert.Equal(new Vector3(0, -1, 0), P.Pos("F"));
     }
 
     static string Jumpers(params string[] more)
@@ -226,11 +224,11 @@ public class MotionTests
             Obj("J", 0, 0, B("KJumpBehavior", "Jump")), Obj("G", 0, -1),
             P.Object("P", B("KBaseBehavior", "Base", "Position", new Vector3(0, 1.1f, 0), "Scale", new Vector3(2, 0.2f, 1)), B("KJumpThroughBehavior", "Jump Through")) }),
             14, "10 keydown Space", "11 keyup Space");
-        Assert.NotNull(Go("P").GetComponent<PlatformEffector2D>());
-        Assert.Equal(11, Go("J").layer);
+        Assert.NotNull(P.Go("P").GetComponent<PlatformEffector2D>());
+        Assert.Equal(11, P.Go("J").layer);
         ExampleScene.Run(250);
-        Assert.Equal(1.7f, Pos("J").y, 2);
-        Assert.Equal(0, Go("J").layer);
+        Assert.Equal(1.7f, P.Pos("J").y, 2);
+        Assert.Equal(0, P.Go("J").layer);
     }
 
     [Fact]
@@ -243,9 +241,9 @@ public class MotionTests
                 Obj("Heavy", -4, 5, B("KPhysicsBehavior", "Physics", "Gravity", false, "Mass", 1000f)), Obj("E", -4, -5, Body()) },
             P.Rule(When(P.Condition("System", "System", "RanShorterThan", 0.5f)), P.Action("Light", "Physics", "AddForceRight", 100f), P.Action("Heavy", "Physics", "AddForceRight", 100f)),
             P.Rule(When(P.Condition("System", "System", "SceneStart")), P.Action("E", "Physics", "SetVelocity", new Vector3(1, 0, 0)))), 60);
-        Assert.Equal(-2f, Pos("A").y, 2);
+        Assert.Equal(-2f, P.Pos("A").y, 2);
         Assert.Equal(0f, Vel("A").y);
-        Assert.True(Vel("D").y > 0 && Pos("D").y > -2f, "the bouncy body is on its way back up");
+        Assert.True(Vel("D").y > 0 && P.Pos("D").y > -2f, "the bouncy body is on its way back up");
         Assert.Equal(10f, Vel("Light").x / Vel("Heavy").x, 2);
         Assert.Equal(new Vector2(10, 0), Vel("E"));
     }
@@ -261,7 +259,7 @@ public class MotionTests
         Assert.True(Vel("L").x < -100f);
         Assert.Equal(-Vel("L").x, Vel("R").x, 1);
         Assert.Equal(Vector2.zero, Vel("Far"));
-        Assert.True(Pos("M").x > 0, "the radius condition holds");
+        Assert.True(P.Pos("M").x > 0, "the radius condition holds");
         Assert.Empty(EngineLoop.Errors);
     }
 
@@ -276,10 +274,10 @@ public class MotionTests
                 P.Action("S2", "Physics", "SetVelocity", new Vector3(-2, 0, 0)), P.Action("S3", "Physics", "SetVelocity", new Vector3(0, 2, 0))),
             P.Rule(When(P.Condition("S1", "Stay In Frame", "IsActive", true)), Mark("M"))), 12);
         float right = Camera.main.ScreenToWorldPoint(new Vector3(UnityEngine.Screen.width, 0, 0)).x / 10;
-        Assert.Equal(right, Pos("S1").x, 2);
+        Assert.Equal(right, P.Pos("S1").x, 2);
         Assert.Equal(Vector2.zero, Vel("S1"));
         Assert.Equal(new Vector2(20, 0), Vel("S2"));
-        Assert.True(Pos("S3").y < 0, "wrapped to the bottom");
+        Assert.True(P.Pos("S3").y < 0, "wrapped to the bottom");
         Assert.Equal(new Vector2(0, 20), Vel("S3"));
         Assert.InRange(Angle("M"), 300f, 359f);
         Assert.Empty(EngineLoop.Errors);
@@ -292,12 +290,12 @@ public class MotionTests
             Obj("R1", 0, 0, B("KRecorderBehavior", "Move Recorder", "Path", "0,0,0|10,0,0|")),
             Obj("R2", -1, 1, B("KRecorderBehavior", "Move Recorder", "Path", "0,0,0|0,-10,0|", "StartPositionType", "Relative", "EndActionType", "Stop")),
             Obj("R3", 1, -1, B("KRecorderBehavior", "Move Recorder", "Path", "5,5,0|")) }), 30);
-        Assert.Equal(0.98f, Pos("R1").x, 2);
-        Assert.Equal(0.02f, Pos("R2").y, 2);
+        Assert.Equal(0.98f, P.Pos("R1").x, 2);
+        Assert.Equal(0.02f, P.Pos("R2").y, 2);
         ExampleScene.Run(30);
-        Assert.Equal(0.98f, Pos("R1").x, 2);
-        Assert.Equal(0f, Pos("R2").y, 3);
-        Assert.Equal(new Vector3(1, -1, 0), Pos("R3"));
+        Assert.Equal(0.98f, P.Pos("R1").x, 2);
+        Assert.Equal(0f, P.Pos("R2").y, 3);
+        Assert.Equal(new Vector3(1, -1, 0), P.Pos("R3"));
     }
 
     [Fact]

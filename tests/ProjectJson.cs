@@ -2,7 +2,7 @@ using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>Builds project files in the saved format, for the tests.</summary>
+/// <summary>Builds project files in the saved format, for the tests, and finds what a loaded project shows.</summary>
 public static class ProjectJson
 {
     static string Q(string s) { return s == null ? "null" : "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""; }
@@ -78,4 +78,13 @@ public static class ProjectJson
         ExampleScene.Load(project);
         ExampleScene.Run(frames, input);
     }
+
+    /// <summary>The game object of the scene object of that name.</summary>
+    public static GameObject Go(string name) { return ExampleScene.Manager.GetObject(name).gameObject; }
+
+    /// <summary>Where the scene object of that name is, in the project's units.</summary>
+    public static Vector3 Pos(string name) { return Go(name).transform.localPosition; }
+
+    /// <summary>The first screen line of the object of that name, leading spaces aside.</summary>
+    public static string Line(string name) { return ExampleScene.Describe().Split('\n').First(l => l.TrimStart().StartsWith(name + " ")); }
 }

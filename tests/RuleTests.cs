@@ -16,8 +16,8 @@ public class RuleTests
             + "\",\"Method Name\":\"" + method + "\",\"Event Type\":\"" + type + "\",\"" + (flag == "Parameter Group Event" ? "Parameter " : "")
             + "Group Name\":" + (group == null ? "null" : "\"" + group + "\"") + ",\"" + flag + "\":\"True\",\"Parameters\":" + ps + "}";
     }
-    static string Cond(string obj, string behavior, string method, params object[] args) { return Phrase("Condition", obj, behavior, method, null, "None", args); }
-    static string Act(string obj, string behavior, string method, params object[] args) { return Phrase("Action", obj, behavior, method, null, "None", args); }
+    static string Cond(string obj, string behavior, string method, params object[] args) { return P.Condition(obj, behavior, method, args); }
+    static string Act(string obj, string behavior, string method, params object[] args) { return P.Action(obj, behavior, method, args); }
     static string Sys(string method, params object[] args) { return Cond("System", "System", method, args); }
     static string[] When(params string[] conditions) { return conditions; }
     static string Base(string name, float x, float y = 0, string group = null)
@@ -27,7 +27,6 @@ public class RuleTests
     }
 
     static KSceneObject Find(string name) { return (KSceneObject)ExampleScene.Manager.GetObject(name); }
-    static Vector3 Pos(string name) { return Find(name).transform.localPosition; }
     static int Count(string name) { return ExampleScene.Manager.GameObjects.Count(o => o != null && o.Name == name); }
 
     [Fact]
@@ -41,7 +40,7 @@ public class RuleTests
         Assert.Equal(0, ExampleScene.Manager.ActiveClonedObjects());
         Assert.Equal(1, Count("Bullet"));
         // Put back at frame 19, where the rule that was written first then moved it once more.
-        Assert.Equal(0.1f, Pos("A").x, 3);
+        Assert.Equal(0.1f, P.Pos("A").x, 3);
         Assert.Equal(350f, Find("A").transform.eulerAngles.z, 1);
         Assert.True(ExampleScene.Manager.IsRunning);
         Assert.Empty(EngineLoop.Errors);
@@ -57,9 +56,9 @@ public class RuleTests
             P.Rule(When(left, P.Logic("Else")), Act("Not", "Base", "MoveUp", 0.1f)));
         // Keys are seen from the frame after they go down: none for 10 frames, Left for 10, both for 10.
         P.Run(project, 30, "10 keydown LeftArrow", "20 keydown RightArrow");
-        Assert.Equal(1f, Pos("And").y, 3);
-        Assert.Equal(2f, Pos("Or").y, 3);
-        Assert.Equal(1f, Pos("Not").y, 3);
+        Assert.Equal(1f, P.Pos("And").y, 3);
+        Assert.Equal(2f, P.Pos("Or").y, 3);
+        Assert.Equal(1f, P.Pos("Not").y, 3);
     }
 
     [Fact]
@@ -69,7 +68,7 @@ public class RuleTests
             P.Rule(When(Sys("KeyPressed", KeyCode.LeftArrow)), Act("C", "Base", "MoveUp", 0.1f), P.Logic("Else"), Act("C", "Base", "MoveLeft", 0.1f)));
         P.Run(project, 20, "10 keydown LeftArrow");
         Assert.Single(KEventManager.GetInstance().Events);
-        Assert.Equal(new Vector3(-1f, 1f, 0), Pos("C"), new Vec3Comparer());
+        Assert.Equal(new Vector3(-1f, 1f, 0), P.Pos("C"), new Vec3Comparer());
     }
 
     [Fact]
@@ -79,8 +78,8 @@ public class RuleTests
             P.Rule(When(Sys("KeyPressed", KeyCode.LeftArrow)), Act("A", "Base", "MoveUp", 0.1f)),
             P.Rule(When(), Act("B", "Base", "MoveUp", 0.1f)));
         P.Run(project, 10);
-        Assert.Equal(0f, Pos("A").y, 3);
-        Assert.Equal(1f, Pos("B").y, 3);
+        Assert.Equal(0f, P.Pos("A").y, 3);
+        Assert.Equal(1f, P.Pos("B").y, 3);
     }
 
     [Fact]
@@ -91,8 +90,8 @@ public class RuleTests
             P.Rule(When(Sys("KeyPressed", "Space")), Act("A", "Base", "MoveUp", 0.1f)),
             P.Rule(When(Sys("EveryFrame")), Act("B", "Base", "MoveUp", 0.1f), Act("B", "Base", "MoveLeft", "oops")));
         P.Run(project, 10, "2 keydown Space");
-        Assert.Equal(0f, Pos("A").y, 3);
-        Assert.Equal(new Vector3(1f, 1f, 0), Pos("B"), new Vec3Comparer());
+        Assert.Equal(0f, P.Pos("A").y, 3);
+        Assert.Equal(new Vector3(1f, 1f, 0), P.Pos("B"), new Vec3Comparer());
         Assert.Empty(EngineLoop.Errors);
     }
 
@@ -104,9 +103,9 @@ public class RuleTests
             P.Rule(When(Sys("EveryFrame")), Act("A", "Base", "MoveUp", 1f), Act("B", "Base", "MoveUp", 0.1f)),
             P.Rule(When(Sys("KeyDown", KeyCode.R)), Act("System", "System", "RestartScene")));
         P.Run(project, 10, "9 keydown R");
-        Assert.Equal(1f, Pos("A").y, 3);
+        Assert.Equal(1f, P.Pos("A").y, 3);
         // Restarted in frame 10 before the other rules ran: B moved once since.
-        Assert.Equal(0.1f, Pos("B").y, 3);
+        Assert.Equal(0.1f, P.Pos("B").y, 3);
         Assert.Equal("RestartScene", ((KEventBlockPhrase)KEventManager.GetInstance().Events[0].Actions[0]).methodName);
     }
 
@@ -126,7 +125,7 @@ public class RuleTests
         sentence.AddAction(new KEventBlockPhrase("B", "Base", null, "MoveUp", new object[] { 0.1f }, KEventBlockPhrase.EventType.Action, false, false, false, null, null, false));
         KEventManager.GetInstance().AddNewEventSentence(sentence);
         ExampleScene.Run(10);
-        Assert.Equal(runs ? 1f : 0f, Pos("B").y, 3);
+        Assert.Equal(runs ? 1f : 0f, P.Pos("B").y, 3);
         Assert.Empty(EngineLoop.Errors);
     }
 
@@ -145,7 +144,7 @@ public class RuleTests
         ExampleScene.Run(5);
         Assert.Equal(1, ExampleScene.Manager.ActiveClonedObjects());
         // The original went above 1 as well, and stays: it is not a clone.
-        Assert.Equal(1.4f, Pos("Bullet").y, 3);
+        Assert.Equal(1.4f, P.Pos("Bullet").y, 3);
     }
 
     [Fact]
@@ -163,7 +162,7 @@ public class RuleTests
         KSceneObject c2 = ExampleScene.Manager.DuplicateObject(Find("Bullet"), false, null);
         KSceneObject c3 = ExampleScene.Manager.DuplicateObject(c1, false, null);
         Assert.Equal(new[] { "Bullet-c1", "Bullet-c2", "Bullet-c3" }, new[] { c1.Name, c2.Name, c3.Name });
-        Assert.Equal(Pos("Bullet"), c3.transform.localPosition);
+        Assert.Equal(P.Pos("Bullet"), c3.transform.localPosition);
     }
 
     [Fact]
@@ -179,14 +178,14 @@ public class RuleTests
             P.Rule(When(Phrase("Condition", "Player", "Base", "IsRightOfObject", "Coins", "Parameter Group Event")),
                 Phrase("Action", null, "Base", "Grow", "Coins", "Affected Object Event", 10f)));
         P.Run(project, 10);
-        Assert.Equal(new Vector3(0, 1, 0), Pos("C1"), new Vec3Comparer());
-        Assert.Equal(new Vector3(1.5f, 1, 0), Pos("C2"), new Vec3Comparer());
+        Assert.Equal(new Vector3(0, 1, 0), P.Pos("C1"), new Vec3Comparer());
+        Assert.Equal(new Vector3(1.5f, 1, 0), P.Pos("C2"), new Vec3Comparer());
         Assert.Equal(0f, Find("C1").transform.eulerAngles.z, 1);
         Assert.Equal(260f, Find("C2").transform.eulerAngles.z, 1);
         // Player is right of C1 only: C1 grows by 0.1 a frame.
         Assert.Equal(Vector3.one, Find("C2").transform.localScale, new Vec3Comparer());
         Assert.Equal(2f, Find("C1").transform.localScale.x, 3);
-        Assert.Equal(Vector3.right * 2, Pos("Rock"), new Vec3Comparer());
+        Assert.Equal(Vector3.right * 2, P.Pos("Rock"), new Vec3Comparer());
     }
 
     [Fact]
@@ -256,15 +255,15 @@ public class RuleTests
         var fired = new System.Collections.Generic.List<int>();
         for (int frame = 1; frame <= 95; frame++)
         {
-            float before = frame == 1 ? 0 : Pos("Repeat").y;
+            float before = frame == 1 ? 0 : P.Pos("Repeat").y;
             ExampleScene.Run(1);
-            if (Pos("Repeat").y > before) fired.Add(frame);
+            if (P.Pos("Repeat").y > before) fired.Add(frame);
         }
         // Once a frame after each second (30 frames) of waiting.
         Assert.Equal(new[] { 2, 33, 64, 95 }, fired);
-        Assert.Equal(1f, Pos("Start").y, 3);
-        Assert.Equal(3.5f, Pos("Longer").y, 3);
-        Assert.Equal(2.9f, Pos("Shorter").y, 3);
+        Assert.Equal(1f, P.Pos("Start").y, 3);
+        Assert.Equal(3.5f, P.Pos("Longer").y, 3);
+        Assert.Equal(2.9f, P.Pos("Shorter").y, 3);
     }
 
     class Vec3Comparer : System.Collections.Generic.IEqualityComparer<Vector3>
