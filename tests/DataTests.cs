@@ -150,25 +150,15 @@ public class DataTests
     }
 
     [Fact]
-    public void LoadedProjectComesUpWithItsValuesAndItsRulesAct()
-    {
-        Run(GameProject(), 40, "5 keydown RightArrow", "15 keyup RightArrow");
-
-        Assert.True(ExampleScene.Manager.IsRunning);
-        Assert.Equal(4f, Obj("Ball").GetBehaviorByName("Physics").GetProperty("Mass").value);
-        Assert.StartsWith("Player pos=(-0.5, 0)", Line("Player"));
-        Assert.Contains("text=\"11\"", Line("Score"));
-        Assert.Empty(EngineLoop.Errors);
-    }
-
-    [Fact]
     public void UnknownPropertyRuleOnMissingObjectAndUnknownBlockArePassedOver()
     {
         Run(GameProject(null, "NoSuchProperty",
             Rule(new string[0], Action("Ghost", "Base", "MoveRight", 1f)),
             Rule(new[] { "{\"Type\":\"BoolBlock\"}" }, Action("Player", "Base", "MoveUp", 1f))), 40, "5 keydown RightArrow", "15 keyup RightArrow");
 
+        Assert.True(ExampleScene.Manager.IsRunning);
         Assert.Equal(3, KEventManager.GetInstance().Events.Count);
+        Assert.Equal(4f, Obj("Ball").GetBehaviorByName("Physics").GetProperty("Mass").value);
         Assert.StartsWith("Player pos=(-0.5, 0)", Line("Player"));
         Assert.Contains("text=\"11\"", Line("Score"));
         Assert.Empty(EngineLoop.Errors);

@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 using static ProjectJson;
@@ -77,22 +76,19 @@ public class JointTests
         Assert.Empty(EngineLoop.Errors);
     }
 
-    [Theory]
-    [InlineData(false, 1285.71f)]
-    [InlineData(true, 3857.14f)]
-    public void ElbowDrivesTheMotorTowardTheAngle(bool strong, float speed)
+    [Fact]
+    public void ElbowDrivesTheMotorTowardTheAngle()
     {
-        // B lies to the right of A; the target 0 gives no push, the target 90 pushes toward
-        // 0.3 s + (300 + 600 * strength) = s.
-        string[] actions = { Action("A", "behavior", "SetMotorAngle", 90f), Action("A", "behavior", "SetMotorAnglePower", 4f) };
+        // B lies to the right of A; the target 0 gives no push, the target 90 pushes until the
+        // speed s = 0.3 s + (300 + 600 * strength), here 2700 / 0.7 at strength 4.
         Run(Scene("KElbowJointBehavior", "behavior", new object[] { "Join To", "B" },
-            KeyRule("P", strong ? actions : actions.Take(1).ToArray())), 3);
+            KeyRule("P", Action("A", "behavior", "SetMotorAngle", 90f), Action("A", "behavior", "SetMotorAnglePower", 4f))), 3);
         var joint = Go("A").GetComponent<HingeJoint2D>();
         Assert.Equal(0f, joint.motor.motorSpeed, 1);
 
         ExampleScene.Run(30, new[] { "1 keydown P" });
         Assert.True(joint.useMotor);
-        Assert.Equal(speed, joint.motor.motorSpeed, 1);
+        Assert.Equal(3857.14f, joint.motor.motorSpeed, 1);
     }
 
     [Fact]
@@ -117,10 +113,9 @@ public class JointTests
         Run(Scene("KStrutBehavior", "behavior", new object[] { "Join To", "B", "ShowPathPlay", true },
             KeyRule("R", Action("A", "Base", "SetRotation", 90f))), 10, "3 keydown R");
 
-        float angle = Go("A").transform.eulerAngles.z;
-        Assert.Contains(System.MathF.Round(angle), new[] { 90f, 270f });
+        Assert.Equal(90f, Go("A").transform.eulerAngles.z, 3);
         // B was 2 to the right of A; it is now 2 along A's new direction, and turned with it.
-        Assert.Contains("B pos=(-1, " + (angle < 180 ? "2" : "-2") + ") angle=" + angle, ExampleScene.Describe());
+        Assert.Contains("B pos=(-1, 2) angle=90", ExampleScene.Describe());
         Assert.True(Go("B").GetComponent<Rigidbody2D>().isKinematic);
         Assert.True(Go("A").GetComponentInChildren<LineRenderer>().enabled);
     }

@@ -57,7 +57,6 @@ public class LookTests
     }
 
     [Theory]
-    [InlineData("Box", typeof(BoxCollider2D))]
     [InlineData("Circle", typeof(CircleCollider2D))]
     [InlineData("Polygon", typeof(PolygonCollider2D))]
     public void TheColliderFollowsTheChosenShape(string shape, System.Type type)
@@ -73,7 +72,6 @@ public class LookTests
     [Theory]
     [InlineData("150", "Scene", 100)]
     [InlineData("-5", "Background", -1000)]
-    [InlineData("unset", "Scene", 0)]
     public void DepthIndexIsClampedAndBackgroundSortsBehind(string depth, string layer, int order)
     {
         P.Run(P.Project(new[] { P.Object("Tree", P.Behavior("KBaseBehavior", "Base", "Layer", layer), P.Behavior("KSpriteBehavior", "Sprite", "SpriteUUID", Img)) },

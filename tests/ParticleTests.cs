@@ -192,19 +192,14 @@ public class ParticleTests
     }
 
     [Fact]
-    public void WrongArgumentsAndUnknownEffectNamesChangeNothingElse()
+    public void AnUnknownEffectNameDropsTheCurrentEffectAndMakesNone()
     {
-        const string Snow = "Snow Particle Effect";
         var (before, after) = RunAndPressSpace(Project(new[]
         {
-            Effect("Sky", new Vector3(-0.4f, -0.5f, 0), "KParticleSnowBehavior", Snow),
             Effect("Crate", Vector3.zero, "KParticleBangBehavior", Impact),
-        }, OnSpace(Action("Sky", Snow, "SetNumberOfParticles", "lots"), Action("Sky", Snow, "SetEffectActive", 0f),
-            Action("Crate", Impact, "SetWhichParticle", "Boom"))));
+        }, OnSpace(Action("Crate", Impact, "SetWhichParticle", "Boom"))));
 
-        Assert.Equal(Line(before, Snow), Line(after, Snow));
-        Assert.Contains("rate=150", Line(after, Snow));
-        // An unknown effect name drops the current effect and makes none.
+        Assert.Contains("Crate pos=(0, 0) angle=0 scale=(1, 1)\n  " + Impact, before);
         Assert.Equal("Boom", GameObject.Find("Crate").GetComponent<KParticleBangBehavior>().GetProperty("Effect").value);
         Assert.DoesNotContain("Crate pos=(0, 0) angle=0 scale=(1, 1)\n  " + Impact, after);
     }

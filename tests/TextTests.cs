@@ -22,7 +22,7 @@ public class TextTests
                 Action("Title", "Label", "SetText", "Hi"), Action("Title", "Label", "SetColor", Color.red),
                 Action("Title", "Label", "SetOpacity", 50f), Action("Title", "Label", "SetFontSize", 20f),
                 Action("Title", "Label", "SetAlignment", "Left"), Action("Title", "Label", "SetDepthIndex", "70"),
-                Action("Title", "Label", "SetMultipleLines", false), Action("Title", "Label", "SetFont", "Default"),
+                Action("Title", "Label", "SetMultipleLines", false), Action("Title", "Label", "SetFont", "Serif"),
                 Action("Title", "Label", "SetMaxWidth", 5f)),
             Rule(new[] { Condition("Title", "Label", "TextEqualTo", "Hi") }, Action("Note", "Label", "AppendText", "b"))), 14, PressSpace);
 
@@ -33,8 +33,9 @@ public class TextTests
         Assert.Equal(2f, title.fontSize);
         Assert.Equal(TextAlignmentOptions.Left, title.alignment);
         Assert.Equal(70, title.sortingOrder);
+        // The one font is shown whatever font name is stored.
         Assert.Equal("Default", title.font.name);
-        Assert.Equal("Default", Prop<KLabelBehavior>("Title", "Font"));
+        Assert.Equal("Serif", Prop<KLabelBehavior>("Title", "Font"));
         Assert.Equal(false, Prop<KLabelBehavior>("Title", "Multiple Lines"));
         Assert.Equal(10f, Prop<KLabelBehavior>("Title", "Max Width"));
         Assert.Equal("abbbb", Of<TextMeshPro>("Note").text);
