@@ -82,12 +82,13 @@ public static partial class ExampleScene
     /// <summary>Runs frames; input events are "frame command args" lines, e.g. "3 keydown Space".</summary>
     public static void Run(int frames, IEnumerable<string> inputScript = null)
     {
-        var events = (inputScript ?? Enumerable.Empty<string>())
+        ILookup<int, string[]> events = (inputScript ?? Enumerable.Empty<string>())
             .Select(l => l.Split('#')[0].Trim()).Where(l => l.Length > 0)
-            .Select(l => l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)).ToList();
+            .Select(l => l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
+            .ToLookup(e => int.Parse(e[0]));
         for (int frame = 1; frame <= frames; frame++)
         {
-            foreach (string[] e in events.Where(e => int.Parse(e[0]) == frame)) Feed(e);
+            foreach (string[] e in events[frame]) Feed(e);
             EngineLoop.Frame();
         }
     }

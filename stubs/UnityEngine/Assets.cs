@@ -14,7 +14,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> served = new Dictionary<string, Object>();
         static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
 
-        public static string root = Path.Combine(AppContext.BaseDirectory, "Resources");
+        static readonly string root = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static void Serve(string path, Object asset)
         {
@@ -65,15 +65,14 @@ namespace UnityEngine
         static Object Read(string file, string ext)
         {
             string name = Path.GetFileNameWithoutExtension(file);
-            byte[] data = File.ReadAllBytes(file);
             Object asset;
             switch (ext)
             {
                 case ".png":
-                    asset = ReadTexture(data);
+                    asset = ReadTexture(File.ReadAllBytes(file));
                     break;
                 case ".wav":
-                    asset = new AudioClip(name, WavLength(data));
+                    asset = new AudioClip(name, WavLength(File.ReadAllBytes(file)));
                     break;
                 case ".prefab":
                     return BuildObject(JObject.Parse(File.ReadAllText(file)), name, null);
@@ -81,7 +80,7 @@ namespace UnityEngine
                     asset = ReadMaterial(JObject.Parse(File.ReadAllText(file)));
                     break;
                 default:
-                    asset = new TextAsset(data);
+                    asset = new TextAsset(File.ReadAllBytes(file));
                     break;
             }
             asset.name = name;

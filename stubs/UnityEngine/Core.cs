@@ -52,16 +52,15 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj) { EngineLoop.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object obj) { }
 
-        public static Object Instantiate(Object original) { return Instantiate(original, null); }
-        public static Object Instantiate(Object original, Transform parent)
+        public static Object Instantiate(Object original)
         {
             GameObject source = original is Component comp ? comp.gameObject : (GameObject)original;
-            GameObject copy = Cloner.Clone(source, parent);
+            GameObject copy = Cloner.Clone(source);
             return original is Component c ? copy.GetComponent(c.GetType()) : copy;
         }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
-            Object copy = Instantiate(original, null);
+            Object copy = Instantiate(original);
             Transform t = copy is Component c ? c.transform : ((GameObject)copy).transform;
             t.position = position;
             t.rotation = rotation;
@@ -79,17 +78,14 @@ namespace UnityEngine
         static IEnumerable<Object> FindAll(Type type)
         {
             foreach (GameObject go in GameObject.SceneObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                if (type.IsAssignableFrom(typeof(GameObject))) yield return go;
-                foreach (Component c in go.components.ToArray())
-                    if (type.IsInstanceOfType(c) && !c.destroyed) yield return c;
-            }
+                if (go.activeInHierarchy)
+                    foreach (Component c in go.GetComponents(type)) yield return c;
         }
     }
 
     public sealed class GameObject : Object
     {
+        // The scene's objects that are not destroyed, in the order they were made (prefab assets are not in it).
         static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
         internal bool isAsset;
@@ -98,10 +94,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] types) : this(name, false)
-        {
-            foreach (Type t in types) AddComponent(t);
-        }
         GameObject(string name, bool asset)
         {
             this.name = name;
@@ -112,8 +104,10 @@ namespace UnityEngine
         }
 
         internal static GameObject CreateAsset(string name) { return new GameObject(name, true); }
-        internal static List<GameObject> SceneObjects() { return all.Where(g => !g.destroyed && !g.isAsset).ToList(); }
+        // The list itself: a caller that may make or destroy objects while going through it copies it first.
+        internal static IReadOnlyList<GameObject> SceneObjects() { return all; }
         internal static void ClearAll() { all.Clear(); }
+        internal void RemoveFromScene() { all.Remove(this); }
 
         public GameObject gameObject { get { return this; } }
         public Transform transform { get { return ownTransform; } }
@@ -128,17 +122,19 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (active == value) return;
-            var before = ownTransform.GetComponentsInChildren<MonoBehaviour>(true).Where(m => m.gameObject.activeInHierarchy).ToList();
-            active = value;
-            if (isAsset) return;
+            if (isAsset) { active = value; return; }
             if (value)
             {
-                foreach (MonoBehaviour m in ownTransform.GetComponentsInChildren<MonoBehaviour>(true))
+                active = true;
+                foreach (MonoBehaviour m in GetComponentsInChildren<MonoBehaviour>(true))
                     if (m.gameObject.activeInHierarchy) EngineLoop.Awaken(m);
             }
             else
             {
-                foreach (MonoBehaviour m in before)
+                // The behaviours that were active, told once the object is off.
+                MonoBehaviour[] wereActive = GetComponentsInChildren<MonoBehaviour>();
+                active = false;
+                foreach (MonoBehaviour m in wereActive)
                 {
                     EngineLoop.StopCoroutines(m, null);
                     if (m.enabled && m.awoken) EngineLoop.Send(m, "OnDisable", null);
@@ -155,7 +151,10 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-        public Component AddComponent(Type type)
+        public Component AddComponent(Type type) { return AddComponent(type, true); }
+
+        // Instantiate adds all the components of a copy before any of them wakes.
+        internal Component AddComponent(Type type, bool awaken)
         {
             if (type == typeof(Transform)) return ownTransform;
             if (type == typeof(RectTransform))
@@ -171,15 +170,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             if (typeof(UI.Graphic).IsAssignableFrom(type) || typeof(Canvas).IsAssignableFrom(type)) AddComponent(typeof(RectTransform));
-            if (c is MonoBehaviour m && !isAsset && activeInHierarchy) EngineLoop.Awaken(m);
-            return c;
-        }
-
-        internal Component AddComponentWithoutAwake(Type type)
-        {
-            if (type == typeof(Transform) || type == typeof(RectTransform)) return AddComponent(type);
-            var c = (Component)Activator.CreateInstance(type, true);
-            Attach(c);
+            if (awaken && c is MonoBehaviour m && !isAsset && activeInHierarchy) EngineLoop.Awaken(m);
             return c;
         }
 
@@ -222,7 +213,7 @@ namespace UnityEngine
             for (Transform t = ownTransform; t != null; t = t.parent)
             {
                 T c = t.gameObject.GetComponent<T>();
-                if (c != null && !(c is Object o && o == null)) return c;
+                if (c != null) return c;
             }
             return default(T);
         }
@@ -284,7 +275,7 @@ namespace UnityEngine
                 if (!value && this is MonoBehaviour m && m.awoken && gameObject.activeInHierarchy) EngineLoop.Send(m, "OnDisable", null);
             }
         }
-        public bool isActiveAndEnabled { get { return isEnabled && gameObject.activeInHierarchy; } }
+        internal bool isActiveAndEnabled { get { return isEnabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -326,7 +317,6 @@ namespace UnityEngine
             parentTransform = null;
         }
 
-        static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
         static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
         static Vector3 Unscale(Vector3 a, Vector3 b) { return new Vector3(Div(a.x, b.x), Div(a.y, b.y), Div(a.z, b.z)); }
@@ -353,14 +343,10 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return parentTransform == null ? localRot : parentTransform.rotation * localRot; }
-            set { localRot = parentTransform == null ? value : Inverse(parentTransform.rotation) * value; }
+            set { localRot = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value.x, value.y, value.z); } }
-        public Vector3 lossyScale { get { return parentTransform == null ? localScl : Scale(parentTransform.lossyScale, localScl); } }
-
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
+        internal Vector3 lossyScale { get { return parentTransform == null ? localScl : Scale(parentTransform.lossyScale, localScl); } }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -370,13 +356,12 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 inParent = parentTransform == null ? p : parentTransform.InverseTransformPoint(p);
-            return Unscale(Inverse(localRot) * (inParent - localPos), localScl);
+            return Unscale(Quaternion.Inverse(localRot) * (inParent - localPos), localScl);
         }
         public void Translate(Vector3 translation) { position = position + rotation * translation; }
         public void Rotate(Vector3 eulers) { localRot = localRot * Quaternion.Euler(eulers.x, eulers.y, eulers.z); }
 
         public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
-        public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -418,7 +403,7 @@ namespace UnityEngine
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
+        internal static int frameCount { get; set; }
     }
 
     public class YieldInstruction { }
@@ -449,7 +434,7 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Timer> invokes = new List<Timer>();
         internal static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
-        static readonly Dictionary<string, MethodInfo> messageCache = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> messageCache = new Dictionary<(Type, string, int), MethodInfo>();
         static List<MonoBehaviour> deferredAwake;
         static float fixedAccumulator;
 
@@ -482,13 +467,13 @@ namespace UnityEngine
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedStep = true;
-                foreach (MonoBehaviour m in Live()) if (m.enabled && m.started) Send(m, "FixedUpdate", null);
+                SendToStarted("FixedUpdate");
                 Physics2D.Step(Time.fixedDeltaTime);
                 Time.inFixedStep = false;
                 ResumeCoroutines(c => c.waitFor is WaitForFixedUpdate);
             }
             EventSystem.Process();
-            foreach (MonoBehaviour m in Live()) if (m.enabled && m.started) Send(m, "Update", null);
+            SendToStarted("Update");
             Time.time += Time.frameDelta;
             ResumeCoroutines(c => (c.waitFor == null && c.readyFrame <= Time.frameCount) || (c.waitFor is WaitForSeconds && Time.time >= c.resumeAt - 1e-5f));
             foreach (Timer t in invokes.ToArray())
@@ -497,7 +482,7 @@ namespace UnityEngine
                 invokes.Remove(t);
                 if (t.owner) Call(t.owner, FindMessage(t.owner.GetType(), t.method, 0), null);
             }
-            foreach (MonoBehaviour m in Live()) if (m.enabled && m.started) Send(m, "LateUpdate", null);
+            SendToStarted("LateUpdate");
             Renderer.UpdateVisibility();
             ResumeCoroutines(c => c.waitFor is WaitForEndOfFrame);
             foreach (var pair in pendingDestroy.ToArray())
@@ -508,7 +493,7 @@ namespace UnityEngine
         /// <summary>Destroys every scene object and clears the engine's static state.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in GameObject.SceneObjects()) if (go.transform.parent == null) DestroyNow(go);
+            foreach (GameObject go in GameObject.SceneObjects().ToArray()) if (go.transform.parent == null) DestroyNow(go);
             GameObject.ClearAll();
             behaviours.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroy.Clear(); Errors.Clear();
             Time.time = 0; Time.frameCount = 0; fixedAccumulator = 0;
@@ -525,6 +510,11 @@ namespace UnityEngine
         {
             behaviours.RemoveAll(m => m.destroyed);
             return behaviours.Where(m => m.gameObject.activeInHierarchy).ToList();
+        }
+
+        static void SendToStarted(string message)
+        {
+            foreach (MonoBehaviour m in Live()) if (m.enabled && m.started) Send(m, message, null);
         }
 
         internal static void Awaken(MonoBehaviour m)
@@ -546,7 +536,7 @@ namespace UnityEngine
 
         internal static MethodInfo FindMessage(Type type, string name, int argCount)
         {
-            string key = type.FullName + ":" + name + ":" + argCount;
+            var key = (type, name, argCount);
             if (messageCache.TryGetValue(key, out MethodInfo found)) return found;
             for (Type t = type; t != null && t != typeof(Object); t = t.BaseType)
             {
@@ -619,6 +609,7 @@ namespace UnityEngine
                 foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
                 foreach (Component c in go.components.ToArray()) DestroyComponent(c);
                 if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
+                go.RemoveFromScene();
                 go.destroyed = true;
                 go.OnInstanceDestroyed();
             }
@@ -644,7 +635,7 @@ namespace UnityEngine
     /// <summary>Instantiate: a copy of a hierarchy and of its components' serialized fields.</summary>
     static class Cloner
     {
-        internal static GameObject Clone(GameObject source, Transform parent)
+        internal static GameObject Clone(GameObject source)
         {
             var map = new Dictionary<Object, Object>();
             GameObject copy = CopyTree(source, map);
@@ -654,7 +645,6 @@ namespace UnityEngine
                     CopyFields(from, (Component)pair.Value, map);
                     if (from is Behaviour b) ((Behaviour)pair.Value).enabled = b.enabled;
                 }
-            copy.transform.SetParent(parent, false);
             if (!copy.activeInHierarchy) return copy;
             foreach (MonoBehaviour m in copy.GetComponentsInChildren<MonoBehaviour>()) EngineLoop.Awaken(m);
             return copy;
@@ -670,7 +660,7 @@ namespace UnityEngine
             copy.transform.localRotation = source.transform.localRotation;
             copy.transform.localScale = source.transform.localScale;
             foreach (Component c in source.components)
-                if (!(c is Transform) && !c.destroyed) map[c] = copy.AddComponentWithoutAwake(c.GetType());
+                if (!(c is Transform) && !c.destroyed) map[c] = copy.AddComponent(c.GetType(), false);
             foreach (Transform child in source.transform.Children())
                 CopyTree(child.gameObject, map).transform.SetParent(copy.transform, false);
             if (!source.activeSelf) copy.SetActive(false);
@@ -680,11 +670,14 @@ namespace UnityEngine
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
             for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component) && t != null; t = t.BaseType)
+            {
+                // The engine's own components copy all their state; a script's only its serialized fields.
+                string ns = t.Namespace ?? "";
+                bool engine = ns.StartsWith("UnityEngine") || ns.StartsWith("TMPro");
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField))) && (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly;
-                    if (!serialized && !(t.Namespace ?? "").StartsWith("UnityEngine") && !(t.Namespace ?? "").StartsWith("TMPro")) continue;
-                    if (t.Namespace != null && t.Namespace.StartsWith("UnityEngine") && f.Name == "owner") continue;
+                    if (!serialized && !engine) continue;
                     object v = f.GetValue(from);
                     if (v is Object o) v = map.TryGetValue(o, out Object mapped) ? mapped : o;
                     else if (v is IList list && !(v is Array) && f.FieldType.IsGenericType && !f.IsInitOnly)
@@ -696,18 +689,18 @@ namespace UnityEngine
                     else if (v != null && !IsPlain(v.GetType())) continue;
                     f.SetValue(to, v);
                 }
+            }
         }
 
         static bool IsPlain(Type t)
         {
-            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType || t.IsArray;
+            return t.IsValueType || t == typeof(string) || t.IsArray;
         }
     }
 }
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
@@ -727,6 +720,5 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        internal static void RaiseLoaded() { sceneLoaded?.Invoke(new Scene(), LoadSceneMode.Single); }
     }
 }

@@ -1,5 +1,6 @@
 // Plain stand-in for the Unity engine's value types and small static helpers: vectors, quaternion, colours, Rect, Bounds, Mathf, Random, Debug and the small enums.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
@@ -193,7 +194,7 @@ namespace UnityEngine
             return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
         }
 
-        public static Quaternion Inverse(Quaternion q)
+        internal static Quaternion Inverse(Quaternion q)
         {
             return new Quaternion(-q.x, -q.y, -q.z, q.w);
         }
@@ -346,6 +347,30 @@ namespace UnityEngine
         public Vector3 size { get; set; }
         public Vector3 min { get { return center - size * 0.5f; } }
         public Vector3 max { get { return center + size * 0.5f; } }
+
+        // The corners of the rectangle min..max, anticlockwise from min.
+        internal static Vector2[] Corners(Vector2 min, Vector2 max)
+        {
+            return new[] { min, new Vector2(max.x, min.y), max, new Vector2(min.x, max.y) };
+        }
+
+        // The smallest box holding the points (at least one), as its two far corners and as Bounds.
+        internal static void Enclose(IEnumerable<Vector3> points, out Vector3 min, out Vector3 max)
+        {
+            min = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+            max = -min;
+            foreach (Vector3 p in points)
+            {
+                min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
+                max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
+            }
+        }
+
+        internal static Bounds Enclosing(IEnumerable<Vector3> points)
+        {
+            Enclose(points, out Vector3 min, out Vector3 max);
+            return new Bounds((min + max) * 0.5f, max - min);
+        }
     }
 
     public static class Mathf

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public sealed class Rigidbody2D : Component
     {
-        const float Rad2Deg = 57.29578f;
         Vector2 force, movePosition;
         float torque, bodyMass = 1f;
         bool moving;
@@ -38,7 +37,7 @@ namespace UnityEngine
             {
                 Vector2 v = velocity + (new Vector2(0f, -9.81f) * gravityScale + force * (1f / mass)) * dt;
                 velocity = v * (1f / (1f + drag * dt));
-                angularVelocity = (angularVelocity + torque / mass * Rad2Deg * dt) / (1f + angularDrag * dt);
+                angularVelocity = (angularVelocity + torque / mass * Mathf.Rad2Deg * dt) / (1f + angularDrag * dt);
             }
             force = Vector2.zero;
             torque = 0f;
@@ -93,14 +92,9 @@ namespace UnityEngine
         {
             Vector2[] points = LocalPoints();
             if (points.Length == 0) points = new[] { Vector2.zero };
-            min = new Vector2(float.MaxValue, float.MaxValue);
-            max = new Vector2(float.MinValue, float.MinValue);
-            foreach (Vector2 lp in points)
-            {
-                Vector3 w = transform.TransformPoint(new Vector3(lp.x + offset.x, lp.y + offset.y, 0f));
-                min = new Vector2(Math.Min(min.x, w.x), Math.Min(min.y, w.y));
-                max = new Vector2(Math.Max(max.x, w.x), Math.Max(max.y, w.y));
-            }
+            Bounds.Enclose(points.Select(p => transform.TransformPoint(p + offset)), out Vector3 low, out Vector3 high);
+            min = low;
+            max = high;
         }
     }
 
@@ -110,8 +104,7 @@ namespace UnityEngine
 
         internal override Vector2[] LocalPoints()
         {
-            float x = size.x / 2f, y = size.y / 2f;
-            return new[] { new Vector2(-x, -y), new Vector2(x, -y), new Vector2(x, y), new Vector2(-x, y) };
+            return Bounds.Corners(size * -0.5f, size * 0.5f);
         }
     }
 
@@ -159,14 +152,10 @@ namespace UnityEngine
 
         Vector2[] SpriteOutline()
         {
-            Vector3 min = new Vector3(-0.5f, -0.5f, 0f), max = new Vector3(0.5f, 0.5f, 0f);
             SpriteRenderer sr = GetComponent<SpriteRenderer>();
-            if (sr != null && sr.sprite != null)
-            {
-                min = sr.sprite.bounds.min;
-                max = sr.sprite.bounds.max;
-            }
-            return new[] { new Vector2(min.x, min.y), new Vector2(max.x, min.y), new Vector2(max.x, max.y), new Vector2(min.x, max.y) };
+            if (sr == null || sr.sprite == null) return Bounds.Corners(new Vector2(-0.5f, -0.5f), new Vector2(0.5f, 0.5f));
+            Bounds b = sr.sprite.bounds;
+            return Bounds.Corners(b.min, b.max);
         }
     }
 
@@ -275,7 +264,7 @@ namespace UnityEngine
 
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance)
         {
-            float len = (float)Math.Sqrt(direction.x * direction.x + direction.y * direction.y);
+            float len = direction.magnitude;
             if (len == 0f) return new RaycastHit2D[0];
             float dx = direction.x / len, dy = direction.y / len;
             var hits = new List<RaycastHit2D>();
@@ -327,7 +316,7 @@ namespace UnityEngine
                     if (amin.x > bmax.x || bmin.x > amax.x || amin.y > bmax.y || bmin.y > amax.y) continue;
                     long key = Key(a, b);
                     if (ignored.Contains(key) || Joined(ra, rb)) continue;
-                    if (!trigger && (PassesOneWay(a, bmin, bmax, rb) || PassesOneWay(b, amin, amax, ra))) continue;
+                    if (!trigger && (PassesOneWay(a, amax, bmin, bmax, rb) || PassesOneWay(b, bmax, amin, amax, ra))) continue;
                     var c = new Contact { a = a, b = b, trigger = trigger };
                     if (!trigger)
                     {
@@ -400,13 +389,11 @@ namespace UnityEngine
         static bool Dynamic(Rigidbody2D body) { return body != null && !body.isKinematic; }
 
         // A one-way platform (collider used by an enabled PlatformEffector2D) only holds a body that comes down on its top.
-        static bool PassesOneWay(Collider2D platform, Vector2 otherMin, Vector2 otherMax, Rigidbody2D other)
+        static bool PassesOneWay(Collider2D platform, Vector2 platformMax, Vector2 otherMin, Vector2 otherMax, Rigidbody2D other)
         {
             PlatformEffector2D effector = platform.GetComponent<PlatformEffector2D>();
             if (!platform.usedByEffector || effector == null || !effector.enabled) return false;
-            Vector2 min, max;
-            platform.GetBox(out min, out max);
-            return (other != null && other.velocity.y > 0f) || (otherMin.y + otherMax.y) / 2f < max.y;
+            return (other != null && other.velocity.y > 0f) || (otherMin.y + otherMax.y) / 2f < platformMax.y;
         }
 
         static bool Joined(Rigidbody2D x, Rigidbody2D y)
@@ -422,7 +409,8 @@ namespace UnityEngine
             return x < y ? ((long)x << 32) | (uint)y : ((long)y << 32) | (uint)x;
         }
 
-        static List<Collider2D> LiveColliders()
+        // The enabled colliders of active scene objects.
+        internal static List<Collider2D> LiveColliders()
         {
             var list = new List<Collider2D>();
             foreach (GameObject go in GameObject.SceneObjects())

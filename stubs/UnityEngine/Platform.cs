@@ -9,15 +9,18 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
+        public static RuntimePlatform platform { get; set; }
         public static bool isPlaying { get { return true; } }
-        public static int targetFrameRate { get; set; } = -1;
+        public static int targetFrameRate { get; set; }
 
         public static bool isMobilePlatform
         {
             get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; }
         }
 
+        static Application() { ResetState(); }
+
+        // A desktop player at no set frame rate.
         internal static void ResetState()
         {
             platform = RuntimePlatform.WindowsPlayer;
@@ -27,10 +30,13 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1280;
-        public static int height { get; set; } = 720;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        public static int width { get; set; }
+        public static int height { get; set; }
+        public static ScreenOrientation orientation { get; set; }
 
+        static Screen() { ResetState(); }
+
+        // A 1280×720 landscape screen.
         internal static void ResetState()
         {
             width = 1280;

@@ -1,6 +1,7 @@
 // Plain stand-in for the Unity engine's rendering, camera, canvas, particle, texture and audio types: they hold their state and draw or play nothing.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -44,21 +45,10 @@ namespace UnityEngine
             get { return new Bounds(transform.position, Vector3.zero); }
         }
 
-        internal static Bounds BoundsOf(List<Vector3> points)
-        {
-            Vector3 min = points[0], max = points[0];
-            foreach (Vector3 p in points)
-            {
-                min = new Vector3(System.Math.Min(min.x, p.x), System.Math.Min(min.y, p.y), System.Math.Min(min.z, p.z));
-                max = new Vector3(System.Math.Max(max.x, p.x), System.Math.Max(max.y, p.y), System.Math.Max(max.z, p.z));
-            }
-            return new Bounds((min + max) * 0.5f, max - min);
-        }
-
         internal static void UpdateVisibility()
         {
             Camera cam = Camera.main;
-            foreach (GameObject go in GameObject.SceneObjects())
+            foreach (GameObject go in GameObject.SceneObjects().ToArray())
             {
                 foreach (Renderer r in go.GetComponents<Renderer>())
                 {
@@ -84,11 +74,7 @@ namespace UnityEngine
                 if (sprite == null)
                     return base.bounds;
                 Bounds local = sprite.bounds;
-                var corners = new List<Vector3>();
-                foreach (float x in new[] { local.min.x, local.max.x })
-                    foreach (float y in new[] { local.min.y, local.max.y })
-                        corners.Add(transform.TransformPoint(new Vector3(x, y, 0)));
-                return BoundsOf(corners);
+                return Bounds.Enclosing(Bounds.Corners(local.min, local.max).Select(p => transform.TransformPoint(p)));
             }
         }
     }
@@ -120,7 +106,7 @@ namespace UnityEngine
 
         public override Bounds bounds
         {
-            get { return positions.Length == 0 ? base.bounds : BoundsOf(new List<Vector3>(positions)); }
+            get { return positions.Length == 0 ? base.bounds : Bounds.Enclosing(positions); }
         }
     }
 
@@ -245,11 +231,7 @@ namespace UnityEngine
 
         internal bool Overlaps(Bounds b)
         {
-            var corners = new List<Vector3>();
-            foreach (float x in new[] { b.min.x, b.max.x })
-                foreach (float y in new[] { b.min.y, b.max.y })
-                    corners.Add(WorldToViewportPoint(new Vector3(x, y, 0)));
-            Bounds v = Renderer.BoundsOf(corners);
+            Bounds v = Bounds.Enclosing(Bounds.Corners(b.min, b.max).Select(p => WorldToViewportPoint(p)));
             return v.max.x >= 0 && v.min.x <= 1 && v.max.y >= 0 && v.min.y <= 1;
         }
     }

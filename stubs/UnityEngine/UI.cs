@@ -1,6 +1,7 @@
 // Plain stand-in for the Unity engine's UI (RectTransform, Graphic, Image, raycasters), its event system (pointer events from Input) and TextMesh Pro text: state only, nothing drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -31,17 +32,14 @@ namespace UnityEngine
         internal bool ContainsScreenPoint(Vector2 point, Camera cam)
         {
             Rect r = rect;
-            float minX = float.MaxValue, minY = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
-            for (int i = 0; i < 4; i++)
+            Vector2[] corners = Bounds.Corners(new Vector2(r.x, r.y), new Vector2(r.x + r.width, r.y + r.height));
+            var screen = corners.Select(p =>
             {
-                Vector3 world = TransformPoint(new Vector3(r.x + (i % 2) * r.width, r.y + (i / 2) * r.height, 0f));
-                Vector3 screen = cam != null ? cam.WorldToScreenPoint(world) : world;
-                minX = Math.Min(minX, screen.x);
-                maxX = Math.Max(maxX, screen.x);
-                minY = Math.Min(minY, screen.y);
-                maxY = Math.Max(maxY, screen.y);
-            }
-            return point.x >= minX && point.x <= maxX && point.y >= minY && point.y <= maxY;
+                Vector3 world = TransformPoint(p);
+                return cam != null ? cam.WorldToScreenPoint(world) : world;
+            });
+            Bounds.Enclose(screen, out Vector3 min, out Vector3 max);
+            return point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y;
         }
     }
 }
@@ -218,9 +216,8 @@ namespace UnityEngine.EventSystems
             GameObject best = null;
             int bestRank = 0, bestOrder = 0;
             float bestZ = 0f;
-            foreach (Collider2D col in FindObjectsOfType<Collider2D>())
+            foreach (Collider2D col in Physics2D.LiveColliders())
             {
-                if (!col.enabled) continue;
                 Camera cam = col.GetComponentInParent<Camera>();
                 if (cam == null) cam = main;
                 if (cam == null) continue;
@@ -251,7 +248,7 @@ namespace UnityEngine.UI
         public Color color { get; set; } = Color.white;
 
         // The object's RectTransform (the engine core gives Graphic objects one when the component is added).
-        public RectTransform rectTransform { get { return gameObject.AddComponent<RectTransform>(); } }
+        public RectTransform rectTransform { get { return (RectTransform)transform; } }
     }
 
     public abstract class MaskableGraphic : Graphic { }

@@ -53,8 +53,7 @@ namespace WyrmTale
                 reader.FloatParseHandling = FloatParseHandling.Double;
                 JObject root = (JObject)JToken.ReadFrom(reader);
                 fields.Clear();
-                foreach (JProperty p in root.Properties())
-                    fields[p.Name] = FromToken(p.Value);
+                Fill(root);
             }
         }
 
@@ -215,14 +214,19 @@ namespace WyrmTale
             }
         }
 
+        void Fill(JObject token)
+        {
+            foreach (JProperty p in token.Properties())
+                fields[p.Name] = FromToken(p.Value);
+        }
+
         static object FromToken(JToken token)
         {
             switch (token.Type)
             {
                 case JTokenType.Object:
                     JSON json = new JSON();
-                    foreach (JProperty p in ((JObject)token).Properties())
-                        json.fields[p.Name] = FromToken(p.Value);
+                    json.Fill((JObject)token);
                     return json;
                 case JTokenType.Array:
                     JArray array = (JArray)token;
