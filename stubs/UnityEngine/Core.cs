@@ -676,7 +676,7 @@ namespace UnityEngine
                 bool engine = ns.StartsWith("UnityEngine") || ns.StartsWith("TMPro");
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField))) && (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly;
+                    bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly;
                     if (!serialized && !engine) continue;
                     object v = f.GetValue(from);
                     if (v is Object o) v = map.TryGetValue(o, out Object mapped) ? mapped : o;
