@@ -44,9 +44,10 @@ public static partial class ExampleScene
         background.transform.SetParent(root.transform);
         background.transform.position = new Vector3(0, 0, 50);
 
-        var uiCamera = new GameObject("_Scene UI Root (2D)");
+        // The one UI camera: "_Scene UI Root (2D)/Scene Camera", the parent of UIRoot.
+        var uiCamera = new GameObject("Scene Camera");
+        uiCamera.transform.SetParent(new GameObject("_Scene UI Root (2D)").transform);
         uiCamera.AddComponent<Camera>().orthographic = true;
-        new GameObject("Scene Camera").transform.SetParent(uiCamera.transform);
         var uiRoot = new GameObject("UIRoot") { tag = "UIRoot" };
         uiRoot.transform.SetParent(uiCamera.transform);
         uiRoot.AddComponent<Canvas>();
@@ -111,7 +112,7 @@ public static partial class ExampleScene
             case "buttondown": Input.SetButton(e[2], true); break;
             case "buttonup": Input.SetButton(e[2], false); break;
             case "accel": Input.SetAcceleration(new Vector3(F(e[2]), F(e[3]), F(e[4]))); break;
-            case "joysticks": Input.SetJoystickNames(e.Skip(2).ToArray()); break;
+            case "joysticks": Input.SetJoystickNames(string.Join(" ", e.Skip(2)).Split(',').Select(n => n.Trim()).ToArray()); break; // names may hold spaces
             default: throw new FormatException("unknown input command: " + e[1]);
         }
     }

@@ -43,9 +43,9 @@ public class BaseBehaviorTests
     }
 
     [Theory]
-    [InlineData("PLAYSTATION(R)3", 0.21f, 0.9f, 270f)]
-    [InlineData("Gamepad", 0.3f, -0.1f, 0f)] // not a supported pad: only the axes count
-    public void ScrollAndGamepadConditionsReadTheAxesAndThePadButtons(string pad, float x, float y, float angle)
+    [InlineData("Xbox One For Windows, Gamepad", "XboxOne", 0.21f, 0.9f, 270f)] // the first pad counts
+    [InlineData("Gamepad", "Gamepad", 0.3f, -0.1f, 0f)] // not a supported pad: only the axes count
+    public void ScrollAndGamepadConditionsReadTheAxesAndThePadButtons(string pads, string pad, float x, float y, float angle)
     {
         Run(Project(new[] { Object("C", Vector3.zero), Object("D", Vector3.zero) },
             Rule(new[] { Condition(Sys, Sys, "ScrollUp", 0.01f) }, Base("C", "MoveUp", 1f)),
@@ -55,7 +55,7 @@ public class BaseBehaviorTests
             Rule(new[] { Condition(Sys, Sys, "JoyDown", "A") }, Base("D", "MoveUp", 1f)),
             Rule(new[] { Condition(Sys, Sys, "JoyPressed", "B") }, Base("D", "MoveLeft", 0.01f)),
             Rule(new[] { Condition(Sys, Sys, "JoyUp", "A") }, Base("D", "RotateClockwise", 90f))),
-            12, "1 joysticks " + pad, "3 axis Mouse ScrollWheel 0.5", "4 axis Mouse ScrollWheel 0", "5 axis Mouse ScrollWheel -0.5",
+            12, "1 joysticks " + pads, "3 axis Mouse ScrollWheel 0.5", "4 axis Mouse ScrollWheel 0", "5 axis Mouse ScrollWheel -0.5",
             "6 axis Mouse ScrollWheel 0", "2 axis HorizontalAxis 0.5", "5 axis HorizontalAxis 0.005", "2 axis VerticalAxis -1",
             "3 axis VerticalAxis 0", "3 buttondown A" + pad, "5 buttonup A" + pad, "4 buttondown B" + pad);
 

@@ -41,13 +41,15 @@ public class MotionTests
         P.Run(P.Project(new[] {
                 Obj("A", 0, 0, B("KMoveBehavior", "Move Towards", "Object", "B")), Obj("B", 2, 0),
                 Obj("C", -1, 0, B("KMoveBehavior", "Move Towards", "Object", "B", "Direction", "Away")),
-                Obj("D", 0, 1, B("KMoveBehavior", "Move Towards", "Object", "Nobody")) },
+                Obj("D", 0, 1, B("KMoveBehavior", "Move Towards", "Object", "Nobody")),
+                P.Object("U", B("KBaseBehavior", "Base", "Position", new Vector3(-1, -1.5f, 0), "Layer", "User Interface"), B("KMoveBehavior", "Move Towards", "Object", "B")) },
             P.Rule(When(P.Condition("A", "Move Towards", "IsSpeedGreaterThan", 0.4f), P.Condition("A", "Move Towards", "IsDirection", "Towards")), Mark("B"))), 30);
         Assert.Equal(new Vector2(5, 0), Vel("A"));
         Assert.InRange(P.Pos("A").x, 0.4f, 0.5f);
         Assert.Equal(new Vector2(-5, 0), Vel("C"));
         Assert.Equal(new Vector3(0, 1, 0), P.Pos("D"));
         Assert.Equal(Vector2.zero, Vel("D"));
+        Assert.True(Vel("U").x > 4 && Vel("U").y > 0); // on the UI layer, towards B as seen on the screen
         Assert.InRange(Angle("B"), 300f, 359f);
         Assert.Empty(EngineLoop.Errors);
     }
