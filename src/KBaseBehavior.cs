@@ -510,7 +510,7 @@ public class KBaseBehavior : KBehavior,
 
 				if (float.TryParse(GetProperty("Rotation").value.ToString(), out rotationVal))
 				{
-					gameObject.transform.localEulerAngles = new Vector3(0, 0, rotationVal);
+					gameObject.transform.eulerAngles = new Vector3(0, 0, rotationVal);
 				}
 
 				break;

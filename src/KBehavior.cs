@@ -430,6 +430,7 @@ public abstract class KBehavior : MonoBehaviour {
     }
 
     void OnDestroy () {
+        OnBehaviorRemoved();
     }
 
     public void PropertiesUpdated() {

@@ -8,9 +8,9 @@ using UnityEngine;
 public static class KUtils
 {
     /// <summary>
-    /// Width and height of the object in world units, from the bounds of all its renderers
-    /// (children included), or of its 2D colliders when it has no renderer; zero when it has
-    /// neither. With a camera, the size is in that camera's screen pixels instead.
+    /// Width and height of the object in world units, from the bounds of the renderers of its look
+    /// (children included; joint lines, trails and particles left out), or of its 2D colliders
+    /// when it has no such renderer; zero when it has neither. With a camera, the size is in that camera's screen pixels instead.
     /// </summary>
     public static Vector2 SizeOfObject(KObject obj, Camera cam, bool includeInactive)
     {
@@ -20,6 +20,8 @@ public static class KUtils
 
         foreach (Renderer rend in obj.gameObject.GetComponentsInChildren<Renderer>(includeInactive))
         {
+            if (rend is LineRenderer || rend is TrailRenderer || rend is ParticleSystemRenderer)
+                continue;
             Grow(rend.bounds, ref min, ref max, ref found);
         }
         if (!found)

@@ -180,6 +180,21 @@ public class BaseBehaviorTests
     }
 
     [Fact]
+    public void JointLinesShownOrHiddenDoNotCountInTheSize()
+    {
+        // A's hinge line reaches C; S's strut line to T is hidden. Both are 1 × 1, as B is.
+        Run(Project(new[] {
+                Object("A", new Vector3(-1, 0, 0), Behavior("KHingeJointBehavior", "behavior", "Join To", "C")),
+                Object("B", new Vector3(1, 0, 0)), Object("C", new Vector3(1, -1, 0)),
+                Object("S", new Vector3(0, 1, 0), Behavior("KStrutBehavior", "behavior", "Join To", "T")), Object("T", new Vector3(0, -2, 0)) },
+            Rule(new[] { If("A", "WiderThan", SceneObject("B")) }, Base("B", "MoveUp", 1f)),
+            Rule(new[] { If("S", "NarrowerThan", SceneObject("B")) }, Base("B", "MoveDown", 0.5f))), 3);
+
+        Assert.True(Go("A").GetComponentInChildren<LineRenderer>().enabled);
+        Assert.Equal(0f, Pos("B").y, 3);
+    }
+
+    [Fact]
     public void ChaseCamFollowsAMovingObjectUntilTheCameraIsSetOnAnother()
     {
         string project = Project(new[] { Object("A", new Vector3(0.5f, 0, 0)), Object("B", new Vector3(-1, 2, 0)) },

@@ -44,6 +44,20 @@ public class JointTests
     }
 
     [Fact]
+    public void AJoinedObjectTurnsWithItsJoinerAndKeepsThatAngleWhenLeft()
+    {
+        Run(Scene("KJoinBehavior", "Join", new object[] { "Join To", "B" },
+            KeyRule("R", Action("A", "Base", "SetRotation", 90f)), KeyRule("U", Action("A", "Join", "UnJoin"))), 8, "3 keydown R", "4 keyup R");
+
+        Assert.Equal(90f, Go("B").transform.eulerAngles.z, 1);
+        ExampleScene.Run(1);
+        Assert.Equal(90f, Go("B").transform.eulerAngles.z, 1);
+        ExampleScene.Run(3, new[] { "1 keydown U", "2 keyup U" });
+        Assert.Null(Go("B").transform.parent.GetComponent<KObject>());
+        Assert.Equal(90f, Go("B").transform.eulerAngles.z, 1);
+    }
+
+    [Fact]
     public void HingeJoinsWithItsMotorAndDrawsABlueLine()
     {
         Run(Scene("KHingeJointBehavior", "behavior", new object[] { "Join To", "B", "MotorSpeed", 300f }), 5);

@@ -114,6 +114,22 @@ public class ParticleTests
     }
 
     [Fact]
+    public void RemovingACloneTakesItsWeatherEffectAway()
+    {
+        const string Rain = "Rain Drops Effect";
+        Run(Project(new[] { Effect("Cloud", new Vector3(-1, 1, 0), "KParticleRainBehavior", Rain), Object("Sky", new Vector3(1, 1, 0)) },
+            OnSpace(Action("Sky", "Base", "CloneObject", SceneObject("Cloud"))),
+            Rule(new[] { Condition("System", "System", "KeyPressed", KeyCode.X) }, Action("Cloud", "Base", "RemoveClone"))),
+            4, "2 keydown Space", "3 keyup Space");
+        System.Func<int> effects = () => ExampleScene.Describe().Split('\n').Count(l => l.StartsWith(Rain + " pos="));
+        Assert.Equal(2, effects());
+
+        ExampleScene.Run(3, new[] { "1 keydown X", "2 keyup X" });
+        Assert.Equal(1, effects());
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
     public void RocketFireTurnsWithFlowDirectionAndStops()
     {
         var (before, after) = RunAndPressSpace(Project(new[]

@@ -280,7 +280,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool awoken, started;
+        internal bool awoken, started, destroying;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.StartCoroutine(this, routine, null); }
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -514,7 +514,7 @@ namespace UnityEngine
 
         static void SendToStarted(string message)
         {
-            foreach (MonoBehaviour m in Live()) if (m.enabled && m.started) Send(m, message, null);
+            foreach (MonoBehaviour m in Live()) if (m.enabled && m.started && !m.destroyed) Send(m, message, null);
         }
 
         internal static void Awaken(MonoBehaviour m)
@@ -607,7 +607,10 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
-                foreach (Component c in go.components.ToArray()) DestroyComponent(c);
+                // Every script hears OnDestroy while its siblings are still there; then all are gone.
+                Component[] components = go.components.ToArray();
+                foreach (Component c in components) SendDestroy(c);
+                foreach (Component c in components) DestroyComponent(c);
                 if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
                 go.RemoveFromScene();
                 go.destroyed = true;
@@ -618,15 +621,19 @@ namespace UnityEngine
             else { obj.destroyed = true; obj.OnInstanceDestroyed(); }
         }
 
+        static void SendDestroy(Component c)
+        {
+            if (c.destroyed || !(c is MonoBehaviour m) || !m.awoken || m.destroying) return;
+            m.destroying = true;
+            StopCoroutines(m, null);
+            if (m.enabled && m.gameObject.activeInHierarchy) Send(m, "OnDisable", null);
+            Send(m, "OnDestroy", null);
+        }
+
         static void DestroyComponent(Component c)
         {
             if (c.destroyed) return;
-            if (c is MonoBehaviour m && m.awoken)
-            {
-                StopCoroutines(m, null);
-                if (m.enabled && m.gameObject.activeInHierarchy) Send(m, "OnDisable", null);
-                Send(m, "OnDestroy", null);
-            }
+            SendDestroy(c);
             c.destroyed = true;
             c.OnInstanceDestroyed();
         }
