@@ -10,7 +10,8 @@ public static class KUtils
     /// <summary>
     /// Width and height of the object in world units, from the bounds of the renderers of its look
     /// (children included; joint lines, trails and particles left out), or of its 2D colliders
-    /// when it has no such renderer; zero when it has neither. With a camera, the size is in that camera's screen pixels instead.
+    /// when it has no such renderer; zero when it has neither. With a camera, the size is in that
+    /// camera's screen pixels instead.
     /// </summary>
     public static Vector2 SizeOfObject(KObject obj, Camera cam, bool includeInactive)
     {
