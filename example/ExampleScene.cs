@@ -51,7 +51,6 @@ public static partial class ExampleScene
         var uiRoot = new GameObject("UIRoot") { tag = "UIRoot" };
         uiRoot.transform.SetParent(uiCamera.transform);
         uiRoot.AddComponent<Canvas>();
-        uiRoot.AddComponent<GraphicRaycaster>();
         foreach (string cover in new[] { "LeftCover", "RightCover", "TopCover", "BottomCover" })
         {
             var c = new GameObject(cover);

@@ -174,16 +174,20 @@ public class TextTests
         // The Name field is 0.5 above the centre: 144 pixels on a 720-pixel screen that shows 2.5 units.
         Run(Project(new[] {
             Object("Name", new Vector3(0, 0.5f, 0), Behavior("KTextInputBehavior", "Text Input", "Value", "")),
-            Object("Other", new Vector3(0, -0.5f, 0), Behavior("KTextInputBehavior", "Text Input")) },
+            Object("Other", new Vector3(0, -0.5f, 0), Behavior("KTextInputBehavior", "Text Input")),
+            Object("Ui", Behavior("KBaseBehavior", "Base", "Position", new Vector3(0.5f, 0, 0), "Layer", "User Interface"),
+                Behavior("KTextInputBehavior", "Text Input", "Value", "")) },
             Rule(new[] { Condition("Name", "Text Input", "TextSameAs", "Ab1"), Condition("Other", "Text Input", "TextDifferentThan", "x") },
                 Action("Other", "Text Input", "SetText", "seen"), Action("Other", "Text Input", "AppendText", "!"),
                 Action("Other", "Text Input", "SetDepthIndex", "front"), Action("Name", "Text Input", "SetDepthIndex", "60"))),
-            20, "3 keydown Z", "4 keyup Z", "5 mousedown 640 504", "6 mouseup 640 504",
+            23, "3 keydown Z", "4 keyup Z", "5 mousedown 640 504", "6 mouseup 640 504",
             "8 keydown LeftShift", "8 keydown A", "9 keyup A", "9 keyup LeftShift", "10 keydown B", "11 keyup B",
-            "12 keydown C", "13 keyup C", "14 keydown Backspace", "15 keyup Backspace", "16 keydown Alpha1", "17 keyup Alpha1");
+            "12 keydown C", "13 keyup C", "14 keydown Backspace", "15 keyup Backspace", "16 keydown Alpha1", "17 keyup Alpha1",
+            "18 mousedown 784 360", "19 mouseup 784 360", "20 keydown Alpha2", "21 keyup Alpha2");
 
         Assert.Equal("Ab1", Prop<KTextInputBehavior>("Name", "Value"));
         Assert.Equal("seen!", Prop<KTextInputBehavior>("Other", "Value"));
+        Assert.Equal("2", Prop<KTextInputBehavior>("Ui", "Value"));
         Assert.Contains("Text pos=(0, -0.5) angle=0 scale=(1, 1) shown text=\"seen!\"", ExampleScene.Describe());
         Assert.Equal(60, GameObject.Find("Name").transform.Find("Text Input").GetComponent<Canvas>().sortingOrder);
         Assert.Equal(50, GameObject.Find("Other").transform.Find("Text Input").GetComponent<Canvas>().sortingOrder);

@@ -185,7 +185,8 @@ namespace UnityEngine.EventSystems
             return ui != null ? ui : ColliderHit(screen);
         }
 
-        // Graphics under an enabled GraphicRaycaster; a higher canvas sortingOrder wins, then the later one in the hierarchy.
+        // Graphics under an enabled GraphicRaycaster, seen through the canvas's worldCamera (else Camera.main, as for a
+        // world-space canvas); a higher canvas sortingOrder wins, then the later one in the hierarchy.
         static GameObject GraphicHit(Vector2 screen)
         {
             GameObject best = null;
@@ -194,7 +195,7 @@ namespace UnityEngine.EventSystems
             {
                 if (!raycaster.enabled) continue;
                 Canvas canvas = raycaster.GetComponent<Canvas>();
-                Camera cam = canvas != null ? canvas.worldCamera : null;
+                Camera cam = canvas != null && canvas.worldCamera != null ? canvas.worldCamera : Camera.main;
                 int order = canvas != null ? canvas.sortingOrder : 0;
                 if (best != null && order < bestOrder) continue;
                 foreach (Graphic g in raycaster.GetComponentsInChildren<Graphic>())
