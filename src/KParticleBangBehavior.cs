@@ -158,7 +158,7 @@ public class KParticleBangBehavior : KParticleBaseBehavior
 				if(key != null)
 				{
 					// An unknown name gives -1: the old effect is still destroyed, no new one is
-					// created, and lastEffectIndex keeps its old value.
+					// created, and lastEffectIndex becomes -1, so choosing a name again rebuilds.
 					int currentIndex = Array.IndexOf(prettyNames, key) ;
 
 					if(this.lastEffectIndex != currentIndex )
@@ -179,10 +179,9 @@ public class KParticleBangBehavior : KParticleBaseBehavior
 							}
 						}
 						
+						this.lastEffectIndex = currentIndex ;
 						if(currentIndex >= 0)
 						{
-							this.lastEffectIndex = currentIndex ;
-
 							particlePrefab = (GameObject)GameObject.Instantiate(Resources.Load(prefabName[currentIndex]), Vector3.zero, Quaternion.identity);
 							particlePrefab.transform.parent = gameObject.transform ;
 							// The new instance takes the stored Offset so that switching effects
@@ -195,6 +194,9 @@ public class KParticleBangBehavior : KParticleBaseBehavior
 							UpdateSortOrder();
 							
 							RunParticleSystemRecursively() ;
+							// A group owner that applies its effect to its members keeps its own
+							// hidden, as "Apply To Members" left it (disabled with its effect).
+							particlePrefab.SetActive(enabled) ;
 						}
 					}					
 				}

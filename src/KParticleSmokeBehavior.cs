@@ -71,8 +71,7 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
         // later setups.
         if (transform.Find(behaviorName) == null) {
             particlePrefab = (GameObject)Instantiate(Resources.Load(prefabName), pos, Quaternion.identity);
-            // Dereferences obj without a check, so setup requires an owning object.
-            particlePrefab.transform.parent = obj.gameObject.transform;
+            particlePrefab.transform.parent = gameObject.transform;
             // Matching layers keeps the smoke drawn by the same cameras as its owner.
             particlePrefab.layer = gameObject.layer;
             particlePrefab.name = behaviorName;

@@ -57,7 +57,7 @@ public class KParticleStarTrailBehavior : KParticleBaseBehavior {
 			// Instantiate the original
 			particlePrefab = (GameObject)Object.Instantiate (Resources.Load (prefabName), objPosition, Quaternion.identity);
 			// Name the instance		
-			particlePrefab.transform.parent = thisKObject.gameObject.transform;
+			particlePrefab.transform.parent = this.gameObject.transform;
             // Parenting keeps the world position, so the local position is zeroed to sit the
             // effect on the parent's origin.
             particlePrefab.transform.localPosition = Vector3.zero;

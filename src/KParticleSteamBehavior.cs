@@ -67,7 +67,7 @@ public class KParticleSteamBehavior : KParticleBaseBehavior {
 			// Instantiate the original
 			particlePrefab = (GameObject)Object.Instantiate (Resources.Load (prefabName), objPosition, Quaternion.identity);
 			// Name the instance		
-			particlePrefab.transform.parent = thisKObject.gameObject.transform;
+			particlePrefab.transform.parent = this.gameObject.transform;
 			particlePrefab.layer = this.gameObject.layer;
 			particlePrefab.name = behaviorName;
 

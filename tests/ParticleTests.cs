@@ -219,4 +219,29 @@ public class ParticleTests
         Assert.Equal("Boom", GameObject.Find("Crate").GetComponent<KParticleBangBehavior>().GetProperty("Effect").value);
         Assert.DoesNotContain("Crate pos=(0, 0) angle=0 scale=(1, 1)\n  " + Impact, after);
     }
+
+    [Fact]
+    public void StarTrailSetUpWithoutASceneObjectSitsOnItsObject()
+    {
+        Run(Project(new string[0]), 1);
+        var go = new GameObject("Loose");
+        go.transform.position = new Vector3(0.3f, 0.2f, 0);
+        go.AddComponent<KBaseBehavior>();
+        go.AddComponent<KParticleStarTrailBehavior>();
+
+        Assert.Equal(Vector3.zero, go.transform.Find(Star).localPosition);
+    }
+
+    [Fact]
+    public void ImpactOwnerApplyingToMembersKeepsItsOwnEffectHiddenWhenTheEffectChanges()
+    {
+        var (before, after) = RunAndPressSpace(Project(new[]
+        {
+            Object("Lamp", Behavior("KBaseBehavior", "Base", "GroupOwnerID", "G1"), Behavior("KParticleBangBehavior", Impact, "Apply To Members", true)),
+            Object("Bulb", Behavior("KBaseBehavior", "Base", "Position", new Vector3(0.2f, 0, 0)), Behavior("KGroupBehavior", "KGroupBehavior", "GroupID", "G1")),
+        }, OnSpace(Action("Lamp", Impact, "SetWhichParticle", "Zap"))));
+
+        Assert.Contains(Impact + " pos=(0.2, 0)", Line(before, Impact + " pos="));
+        Assert.Contains(Impact + " pos=(0.2, 0)", Line(after, Impact + " pos="));
+    }
 }
