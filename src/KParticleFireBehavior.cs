@@ -67,8 +67,7 @@ public class KParticleFireBehavior : KParticleBaseBehavior
         AddProperty("Depth Index", _depthIndex) ;
         AddAction("SetDepthIndex", new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_set_depth", "unset")) ;
         
-		// The effect spawns at the root object's world position and is parented to it, not to this
-		// component's transform.
+		// The effect spawns at the root object's world position and is parented to this object.
 		KObject _myRoot = ThisObject;
 		Vector3 _pos = Vector3.zero;
 		if(_myRoot)
@@ -79,8 +78,7 @@ public class KParticleFireBehavior : KParticleBaseBehavior
 		if(transform.Find(behaviorName) == null)
 		{	
 			particlePrefab = (GameObject)GameObject.Instantiate(Resources.Load(prefabName), _pos, Quaternion.identity);
-			// Needs ThisObject to be set here; _pos falls back to zero only for the position.
-			particlePrefab.transform.parent = _myRoot.gameObject.transform ;
+			particlePrefab.transform.parent = this.gameObject.transform ;
 			particlePrefab.layer = this.gameObject.layer ; 
 			particlePrefab.name = behaviorName;
 			

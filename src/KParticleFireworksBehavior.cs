@@ -39,8 +39,7 @@ public class KParticleFireworksBehavior : KParticleBaseBehavior
 		if(transform.Find(behaviorName) == null)
 		{	
 			particlePrefab = (GameObject)GameObject.Instantiate(Resources.Load(prefabName), _pos, Quaternion.identity);
-			// Needs ThisObject to be set at setup, or the parenting fails.
-			particlePrefab.transform.parent = _myRoot.gameObject.transform ;
+			particlePrefab.transform.parent = this.gameObject.transform ;
 			particlePrefab.layer = this.gameObject.layer ; 
 			particlePrefab.name = behaviorName;
 			particlePrefab.transform.localPosition  = Vector3.zero ; 

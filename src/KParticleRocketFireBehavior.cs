@@ -48,9 +48,7 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior {
         // behaviorName to avoid duplicates.
         if (transform.Find(behaviorName) == null) {
             particlePrefab = (GameObject)Instantiate(Resources.Load(prefabName), pos, Quaternion.identity);
-            // Unlike the position lookup above, this dereferences obj without a check, so setup
-            // requires an owning object.
-            particlePrefab.transform.parent = obj.gameObject.transform;
+            particlePrefab.transform.parent = gameObject.transform;
             // Matching layers keeps the effect drawn by the same cameras as its owner.
             particlePrefab.layer = gameObject.layer;
             particlePrefab.name = behaviorName;

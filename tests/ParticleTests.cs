@@ -208,28 +208,33 @@ public class ParticleTests
     }
 
     [Fact]
-    public void AnUnknownEffectNameDropsTheCurrentEffectAndMakesNone()
+    public void AnUnknownEffectNameDropsTheCurrentEffectAndMakesNoneUntilOneIsChosenAgain()
     {
         var (before, after) = RunAndPressSpace(Project(new[]
         {
             Effect("Crate", Vector3.zero, "KParticleBangBehavior", Impact),
-        }, OnSpace(Action("Crate", Impact, "SetWhichParticle", "Boom"))));
+        }, OnSpace(Action("Crate", Impact, "SetWhichParticle", "Boom")),
+            Rule(new[] { Condition("System", "System", "KeyPressed", KeyCode.Return) }, Action("Crate", Impact, "SetWhichParticle", "Bang"))));
 
         Assert.Contains("Crate pos=(0, 0) angle=0 scale=(1, 1)\n  " + Impact, before);
         Assert.Equal("Boom", GameObject.Find("Crate").GetComponent<KParticleBangBehavior>().GetProperty("Effect").value);
         Assert.DoesNotContain("Crate pos=(0, 0) angle=0 scale=(1, 1)\n  " + Impact, after);
+        ExampleScene.Run(3, new[] { "1 keydown Return", "2 keyup Return" });
+        Assert.Contains("Crate pos=(0, 0) angle=0 scale=(1, 1)\n  " + Impact, ExampleScene.Describe());
     }
 
-    [Fact]
-    public void StarTrailSetUpWithoutASceneObjectSitsOnItsObject()
+    [Theory]
+    [InlineData(typeof(KParticleStarTrailBehavior), Star), InlineData(typeof(KParticleSteamBehavior), Steam)]
+    [InlineData(typeof(KParticleSmokeBehavior), Smoke), InlineData(typeof(KParticleFireBehavior), Fire)]
+    [InlineData(typeof(KParticleFireworksBehavior), Fireworks), InlineData(typeof(KParticleRocketFireBehavior), Rocket)]
+    public void AnEffectSetUpWithoutASceneObjectSitsOnItsObject(System.Type effect, string name)
     {
         Run(Project(new string[0]), 1);
         var go = new GameObject("Loose");
-        go.transform.position = new Vector3(0.3f, 0.2f, 0);
         go.AddComponent<KBaseBehavior>();
-        go.AddComponent<KParticleStarTrailBehavior>();
+        go.AddComponent(effect);
 
-        Assert.Equal(Vector3.zero, go.transform.Find(Star).localPosition);
+        Assert.Same(go.transform, go.transform.Find(name).parent);
     }
 
     [Fact]
