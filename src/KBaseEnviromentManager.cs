@@ -954,7 +954,10 @@ public class KBaseEnviromentManager: MonoBehaviour {
 								shouldDup = false;
 								break; //We want no slef cloneObject events
 							} else {
-								phrase.parameters = new object[]{kObject};
+								// The parameter array is shared with the source rule, so the copy
+								// gets its own before its first entry moves to the new object.
+								phrase.parameters = (object[])phrase.parameters.Clone();
+								phrase.parameters[0] = kObject;
 								shouldDup = true;
 							}
 						}

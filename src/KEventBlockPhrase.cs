@@ -87,25 +87,25 @@ public class KEventBlockPhrase : KEventBlock {
 	}
 
     /// <summary>
-    /// Empty names are rejected, but a null groupName passes for group targets.
+    /// Empty or missing names are rejected, group names included.
     /// </summary>
     public override bool IsValid()
     {
 		bool valid = true;
 		valid = valid && behaviorName != null && methodName != null && !behaviorName.Equals (string.Empty) && !methodName.Equals (string.Empty);
 		if (groupEvent) {
-            valid = valid && groupName != string.Empty;
+            valid = valid && !string.IsNullOrEmpty(groupName);
 		} else if (affectedObjectEvent) {
-			valid = valid && groupName != string.Empty;
+			valid = valid && !string.IsNullOrEmpty(groupName);
         } else if (affectedSelectionEvent) {
-            valid = valid && groupName != string.Empty;
+            valid = valid && !string.IsNullOrEmpty(groupName);
         } else {
 			valid = valid && subscribedObject != null;
 		}
 
 		if (valid && NeedParameter ()) {
 			if (parameterGroupEvent) {
-				valid = valid && parameterGroupName != string.Empty;
+				valid = valid && !string.IsNullOrEmpty(parameterGroupName);
 			} else {
 				valid = valid && parameters != null;
 			}
@@ -182,7 +182,7 @@ public class KEventBlockPhrase : KEventBlock {
         else
         {
             KBehavior behavior = subscribedObject.GetBehaviorByName(behaviorName);
-            if (parameterGroupEvent)
+            if (parameterGroupEvent && behavior != null)
             {
 				var list = KBaseEnviromentManager.GetInstance().GetObjectClass(parameterGroupName);
                 foreach(KSceneObject o in list)

@@ -18,15 +18,14 @@ public class KEventBoolExpValue
     }
 
     /// <summary>
-    /// Only one-part and three-part dotted strings are recognised; any other count leaves all
-    /// fields unchanged, so "1.5" is not read as a literal.
+    /// A three-part dotted string is a reference; any other string, such as "1.5", is a literal.
     /// </summary>
     public void Parse(string propertyDesc)
     {
         string [] splitType = propertyDesc.Split('.');
-        if (splitType.Length == 1)
+        if (splitType.Length != 3)
         {
-            value = splitType[0];
+            value = propertyDesc;
         }
         else if (splitType.Length == 3)
         {
@@ -69,8 +68,8 @@ public class KEventBoolExpValue
     /// </summary>
     static int Compare(object l, object r)
     {
-        // Ordinal-style string CompareTo can return values other than -1, 0 or 1, and the
-        // operators below test for exactly -1 or 1.
+        // String CompareTo can return values other than -1, 0 or 1, so the operators below test
+        // only the sign.
         if (l is string)
         {
             string lValue = l.ToString();
@@ -160,25 +159,25 @@ public class KEventBoolExpValue
 
     public static bool operator <(KEventBoolExpValue l, KEventBoolExpValue r)
     {
-        return -1 == Compare(l.GetValue(), r.GetValue());
+        return Compare(l.GetValue(), r.GetValue()) < 0;
     }
 
     public static bool operator <=(KEventBoolExpValue l, KEventBoolExpValue r)
     {
         int comp = Compare(l.GetValue(), r.GetValue());
-        return comp == 0 || -1 == comp;
+        return comp <= 0;
     }
 
     public static bool operator >(KEventBoolExpValue l, KEventBoolExpValue r)
     {
         int comp = Compare(l.GetValue(), r.GetValue());
-        return 1 == comp;
+        return comp > 0;
     }
 
     public static bool operator >=(KEventBoolExpValue l, KEventBoolExpValue r)
     {
         int comp = Compare(l.GetValue(), r.GetValue());
-        return comp == 0 || 1 == comp;
+        return comp >= 0;
     }
 
     public override bool Equals(object obj)
@@ -196,10 +195,10 @@ public class KEventBoolExpValue
     {
         if (watchedObject != null && behaviorName != null && expressionName != null)
         {
-            // Combines all three parts so the reference form hashes differently from the literal
-            // form.
-            return expressionName.GetHashCode() + behaviorName.GetHashCode() * watchedObject.GetHashCode();
+            // Hashes the value read, as text, like a literal of it, since Equals compares values.
+            object current = GetValue();
+            return current == null ? 0 : current.ToString().GetHashCode();
         }
-        return value.GetHashCode();
+        return value == null ? 0 : value.GetHashCode();
     }
 }

@@ -417,7 +417,7 @@ public class KEventManager : MonoBehaviour {
 							e.Conditions.RemoveAt(j);
 						}
 					}
-					if(group != null)
+					else if(group != null)
 					{
 					    if(nBlock.groupName != null && nBlock.groupName == group || nBlock.parameterGroupName != null && nBlock.parameterGroupName == group)
 					    {
@@ -440,7 +440,7 @@ public class KEventManager : MonoBehaviour {
 							e.Actions.RemoveAt(j);
 						}
 					}
-					if(group != null)
+					else if(group != null)
 					{
 						if(nBlock.groupName != null && nBlock.groupName == group || nBlock.parameterGroupName != null && nBlock.parameterGroupName == group)
 						{

@@ -85,8 +85,10 @@ public class RuleTests
     [Fact]
     public void AConditionThatCannotBeCalledIsFalseAndTheLaterRulesStillRun()
     {
-        // KeyPressed given text where it takes a key: the call fails and gives no result.
+        // KeyPressed given text where it takes a key: the call fails and gives no result. A class
+        // condition saved with no class chosen is passed over.
         string project = P.Project(new[] { Base("A", 0), Base("B", 1) },
+            P.Rule(When(Phrase("Condition", null, "Base", "IsRightOfCoordinate", null, "Group Event", 0.5f)), Act("A", "Base", "MoveUp", 0.1f)),
             P.Rule(When(Sys("KeyPressed", "Space")), Act("A", "Base", "MoveUp", 0.1f)),
             P.Rule(When(Sys("EveryFrame")), Act("B", "Base", "MoveUp", 0.1f), Act("B", "Base", "MoveLeft", "oops")));
         P.Run(project, 10, "2 keydown Space");
@@ -113,6 +115,7 @@ public class RuleTests
     [InlineData("A.Base.Name", "A", KEventBlockBoolExp.RelationalOperation.Equal, true)]
     [InlineData("A.Base.Name", "A", KEventBlockBoolExp.RelationalOperation.NotEqual, false)]
     [InlineData("A.Base.Name", "B", KEventBlockBoolExp.RelationalOperation.LessThan, true)]
+    [InlineData("Camera.Camera.ViewportSize", "0.5", KEventBlockBoolExp.RelationalOperation.GreaterThan, true)]
     public void AValueComparisonDecidesWhetherTheActionsRun(string left, string right, KEventBlockBoolExp.RelationalOperation op, bool runs)
     {
         ExampleScene.Load(P.Project(new[] { Base("A", 0), Base("B", 1) }));
@@ -127,6 +130,34 @@ public class RuleTests
         ExampleScene.Run(10);
         Assert.Equal(runs ? 1f : 0f, P.Pos("B").y, 3);
         Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void RemovingABehaviourRemovesOnlyTheRulePartsThatUseIt()
+    {
+        string project = P.Project(new[] { P.Object("A", P.Behavior("KBaseBehavior", "Base", "Group", "Coins"), P.Behavior("KMoveBehavior", "Move Towards")), Base("B", 1) },
+            P.Rule(When(Phrase("Condition", "A", "Move Towards", "IsFollowingObject", "Coins", "Parameter Group Event"), Sys("EveryFrame")),
+                Phrase("Action", "A", "Move Towards", "SetObject", "Coins", "Parameter Group Event"), Act("B", "Base", "MoveUp", 0.1f)));
+        P.Run(project, 1);
+        Find("A").RemoveBehavior("Move Towards");
+        ExampleScene.Run(9);
+        Assert.Single(KEventManager.GetInstance().Events[0].Conditions);
+        Assert.Equal(1f, P.Pos("B").y, 3);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void DuplicatingWithRulesKeepsEveryParameterOfTheCopiedRule()
+    {
+        // A phrase whose first parameter is the duplicated object and which has one more.
+        string project = P.Project(new[] { Base("A", 0), Base("B", 1) },
+            P.Rule(When(), Act("B", "Base", "SetPositionToObject", Obj("A"), 2f)));
+        P.Run(project, 1);
+        ExampleScene.Manager.Stop();
+        KSceneObject copy = ExampleScene.Manager.DuplicateObject(Find("A"), true, null);
+        var parameters = KEventManager.GetInstance().Events.Select(e => ((KEventBlockPhrase)e.Actions[0]).parameters).ToList();
+        Assert.Equal(new object[] { Find("A"), 2f }, parameters[0]);
+        Assert.Equal(new object[] { copy, 2f }, parameters[1]);
     }
 
     [Fact]
