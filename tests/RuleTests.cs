@@ -86,9 +86,11 @@ public class RuleTests
     public void AConditionThatCannotBeCalledIsFalseAndTheLaterRulesStillRun()
     {
         // KeyPressed given text where it takes a key: the call fails and gives no result. A class
-        // condition saved with no class chosen is passed over.
-        string project = P.Project(new[] { Base("A", 0), Base("B", 1) },
+        // condition saved with no class chosen is passed over, and so is an action of a behaviour
+        // that its object lacks.
+        string project = P.Project(new[] { Base("A", 0), Base("B", 1, 0, "Coins") },
             P.Rule(When(Phrase("Condition", null, "Base", "IsRightOfCoordinate", null, "Group Event", 0.5f)), Act("A", "Base", "MoveUp", 0.1f)),
+            P.Rule(When(Sys("EveryFrame")), Phrase("Action", "A", "Move Towards", "SetObject", "Coins", "Parameter Group Event")),
             P.Rule(When(Sys("KeyPressed", "Space")), Act("A", "Base", "MoveUp", 0.1f)),
             P.Rule(When(Sys("EveryFrame")), Act("B", "Base", "MoveUp", 0.1f), Act("B", "Base", "MoveLeft", "oops")));
         P.Run(project, 10, "2 keydown Space");
