@@ -106,6 +106,9 @@ public class KElbowJointBehavior : KBehavior
 
             if (joint != null)
             {
+                // Unhooked first, so a join later in this frame, as on a restart, adds a new joint
+                // instead of adopting this one before it is destroyed.
+                joint.connectedBody = null;
                 if (!Application.isPlaying)
                 {
                     // Destroy is deferred and does not run in edit mode, so the editor path needs
@@ -230,6 +233,11 @@ public class KElbowJointBehavior : KBehavior
             {
                 lineRenderer.enabled = false;
 
+                // unhooked first, as when play stops
+                if (joint != null)
+                {
+                    joint.connectedBody = null;
+                }
                 // destoy it
                 if (!Application.isPlaying)
                 {
@@ -359,7 +367,15 @@ public class KElbowJointBehavior : KBehavior
     protected override void OnBehaviorRemoved()
     {
         Destroy(gameObject.GetComponent<LineRenderer>());
-        Destroy(lineRendererHolder);
+        // Deferred Destroy does not run in edit mode, as in RuntimeToggledLogic.
+        if (!Application.isPlaying)
+        {
+            DestroyImmediate(lineRendererHolder);
+        }
+        else
+        {
+            Destroy(lineRendererHolder);
+        }
         UnJoin();
         // The object is allowed to be duplicated again once this joint is removed.
         gameObject.GetComponent<KSceneObject>().AllowNewDuplication = true;

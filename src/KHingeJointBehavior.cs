@@ -125,6 +125,9 @@ public class KHingeJointBehavior : KBehavior
                 // Holds the partner still in edit mode; Update releases it again once play
                 // resumes.
                 joint.connectedBody.isKinematic = true;
+                // Unhooked first, so a join later in this frame, as on a restart, adds a new joint
+                // instead of adopting this one before it is destroyed.
+                joint.connectedBody = null;
                 Destroy(joint);
                 joint = null;
             }
@@ -195,6 +198,11 @@ public class KHingeJointBehavior : KBehavior
                 if (obj == null)
                 {
                     lineRenderer.enabled = false;
+                    // Unhooked first, as when play stops.
+                    if (joint != null)
+                    {
+                        joint.connectedBody = null;
+                    }
                     // DestroyImmediate is needed outside play because deferred Destroy does not
                     // run in edit mode.
                     if (!Application.isPlaying)
@@ -336,7 +344,15 @@ public class KHingeJointBehavior : KBehavior
     protected override void OnBehaviorRemoved()
     {
         Destroy(gameObject.GetComponent<LineRenderer>());
-		Destroy (lineRendererHolder);
+        // Deferred Destroy does not run in edit mode, as in PropertyUpdated.
+        if (!Application.isPlaying)
+        {
+            DestroyImmediate(lineRendererHolder);
+        }
+        else
+        {
+            Destroy(lineRendererHolder);
+        }
         UnJoin();
         gameObject.GetComponent<KSceneObject>().AllowNewDuplication = true;
     }

@@ -86,6 +86,9 @@ public class KRubberbandJointBehavior : KBehavior {
 		if (!behaviorRunning) {
 			lineRenderer.enabled = true;
 			if (joint != null) {
+				// Unhooked first, so a join later in this frame, as on a restart, adds a new joint
+				// instead of adopting this one before it is destroyed.
+				joint.connectedBody = null;
 				// Destroy is deferred and only valid in play mode; edit mode needs
 				// DestroyImmediate.
 				if (Application.isPlaying) {
@@ -184,6 +187,10 @@ public class KRubberbandJointBehavior : KBehavior {
 
 				if (obj == null) {
 					lineRenderer.enabled = false;
+					// Unhooked first, as when play stops.
+					if (joint != null) {
+						joint.connectedBody = null;
+					}
 					if (Application.isPlaying) {
 						Destroy (joint);
 					} else {
@@ -267,7 +274,12 @@ public class KRubberbandJointBehavior : KBehavior {
 	protected override void OnBehaviorRemoved ()
 	{
 		Destroy (gameObject.GetComponent<LineRenderer> ());
-		Destroy (lineRendererHolder);
+		// Deferred Destroy does not run in edit mode, as in RuntimeToggledLogic.
+		if (Application.isPlaying) {
+			Destroy (lineRendererHolder);
+		} else {
+			DestroyImmediate (lineRendererHolder);
+		}
 		UnJoin ();
 		gameObject.GetComponent<KSceneObject> ().AllowNewDuplication = true;
 	}

@@ -155,6 +155,9 @@ public class KStrutBehavior : KBehavior
         if (GetProperty("Join To") != null)
         {
             KObject newJoin = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
+            // A partner let go returns to physics; FixedUpdate held it kinematic.
+            if (joinObj != null && joinObj != newJoin)
+                joinObj.GetComponent<Rigidbody2D>().isKinematic = false;
             if (newJoin == null)
             {
                 if (joinObj != null)
@@ -201,11 +204,13 @@ public class KStrutBehavior : KBehavior
 
     public void UnJoin()
     {
-        // Collision is restored before the join is cleared. The target comes from the property
-        // because joinObj may already be null.
+        // Collision and the partner's physics are restored before the join is cleared. The
+        // collision target comes from the property because joinObj may already be null.
         KObject newJoin = KBaseEnviromentManager.GetInstance().GetObject((string)GetProperty("Join To").value);
         if (newJoin != null)
             Physics2D.IgnoreCollision(this.GetComponent<Collider2D>(), newJoin.GetComponent<Collider2D>(), false);
+        if (joinObj != null)
+            joinObj.GetComponent<Rigidbody2D>().isKinematic = false;
 
         joinObj = null;
         SetProperty("Join To", null);
@@ -224,7 +229,11 @@ public class KStrutBehavior : KBehavior
     protected override void OnBehaviorRemoved()
     {
         GameObject.Destroy(gameObject.GetComponent<LineRenderer>());
-        GameObject.Destroy(lineRendererHolder);
+        // Deferred Destroy does not run in edit mode.
+        if (Application.isPlaying)
+            GameObject.Destroy(lineRendererHolder);
+        else
+            GameObject.DestroyImmediate(lineRendererHolder);
         UnJoin();
 
         gameObject.GetComponent<KSceneObject>().AllowNewDuplication = true;

@@ -134,6 +134,18 @@ public class JointTests
         Assert.True(Go("A").GetComponentInChildren<LineRenderer>().enabled);
     }
 
+    [Fact]
+    public void AStrutLetsItsPartnerFallOnceUnJoined()
+    {
+        Run(Project(new[] {
+            Object("A", new Vector3(-1, 0, 0), Behavior("KStrutBehavior", "behavior", "Join To", "B")),
+            Object("B", new Vector3(1, 0, 0), Behavior("KPhysicsBehavior", "Physics")) },
+            KeyRule("U", Action("A", "behavior", "UnJoin"))), 10, "5 keydown U");
+
+        Assert.False(Go("B").GetComponent<Rigidbody2D>().isKinematic);
+        Assert.True(Pos("B").y < 0);
+    }
+
     [Theory]
     [InlineData("KJoinBehavior", "Join", "\n  C pos")]
     [InlineData("KHingeJointBehavior", "behavior", "HingeJoint2D->C")]
@@ -195,5 +207,23 @@ public class JointTests
         Assert.Empty(EngineLoop.Errors);
         Assert.Contains("B pos=(1, " + (holds ? "0.5" : "0") + ")", ExampleScene.Describe());
         Assert.Contains("C pos=(0.5, -1)", ExampleScene.Describe());
+    }
+
+    [Theory]
+    [InlineData("KHingeJointBehavior", "HingeJoint2D->B")]
+    [InlineData("KElbowJointBehavior", "HingeJoint2D->B")]
+    [InlineData("KRubberbandJointBehavior", "SpringJoint2D->B")]
+    public void AJointOutlivesARestartAndAnUnJoinAndJoinInOneFrame(string cls, string shown)
+    {
+        // The stop and the UnJoin each destroy the joint at the end of the frame; the join made
+        // in that same frame must not take it up.
+        Run(Scene(cls, "behavior", new object[] { "Join To", "B" },
+            KeyRule("R", Action("System", "System", "RestartScene")),
+            KeyRule("J", Action("A", "behavior", "UnJoin"), ObjectAction("A", "behavior", "JoinTo", "B"))), 6, "3 keydown R", "4 keyup R");
+        Assert.Contains(shown, Line("A"));
+
+        ExampleScene.Run(3, new[] { "1 keydown J", "2 keyup J" });
+        Assert.Contains(shown, Line("A"));
+        Assert.Empty(EngineLoop.Errors);
     }
 }
