@@ -810,7 +810,7 @@ public class KBaseBehavior : KBehavior,
 		pressed = false;
 
 		collidedWithObject = new List<KObject>();
-		touchingObject = null;
+		touchingObject = new List<KObject>();
 	}
 
 	/// <summary>
@@ -1969,9 +1969,9 @@ public class KBaseBehavior : KBehavior,
 		if (rends == null)
 			rends = GetComponentsInChildren<Renderer>();
 
-		// With no renderer, or when the first renderer is disabled, the object counts as not seen,
-		// whatever the other renderers are doing.
-		if (rends.Length > 0 && rends[0].enabled)
+		// With no renderer, or when the first renderer is destroyed or disabled, the object counts
+		// as not seen, whatever the other renderers are doing.
+		if (rends.Length > 0 && rends[0] != null && rends[0].enabled)
 		{
 			// Starts with a box that extends past any expected bounds, then widens it to the union
 			// of the renderer bounds in X and Y.
@@ -2063,8 +2063,8 @@ public class KBaseBehavior : KBehavior,
 
 	public bool IsGroup(string groupName)
 	{
-		// Matching is exact and case-sensitive. A null group value cannot be compared here.
-		return GetProperty("Group").value.Equals(groupName);
+		// Matching is exact and case-sensitive. An object with no group matches only a null name.
+		return Equals(GetProperty("Group").value, groupName);
 	}
 
 	public bool IsGroupOwner()

@@ -1013,8 +1013,9 @@ public class KBaseEnviromentManager: MonoBehaviour {
 			col.enabled = false;
 			
 			// For a group owner, the caller gets the first member of the new group rather than the
-			// owner itself.
-			kObject = (KSceneObject)newGroup.groupObjects[0];
+			// owner itself, or the owner when no member could be cloned.
+			if (newGroup.groupObjects.Count > 0)
+				kObject = (KSceneObject)newGroup.groupObjects[0];
 		}
 		this.addingNewObject = false;
 

@@ -383,14 +383,16 @@ public abstract class KBehavior : MonoBehaviour {
     /// <summary>
     /// Actions and conditions are invoked by key, so each key must match a public method name. A
     /// missing name or an exception thrown by the method both give null, the same result as a void
-    /// method. An overloaded name throws from GetMethod, outside the try.
+    /// method, and the error is logged as a warning. An overloaded name throws from GetMethod,
+    /// outside the try.
     /// </summary>
     public object InvokeMethod(string method, object[] args) {
         Type thisType = this.GetType();
         MethodInfo theMethod = thisType.GetMethod(method);
         try {
             return theMethod.Invoke(this,args);
-        } catch {
+        } catch (Exception e) {
+            Debug.LogWarning(method + ": " + (e is TargetInvocationException ? e.InnerException : e).Message);
             return null;
         }
     }
@@ -424,8 +426,9 @@ public abstract class KBehavior : MonoBehaviour {
     public void RollbackState() {
         if (savedProperties != null) {
             // The snapshot dictionary itself becomes the live one, and no PropertyUpdated is
-            // fired. Without a new SaveState, a second rollback has nothing separate to return to.
+            // fired. A fresh copy is kept as the snapshot, so a second rollback returns to it too.
             properties = savedProperties;
+            SaveState();
         }
     }
 

@@ -34,18 +34,23 @@ public class KGroupBehavior : KBehavior
     public void Ungroup()
     {
         SetProperty("GroupID", "FF");
+        LoggerGroupID = "FF";
         KBaseEnviromentManager.GetInstance().groupManager.RemoveFromAnyGroup(gameObject.GetComponent<KObject>(), true);
     }
 
     /// <summary>
     /// A grouped object's collider is off during play and on while editing. With no Collider2D at
-    /// all, the lookup stays null.
+    /// all, the lookup stays null and nothing is switched.
     /// </summary>
     void Update()
     {
         if (collider == null)
         {
             collider = GetComponent<Collider2D>();
+        }
+        if (collider == null)
+        {
+            return;
         }
         if (behaviorRunning)
         {

@@ -42,10 +42,13 @@ public class KObject : MonoBehaviour
             return null;
         }
 
+        // The requesting object always gets the component, even when it already has one.
+        KBehavior newBoss = ComponentHelper.AddComponent(this.gameObject, behaviorStr) as KBehavior;
+
         // Check unique behavior
         GalnoVo.LibraryDataCommon currentBehavior = null;
-        // The list is new and empty, so currentBehavior stays null and the attribute mask stays
-        // Undefined.
+        // The list is new and empty, so currentBehavior stays null and the attribute mask is the
+        // one the new component set up.
         List<GalnoVo.LibraryDataCommon> behaviorlist = new List<GalnoVo.LibraryDataCommon>();
         foreach (GalnoVo.LibraryDataCommon behavior in behaviorlist)
         {
@@ -56,7 +59,7 @@ public class KObject : MonoBehaviour
             }
         }
 
-        KBehavior.BehaviorAttribute unique = KBehavior.BehaviorAttribute.Undefined;
+        KBehavior.BehaviorAttribute unique = newBoss != null ? newBoss.AttributeMask : KBehavior.BehaviorAttribute.Undefined;
         if (null != currentBehavior)
         {
             string stringAttribute = currentBehavior.attributes;
@@ -101,9 +104,6 @@ public class KObject : MonoBehaviour
                 }
             }
         }
-                
-        // The requesting object always gets the component, even when it already has one.
-        KBehavior newBoss = ComponentHelper.AddComponent(this.gameObject, behaviorStr) as KBehavior;
 
         return newBoss;
     }

@@ -54,9 +54,8 @@ public class KSceneObject : KObject
         }
 		// Unlike Awake, this also initialises the base behaviour.
 		baseBehavior.Init(null);
-        // This checks only for BoxCollider2D, so an object with another Collider2D gets a box
-        // collider added too.
-        if (gameObject.GetComponent<BoxCollider2D>() == null)
+        // As in Awake, any Collider2D counts, so an object with another shape keeps it alone.
+        if (gameObject.GetComponent<Collider2D>() == null)
         {
             gameObject.AddComponent<BoxCollider2D>();
         }

@@ -120,11 +120,16 @@ public class BaseBehaviorTests
     {
         Run(Project(new[] { Object("Ball", Vector3.up, Behavior("KPhysicsBehavior", "Physics")), Object("Floor", new Vector3(0, -1, 0)), Object("Mark", new Vector3(3, 0, 0)) },
             Rule(new[] { If("Ball", "CollidedWithObject", SceneObject("Floor")) }, Base("Mark", "MoveUp", 1f)),
-            Rule(new[] { If("Floor", "IsTouchingObject", SceneObject("Ball")) }, Base("Mark", "MoveRight", 0.01f))), 60);
+            Rule(new[] { If("Floor", "IsTouchingObject", SceneObject("Ball")) }, Base("Mark", "MoveRight", 0.01f))), 1);
+        Go("Floor").SetActive(false); // switched off and on while running, before the ball lands
+        Go("Floor").SetActive(true);
+        ExampleScene.Run(59);
 
         Near(0, 0, Pos("Ball"));
         Assert.Equal(1f, Pos("Mark").y, 3);
         Assert.InRange(Pos("Mark").x, 3.1f, 3.2f); // touching for the last 10 to 20 frames
+        Assert.False(Go("Floor").GetComponent<KBaseBehavior>().IsGroup("G")); // in no group
+        Assert.Empty(EngineLoop.Errors);
     }
 
     [Fact]

@@ -131,6 +131,19 @@ public class DataTests
         Assert.Empty(EngineLoop.Errors);
     }
 
+    [Fact]
+    public void CloningAMemberOfANamedGroupGivesTheOthersNoBaseBehaviour()
+    {
+        Run(Project(new[] {
+            Object("A", new[] { Behavior("KBaseBehavior", "Base", "Group", "G"), Behavior("KScoreLabelBehavior", "Score Label") }),
+            Object("B", new[] { Behavior("KBaseBehavior", "Base", "Group", "G") }) },
+            Rule(new[] { Condition("System", "System", "KeyDown", KeyCode.C) }, Action("B", "Base", "CloneObject", SceneObject("A")))),
+            4, "2 keydown C");
+
+        Assert.Equal(1, ExampleScene.Manager.ActiveClonedObjects());
+        Assert.Null(Obj("B").GetBehaviorByClassName("KScoreLabelBehavior"));
+    }
+
     // ---- loading and running a saved project ----
 
     static string GameProject(string ballExtra = null, string playerExtra = null, params string[] extraRules)
