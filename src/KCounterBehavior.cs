@@ -151,9 +151,9 @@ public class KCounterBehavior : KBehavior
                 }
                 break;
             case "Value":
-                // Text typed into the Value field is parsed and stored back as a float, because
-                // the comparisons and arithmetic below cast the value straight to float. Text that
-                // does not parse stays a string.
+                // Text typed into the Value field is parsed and stored back as a float. Text that
+                // does not parse stays a string, which the comparisons and arithmetic below count
+                // as 0.
                 if (GetProperty("Value").value.GetType() == typeof(String))
                 {
                     float num;
@@ -173,6 +173,15 @@ public class KCounterBehavior : KBehavior
         {
             baseBehavior.onRescale -= Rescale;
             UnityEngine.Object.Destroy(displayObj);
+        }
+    }
+
+    protected override void OnBehaviorRemoved()
+    {
+        // Setup subscribed Rescale whether or not a label was ever shown.
+        if (baseBehavior != null)
+        {
+            baseBehavior.onRescale -= Rescale;
         }
     }
 
@@ -265,9 +274,9 @@ public class KCounterBehavior : KBehavior
     public bool LessThan(string rightValueStr)
     {
         float num;
-        // The cast needs Value to already hold a float, as PropertyUpdated stores it after
-        // parsing.
-        float controlValue = (float)this.GetProperty("Value").value;
+        // A Value that does not parse counts as 0.
+        float controlValue;
+        float.TryParse(this.GetProperty("Value").value.ToString(), out controlValue);
 
         if (float.TryParse(rightValueStr, out num))
         {
@@ -286,7 +295,8 @@ public class KCounterBehavior : KBehavior
     public bool GreaterThan(string rightValueStr)
     {
         float num;
-        float controlValue = (float)this.GetProperty("Value").value;
+        float controlValue;
+        float.TryParse(this.GetProperty("Value").value.ToString(), out controlValue);
         if (float.TryParse(rightValueStr, out num))
         {
             return (controlValue > num);
@@ -303,7 +313,8 @@ public class KCounterBehavior : KBehavior
     public bool EqualTo(string rightValueStr)
     {
         float num;
-        float controlValue = (float)this.GetProperty("Value").value;
+        float controlValue;
+        float.TryParse(this.GetProperty("Value").value.ToString(), out controlValue);
 
         if (float.TryParse(rightValueStr, out num))
         {
@@ -323,7 +334,8 @@ public class KCounterBehavior : KBehavior
     public bool NotEqualTo(string rightValueStr)
     {
         float num;
-        float controlValue = (float)this.GetProperty("Value").value;
+        float controlValue;
+        float.TryParse(this.GetProperty("Value").value.ToString(), out controlValue);
 
         if (float.TryParse(rightValueStr, out num))
         {
@@ -341,7 +353,8 @@ public class KCounterBehavior : KBehavior
     public void Add(string rightValueStr)
     {
         float num;
-        float controlValue = (float)this.GetProperty("Value").value;
+        float controlValue;
+        float.TryParse(this.GetProperty("Value").value.ToString(), out controlValue);
         // val stays the current value when the amount does not parse, and the stored value is then
         // left unchanged.
         float val = controlValue;
@@ -361,7 +374,8 @@ public class KCounterBehavior : KBehavior
     public void Subtract(string rightValueStr)
     {
         float num;
-        float controlValue = (float)this.GetProperty("Value").value;
+        float controlValue;
+        float.TryParse(this.GetProperty("Value").value.ToString(), out controlValue);
 
         float val = controlValue;
         if (float.TryParse(rightValueStr, out num))

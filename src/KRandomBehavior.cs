@@ -122,7 +122,7 @@ public class KRandomBehavior : KBehavior {
 					var rt = 0f;
 					var st = (string) GetProperty("Maximum Value").value;
 					// Strips trailing '|' characters from the text entry. When the text parses, it
-					// is stored back as a float, which GenerateRandomNumber's cast requires.
+					// is stored back as a float; text that does not parse stays, and counts as 0.
 					st = st.TrimEnd("|"[0]);
 					if (float.TryParse(st, out rt)) {
 						SetProperty("Maximum Value", rt);
@@ -149,8 +149,10 @@ public class KRandomBehavior : KBehavior {
 	/// gives 0 to 10 when r &gt; 0.
 	/// </summary>
 	public void GenerateRandomNumber () {
-		var min = (float) GetProperty("Minimum Value").value - 1f;
-		var max = (float) GetProperty("Maximum Value").value;
+		float min, max;
+		float.TryParse(GetProperty("Minimum Value").value.ToString(), out min);
+		float.TryParse(GetProperty("Maximum Value").value.ToString(), out max);
+		min -= 1f;
 		this.randomNumber = Mathf.CeilToInt(min + Random.value * (max - min));
 	}
 	

@@ -147,8 +147,11 @@ public class KScoreBarBehavior:KBehavior
                         SetProperty("Min Value", n);
                     }
                 }
-                float maxValue = (float)GetProperty("Max Value").value;
-                float minValue = (float)GetProperty("Min Value").value;
+                // Text that does not parse counts as 0.
+                float maxValue;
+                float.TryParse(GetProperty("Max Value").value.ToString(), out maxValue);
+                float minValue;
+                float.TryParse(GetProperty("Min Value").value.ToString(), out minValue);
                 if (GetProperty("Value").value.GetType() == typeof(string))
                 {
                     float n;
@@ -159,7 +162,8 @@ public class KScoreBarBehavior:KBehavior
                         SetProperty("Value", n);
                     }
                 }
-                float value = (float)GetProperty("Value").value;
+                float value;
+                float.TryParse(GetProperty("Value").value.ToString(), out value);
                 // An out-of-range value is clamped and written back, and this branch does not
                 // refresh the bar. For example, with min 0 and max 10, 12 becomes 10 and -3
                 // becomes 0.
@@ -184,9 +188,8 @@ public class KScoreBarBehavior:KBehavior
             case "Opacity":
                 Color col = (Color)GetProperty("Color").value;
                 float opacity = (float)GetProperty("Opacity").value;
-                // The 0–100 slider maps to 0–1 alpha. The CanvasGroup alpha multiplies with the
-                // image's own alpha, so 40 renders the fill at 0.4 × 0.4 = 0.16.
-                col.a = opacity / 100.0f;
+                // The 0–100 slider maps to the 0–1 alpha of the CanvasGroup, which fades the fill
+                // and the background together; the fill keeps the colour's own alpha.
                 CanvasGroup cg = progressBarObject.transform.GetChild(0).GetComponent<CanvasGroup>();
                 cg.alpha = opacity / 100.0f;
                 var image = progressBarObject.transform.GetChild(0).GetChild(0).GetComponent<UnityEngine.UI.Image>();
@@ -221,11 +224,12 @@ public class KScoreBarBehavior:KBehavior
 
     /// <summary>
     /// Each comparison returns false when the argument is not a number, and that includes
-    /// NotEqualTo. Equality is exact float comparison.
+    /// NotEqualTo. A Value that is no number counts as 0. Equality is exact float comparison.
     /// </summary>
     public bool LessThan(string rightValueStr)
     {
-        float leftValue = (float)GetProperty("Value").value;
+        float leftValue;
+        float.TryParse(GetProperty("Value").value.ToString(), out leftValue);
 
         float rightValue;
         if (float.TryParse(rightValueStr, out rightValue))
@@ -236,7 +240,8 @@ public class KScoreBarBehavior:KBehavior
     }
     public bool GreaterThan(string rightValueStr)
     {
-        float leftValue = (float)GetProperty("Value").value;
+        float leftValue;
+        float.TryParse(GetProperty("Value").value.ToString(), out leftValue);
 
         float rightValue;
         if (float.TryParse(rightValueStr, out rightValue))
@@ -247,7 +252,8 @@ public class KScoreBarBehavior:KBehavior
     }
     public bool EqualTo(string rightValueStr)
     {
-        float leftValue = (float)GetProperty("Value").value;
+        float leftValue;
+        float.TryParse(GetProperty("Value").value.ToString(), out leftValue);
 
         float rightValue;
         if (float.TryParse(rightValueStr, out rightValue))
@@ -258,7 +264,8 @@ public class KScoreBarBehavior:KBehavior
     }
     public bool NotEqualTo(string rightValueStr)
     {
-        float leftValue = (float)GetProperty("Value").value;
+        float leftValue;
+        float.TryParse(GetProperty("Value").value.ToString(), out leftValue);
 
         float rightValue;
         if (float.TryParse(rightValueStr, out rightValue))
@@ -269,9 +276,10 @@ public class KScoreBarBehavior:KBehavior
     }
     public void Add(string rightValueStr)
     {
-        // Expects Value to already be a float. A non-numeric amount leaves Value unchanged, and
+        // A Value that is no number counts as 0. A non-numeric amount leaves Value unchanged, and
         // range clamping happens in PropertyUpdated.
-        float leftValue = (float)GetProperty("Value").value;
+        float leftValue;
+        float.TryParse(GetProperty("Value").value.ToString(), out leftValue);
 
         float rightValue;
         float newValue = 0f;

@@ -74,7 +74,7 @@ public class KTextInputBehavior : KBehavior
             boxCollider = gameObject.AddComponent<BoxCollider2D>();
         }
 
-        if (gameObject.GetComponentInChildren<Canvas>() == null)
+        if (gameObject.GetComponentInChildren<Canvas>(true) == null)
         {
             textInput = textInputGO.transform.GetChild(0).GetComponent<TMP_InputField>();
             textInput.interactable = false;
@@ -82,7 +82,7 @@ public class KTextInputBehavior : KBehavior
         }
         else
         {
-            textInput = textInputGO.GetComponentInChildren<TMP_InputField>();
+            textInput = textInputGO.GetComponentInChildren<TMP_InputField>(true);
         }
 
         foreach (Transform t in textInput.transform)

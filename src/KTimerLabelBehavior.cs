@@ -139,7 +139,7 @@ public class KTimerLabelBehavior : KBehavior
 			{
 				string s = (string)GetProperty("Value").value;
 				// Trailing '|' characters are stripped before parsing. If parsing fails, "Value"
-				// stays a string and the float cast below throws.
+				// stays a string and the time below becomes 0.
 				s = s.TrimEnd('|');
 				float n;
 				if (float.TryParse(s, out n))
@@ -149,12 +149,12 @@ public class KTimerLabelBehavior : KBehavior
 					SetProperty("Value", n);
 				}
 			}
-			time = (float)GetProperty("Value").value;
+			float.TryParse(GetProperty("Value").value.ToString(), out time);
 
 			TimeSpan t = System.TimeSpan.FromSeconds(time);
-			// Minutes are folded into seconds, so 125.5 s shows as "125s:500ms". This format
-			// differs from the one used in Update.
-			string displayString = string.Format("{0:D2}s:{1:D3}ms", t.Minutes*60 + t.Seconds, t.Milliseconds);
+			// Minutes and hours are folded into seconds, so 125.5 s shows as "125s:500ms". This
+			// format differs from the one used in Update.
+			string displayString = string.Format("{0:D2}s:{1:D3}ms", (int)t.TotalSeconds, t.Milliseconds);
 			textMeshPro.text = displayString;
 
 			// The visible-character limit follows the text length so that the whole string shows;
@@ -245,7 +245,7 @@ public class KTimerLabelBehavior : KBehavior
 		TimeSpan t = System.TimeSpan.FromSeconds(time);
 		// Shows total seconds and milliseconds with no unit letters. Example: 65.25 s gives
 		// "65:250".
-		string displayString = string.Format("{0:D2}:{1:D3}", t.Minutes*60 + t.Seconds, t.Milliseconds);
+		string displayString = string.Format("{0:D2}:{1:D3}", (int)t.TotalSeconds, t.Milliseconds);
 		textMeshPro.text = displayString;
 
 		textMeshPro.maxVisibleCharacters = textMeshPro.text.Length;
@@ -399,8 +399,8 @@ public class KTimerLabelBehavior : KBehavior
 
 	public void ResetTimer ()
 	{
-		// Goes back to the stored "Value" rather than to zero. The cast assumes that Value already
-		// holds a float.
-		this.time = (float) GetProperty("Value").value;
+		// Goes back to the stored "Value" rather than to zero. A Value that is no number counts
+		// as 0.
+		float.TryParse(GetProperty("Value").value.ToString(), out this.time);
 	}
 }

@@ -85,7 +85,7 @@ public class TextTests
         ExampleScene.Run(14, PressSpace);
         Assert.Equal(10f, Prop<KScoreBarBehavior>("Health", "Value"));
         Assert.Equal(0f, FillX("Health"), 4);
-        Assert.Equal(new Color(1, 0, 0, 0.4f), GameObject.Find("Health").transform.Find("Progress Bar/Bar/Fill").GetComponent<Image>().color);
+        Assert.Equal(Color.red, GameObject.Find("Health").transform.Find("Progress Bar/Bar/Fill").GetComponent<Image>().color);
         Assert.Equal(0.4f, GameObject.Find("Health").transform.Find("Progress Bar/Bar").GetComponent<CanvasGroup>().alpha);
         Assert.Equal(-0.4f, FillX("Fuel"), 4);
         Assert.Equal(80, GameObject.Find("Fuel").transform.Find("Progress Bar").GetComponent<Canvas>().sortingOrder);
@@ -165,6 +165,33 @@ public class TextTests
         Assert.Equal("unset", Of<TextMeshPro>("Msg").text);
         ExampleScene.Run(14, PressSpace);
         Assert.Equal("five", Of<TextMeshPro>("Msg").text);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void NumberFieldsTakeTextThatIsNoNumberAsZero()
+    {
+        Run(Project(new[] {
+            Object("Health", Vector3.zero, Behavior("KScoreBarBehavior", "Score Bar", "Value", "")),
+            Object("Clock", Vector3.up, Behavior("KTimerLabelBehavior", "Timer Label", "Value", "2")),
+            Object("Coins", -Vector3.up, Behavior("KCounterBehavior", "Counter1", "Value", "many")),
+            Object("Dice", -Vector3.right, Behavior("KRandomBehavior", "Random Number1", "Minimum Value", "low", "Maximum Value", "0")),
+            Object("Msg", Vector3.right, Behavior("KLabelBehavior", "Label", "Text", "")) },
+            Rule(new[] { Condition("Health", "Score Bar", "LessThan", "1") }, Action("Health", "Score Bar", "Add", "3")),
+            Rule(new[] { Space() }, Action("Clock", "Timer Label", "SetTimer", "soon")),
+            Rule(new[] { Condition("System", "System", "KeyDown", KeyCode.R) }, Action("Clock", "Timer Label", "ResetTimer")),
+            Rule(new[] { Condition("Coins", "Counter1", "LessThan", "1") }, Action("Coins", "Counter1", "Add", "2")),
+            Rule(new[] { Condition("Dice", "Random Number1", "LessThan", "0") }, Action("Dice", "Random Number1", "GenerateRandomNumber")),
+            Rule(new[] { Condition("Dice", "Random Number1", "EqualTo", "0") }, Action("Msg", "Label", "SetText", "zero"))),
+            13, PressSpace);
+
+        Assert.Matches("^00:", Of<TextMeshPro>("Clock").text);
+        ExampleScene.Run(3, new[] { "1 keydown R", "2 keyup R" });
+        Assert.Matches("^00:0[0-9]{2}$", Of<TextMeshPro>("Clock").text);
+        Assert.Equal(3f, Prop<KScoreBarBehavior>("Health", "Value"));
+        Assert.Equal(-0.7f, FillX("Health"), 4);
+        Assert.Equal(2f, Prop<KCounterBehavior>("Coins", "Value"));
+        Assert.Equal("zero", Of<TextMeshPro>("Msg").text);
         Assert.Empty(EngineLoop.Errors);
     }
 
