@@ -159,7 +159,9 @@ public class KTransitionBehavior : KBehavior
         if (transitioning)
             return;
 
-        //Run the flow of the transition
+        //Run the flow of the transition; it counts as transitioning from here, so a second call
+        //before the first fixed update does not start another
+        transitioning = true;
         StartCoroutine("RunTransitionEnumerator");
     }
 
@@ -318,8 +320,8 @@ public class KTransitionBehavior : KBehavior
 
         //Flags to determine if moving or not
         transitionStarted = true;
-        // RunTransition ignores new calls while this is true. It is set only after the first
-        // fixed-update wait.
+        // RunTransition ignores new calls while this is true. RunTransition has set it already,
+        // before the first fixed-update wait.
         transitioning = true;
 
         //The next state comes from the opposite of the state we are starting in
@@ -499,7 +501,7 @@ public class KTransitionBehavior : KBehavior
         // the result is 7.5625 × 0.00207 + 0.984375 ≈ 1.0.
         if (val < 0.363636f) 
         {
-            val = 7.5685f * val * val;
+            val = 7.5625f * val * val;
         }
         else if (val < 0.727272f) 
         {

@@ -159,6 +159,12 @@ public class KFadeBehavior : KBehavior
     /// </summary>
     public void FadeIn()
     {
+        // A fade already running ignores this one, so the object is not made invisible first.
+        if (transitioning)
+        {
+            return;
+        }
+
         // Need to init to 0 so fade works for games that re-run
         SpriteRenderer[] children = gameObject.GetComponentsInChildren<SpriteRenderer>();
         foreach (SpriteRenderer child in children)
@@ -460,7 +466,7 @@ public class KFadeBehavior : KBehavior
     {
         if (val < 0.363636f)
         {
-            val = 7.5685f * val * val;
+            val = 7.5625f * val * val;
         }
         else if (val < 0.727272f)
         {

@@ -71,16 +71,25 @@ public class KGifBehavior : KBehavior {
           {
               // lastUUID mirrors the stored property even when no image is loaded.
               this.lastUUID = (string)GetProperty("GifUUID").value;
+              Destroy(spinner);
               return;
           }
           
           // Equals(null) also catches a SpriteRenderer that Unity has already destroyed.
           if (sprite == null || sprite.Equals(null))
           {
+              Destroy(spinner);
               return;
           }
           
           TextAsset themeAsset = Resources.Load<TextAsset> (string.Format ("Gifs/{0}", asset_uuid));
+
+          // A gif that is not among the assets leaves the object without an image.
+          if (themeAsset == null)
+          {
+              Destroy(spinner);
+              return;
+          }
           
           Stream gifStream = new MemoryStream (themeAsset.bytes);
           RBGifDecoder.RBGifDecoder rBGifDecoder = new RBGifDecoder.RBGifDecoder ();
@@ -99,12 +108,25 @@ public class KGifBehavior : KBehavior {
           // to the player on the next line so that the still frame and the animation are the same
           // size.
           sprite.sprite = Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), new Vector2 (0.5f, 0.5f), 300f);
+          Sprite still = sprite.sprite;
 
           gifPlayer.SetPixelPerUnit (300);
 
           gifPlayer.LoadFromBytes (themeAsset.bytes);
+
+          // Once the player shows its own first frame the still is no longer drawn, so it and its
+          // texture are released.
+          if (sprite.sprite != still) {
+              Destroy (still);
+              Destroy (texture);
+          }
          
           this.lastUUID = (string)GetProperty("GifUUID").value;
+          Destroy(spinner);
+
+          if (scaleIn) {
+              StartCoroutine (ScaleIn ());
+          }
     }
     
     /// <summary>
@@ -579,10 +601,11 @@ public class KGifBehavior : KBehavior {
             return;
         }
 
-        Collider2D collider = GetComponent<Collider2D>() == null ? GetComponent<Collider2D>() : GetComponent<Collider2D>();
+        Collider2D collider = GetComponent<Collider2D>() == null ? gameObject.AddComponent<BoxCollider2D>() : GetComponent<Collider2D>();
 
         // The old collider's enabled, trigger and material settings are read before it is
-        // destroyed, so the replacement collider behaves the same.
+        // destroyed, so the replacement collider behaves the same. An object without one gets a
+        // plain box here first, so the replacement takes the default settings.
         bool enabled = collider.enabled;
         bool trigger = collider.isTrigger;
         PhysicsMaterial2D material = collider.sharedMaterial;

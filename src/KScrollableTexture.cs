@@ -29,8 +29,7 @@ public class KScrollableTexture : KBehavior {
         AddProperty("ScrollSpeed", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_scrolltexture_speed", 0f, velocity));
         AddProperty("ScrollDirection", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_scrolltexture_direction", 0f, angle));
         AddAction("ChangeScrollSpeed", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_scrolltexture_speed", 6f, velocity));
-        // This angle action reuses the velocity slider settings as its extra data.
-        AddAction("ChangeScrollDirection", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_change_scrolltexture_direction", 6f, velocity));
+        AddAction("ChangeScrollDirection", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_change_scrolltexture_direction", 6f, angle));
         AddAction("StopScroll", new KProperty(KProperty.KPropertyGUI.None, behaviorName, "lbl_dsp_stop_scrolltexture"));
         AddAction("StartScroll", new KProperty(KProperty.KPropertyGUI.None, behaviorName, "lbl_dsp_start_scrolltexture"));
         AddAction("ChangeScrollSpeedOverTime", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_change_srolltexture_speed_over_time", 6f));

@@ -193,6 +193,14 @@ public class KSpriteBehavior : KBehavior
         }
 
         extendedTexture.wrapMode = TextureWrapMode.Repeat;
+        // The sprite made for the previous picture is released, with its padded copy; an image
+        // used as it is is the loaded asset itself and stays.
+        if (lastUUID != null && this.sprite.sprite != null)
+        {
+            if (this.sprite.sprite.texture != Resources.Load<Texture2D>(string.Format("Sprites/{0}", lastUUID)))
+                Destroy(this.sprite.sprite.texture);
+            Destroy(this.sprite.sprite);
+        }
         // The pivot sits at the centre and 300 pixels make one world unit, so the 526x326 example
         // spans about 1.75 by 1.09 units; FullRect keeps the quad rectangular so the margin is
         // drawn as part of the sprite.
@@ -413,7 +421,9 @@ public class KSpriteBehavior : KBehavior
         {
             return;
         }
-		Collider2D oldCollider = this.GetComponent<Collider2D>() == null ? this.GetComponent<Collider2D>() : this.GetComponent<Collider2D>();
+        // An object without a collider gets a plain box here first, so the new one takes the
+        // default settings.
+		Collider2D oldCollider = this.GetComponent<Collider2D>() == null ? this.gameObject.AddComponent<BoxCollider2D>() : this.GetComponent<Collider2D>();
         bool _enabled = oldCollider.enabled;
         bool new_isTrigger = oldCollider.isTrigger;
         PhysicsMaterial2D new_sharedMaterial = oldCollider.sharedMaterial;

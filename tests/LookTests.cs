@@ -56,6 +56,31 @@ public class LookTests
         Assert.Equal(1f, t.GetPixel(t.width - 1 - m, 10).a);
     }
 
+    [Fact]
+    public void ReloadingAnImageReleasesTheSpriteMadeForThePreviousOne()
+    {
+        P.Run(P.Project(new[] { P.Object("Tree", Sprite) }), 2);
+        Sprite before = Rend("Tree").sprite;
+        P.Go("Tree").GetComponent<KSpriteBehavior>().RefreshTextureAtlas(false);
+        ExampleScene.Run(1);
+        Assert.True(before == null && before.texture == null);
+        Assert.Equal(64, Rend("Tree").sprite.texture.width);
+    }
+
+    [Fact]
+    public void FlippingASpriteOrGifWithoutAColliderBuildsOne()
+    {
+        ExampleScene.Load(P.Project(new[] { P.Object("Tree", Sprite), P.Object("Anim", Gif()) },
+            P.Rule(new[] { Key("F") }, P.Action("Tree", "Sprite", "SetFlippedHorizontally", true), P.Action("Anim", "Gif", "SetFlippedHorizontally", true))));
+        ExampleScene.Run(1);
+        foreach (string name in new[] { "Tree", "Anim" })
+            Object.DestroyImmediate(P.Go(name).GetComponent<Collider2D>());
+        ExampleScene.Run(2, new[] { "1 keydown F" });
+        foreach (string name in new[] { "Tree", "Anim" })
+            Assert.IsType<PolygonCollider2D>(P.Go(name).GetComponents<Collider2D>().Single());
+        Assert.Empty(EngineLoop.Errors);
+    }
+
     [Theory]
     [InlineData("Circle", typeof(CircleCollider2D))]
     [InlineData("Polygon", typeof(PolygonCollider2D))]
@@ -89,6 +114,7 @@ public class LookTests
             P.Object("Anim", Gif("Loop", false)),
             P.Object("Still", Gif("Active", false)),
             P.Object("Empty", P.Behavior("KGifBehavior", "Gif", "GifUUID", "")),
+            P.Object("Lost", P.Behavior("KGifBehavior", "Gif", "GifUUID", "no-such-gif")),
         }));
         ExampleScene.Run(1);
         Assert.Equal(Color.red, Frame("Anim"));
@@ -101,8 +127,21 @@ public class LookTests
         Assert.Equal(true, P.Go("Anim").GetComponent<KObject>().GetBehaviorByName("Gif").InvokeMethod("IsPlaying", new object[] { false }));
         Assert.Equal(Color.red, Frame("Still"));
         Assert.Null(Rend("Empty").sprite);
+        Assert.Null(Rend("Lost").sprite);
         Assert.Contains("sprite=none", Line("Rotation", "Empty"));
         Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void AGifObjectAddedToTheSceneScalesIn()
+    {
+        ExampleScene.Load(P.Project(new string[0]));
+        ExampleScene.Run(1);
+        KSceneObject added = ExampleScene.Manager.AddObjectToWorldWithUUIDAndPos("sample", "Anim", Vector3.zero, "gif");
+        ExampleScene.Run(2);
+        Assert.InRange(added.transform.localScale.x, 0.8f, 0.95f);
+        ExampleScene.Run(20);
+        Assert.Equal(1f, added.transform.localScale.x, 3);
     }
 
     static string Line(string name, string under)
@@ -173,6 +212,17 @@ public class LookTests
         Assert.Equal(180f, P.Go("Spinner").transform.eulerAngles.z, 1);
         Assert.True(P.Go("Spinner").transform.localScale.x < 0.001f);
         Assert.False(Rend("Spinner").enabled);
+    }
+
+    [Fact]
+    public void RunningATransitionAgainBeforeItBeginsKeepsItsEndPoint()
+    {
+        // Two rules run it in the same frame, before its first fixed update.
+        ExampleScene.Load(P.Project(new[] { P.Object("Default", new Vector3(0.2f, 0.3f, 0), Sprite, P.Behavior("KTransitionBehavior", "Transition", "Move on start", false)) },
+            P.Rule(new[] { Key("R") }, P.Action("Default", "Transition", "RunTransition")),
+            P.Rule(new[] { Key("T") }, P.Action("Default", "Transition", "RunTransition"))));
+        ExampleScene.Run(25, new[] { "2 keydown R", "2 keydown T" });
+        Assert.Equal(0.2f, P.Go("Default").transform.localPosition.x, 3);
     }
 
     [Fact]
