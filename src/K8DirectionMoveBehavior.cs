@@ -170,6 +170,9 @@ public class K8DirectionMoveBehavior : KBehavior
 		{
 			if(joystick != null)
 				joystick.gameObject.SetActive ((bool)GetProperty("JoystickActive").value);
+			// Without physics Update stops writing velocity once inactive, so the body is stopped here.
+			if(!(bool)GetProperty("JoystickActive").value && !(bool)GetProperty("Physics").value)
+				GetComponent<Rigidbody2D> ().velocity = Vector2.zero;
 		}
 		else if (propertyName == "Color" && behaviorRunning)
 		{
@@ -449,9 +452,8 @@ public class K8DirectionMoveBehavior : KBehavior
 		if(!behaviorRunning)
 			return;
 		// translateVector is written in Update and read here, so the force uses the last Update's
-		// value. Update returns early while JoystickActive is false, so the last value goes on
-		// being applied.
-		if((bool)GetProperty("Physics").value)
+		// value. Update returns early while JoystickActive is false, so no force is applied then.
+		if((bool)GetProperty("Physics").value && (bool)GetProperty("JoystickActive").value)
 		{
 			GetComponent<Rigidbody2D> ().AddForce(translateVector);
 			

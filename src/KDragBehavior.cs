@@ -30,6 +30,7 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
 
     float lastUseGravity;
     bool lastisKinematic;
+    bool bodySaved;
 
     //MEMBER METHODS ==============================================================
     protected override void BehaviorSetup()
@@ -119,6 +120,7 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
                 lastisKinematic = gameObject.GetComponent<Rigidbody2D>().isKinematic;
                 GetComponent<Rigidbody2D>().gravityScale = 0;
                 GetComponent<Rigidbody2D>().isKinematic = true;
+                bodySaved = true;
             }
         }
     }
@@ -133,13 +135,13 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
         // A BreakDrag only lasts until the current drag ends; the next drag works again.
         breakDrag = false;
 
-        bool physics = (bool)GetProperty("Physics").value;
-        // The restore only happens when Physics is still off. Switching Physics on during a drag
-        // keeps the body kinematic with no gravity.
-        if (!physics)
+        // The restore only happens when this drag saved the body, whether or not Physics was
+        // switched since.
+        if (bodySaved)
         {
             GetComponent<Rigidbody2D>().gravityScale = lastUseGravity;
             GetComponent<Rigidbody2D>().isKinematic = lastisKinematic;
+            bodySaved = false;
         }
     }
 

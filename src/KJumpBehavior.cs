@@ -112,9 +112,12 @@ public class KJumpBehavior : KBehavior {
 					button.Retain();
 				}
 			} else {
-				// Choosing "None" releases the button, but the field still points to it.
-				if(button != null)
+				// Choosing "None" releases the button and lets go of it, so a later key retains one
+				// again.
+				if(button != null) {
 					button.Release();
+					button = null;
+				}
 			}
 		} else if(propertyName == "ButtonActive") {
 			if(behaviorRunning) {
@@ -152,64 +155,67 @@ public class KJumpBehavior : KBehavior {
 	}
 
 	IEnumerator SetupButton() {
-		// The button is hidden for one physics step and then shown before placement; this needs
-		// button to be set already.
-		button.gameObject.SetActive(false);
+		// The button is hidden for one physics step and then shown before placement; with "None"
+		// there is no button and only the body and key are set up.
+		if(button != null)
+			button.gameObject.SetActive(false);
 
 		yield return new WaitForFixedUpdate();
 
-		button.gameObject.SetActive(true);
+		if(button != null) {
+			button.gameObject.SetActive(true);
 
-		KButton vcButton;
+			KButton vcButton;
 
-		if(buttonGO == null || buttonGO.GetComponent<KButton>() == null)
-			vcButton = CreateJumpButton();
-		else
-			vcButton = buttonGO.GetComponent<KButton>();
+			if(buttonGO == null || buttonGO.GetComponent<KButton>() == null)
+				vcButton = CreateJumpButton();
+			else
+				vcButton = buttonGO.GetComponent<KButton>();
 		
-		vcButton.name = buttonGO.name;
+			vcButton.name = buttonGO.name;
 
-		float ortSize = environmentManager.cameraBehavior.ViewportSize();
-		float origOrtSize = environmentManager.initialCameraOrthoSize * 10f;
+			float ortSize = environmentManager.cameraBehavior.ViewportSize();
+			float origOrtSize = environmentManager.initialCameraOrthoSize * 10f;
 		
-		float orientCoef = environmentManager.ViewportRect().width;
+			float orientCoef = environmentManager.ViewportRect().width;
 
-		// orientCoef is the viewport width over the longer screen side on mobile portrait,
-		// otherwise over the shorter side minus 0.24; e.g. 1080 wide on 1920 by 1080 gives 1.0 -
-		// 0.24 = 0.76.
-		if(environmentManager.systemBehavior.Orientation.Equals("Portrait") && Application.isMobilePlatform)
-			orientCoef /= Mathf.Max(Screen.width, Screen.height);
-		else {
-			orientCoef /= Mathf.Min(Screen.width, Screen.height);
+			// orientCoef is the viewport width over the longer screen side on mobile portrait,
+			// otherwise over the shorter side minus 0.24; e.g. 1080 wide on 1920 by 1080 gives 1.0 -
+			// 0.24 = 0.76.
+			if(environmentManager.systemBehavior.Orientation.Equals("Portrait") && Application.isMobilePlatform)
+				orientCoef /= Mathf.Max(Screen.width, Screen.height);
+			else {
+				orientCoef /= Mathf.Min(Screen.width, Screen.height);
 
-			if(environmentManager.systemBehavior.Orientation.Equals("Landscape"))
-				orientCoef -= 0.24f;
+				if(environmentManager.systemBehavior.Orientation.Equals("Landscape"))
+					orientCoef -= 0.24f;
+			}
+
+			// The button sits below centre by 1/15 of the viewport size, raised 0.6 when a right
+			// joystick exists so the two do not overlap.
+			float yPos = -ortSize / 15f;
+
+			Transform joyObjT = KBaseEnviromentManager.GetInstance().UIObjects.transform.Search("Right Joystick (Arrows)");
+
+			if(joyObjT != null)
+				yPos += 0.6f;
+
+			// Pivot at bottom right, so localPosition places the button's bottom-right corner.
+			buttonGO.GetComponent<RectTransform>().pivot = new Vector2(1, 0);
+
+			buttonGO.transform.localPosition = new Vector3((ortSize / 10f) * orientCoef, yPos, 4f);
+			// Scale follows the view size against the starting orthographic size times 10, e.g. equal
+			// sizes keep 0.24.
+			buttonGO.transform.localScale = new Vector3(0.24f * ortSize / origOrtSize, 0.24f * ortSize / origOrtSize, 1f);
+
+			TMPro.TextMeshProUGUI tm = button.gameObject.transform.FindDeepChild("Text").GetComponent<TMPro.TextMeshProUGUI>();
+			tm.text = GetProperty("Default Control").value.ToString();
+
+			if(Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+				tm.gameObject.SetActive(false);
+			else
+				tm.gameObject.SetActive(true);
 		}
-
-		// The button sits below centre by 1/15 of the viewport size, raised 0.6 when a right
-		// joystick exists so the two do not overlap.
-		float yPos = -ortSize / 15f;
-
-		Transform joyObjT = KBaseEnviromentManager.GetInstance().UIObjects.transform.Search("Right Joystick (Arrows)");
-
-		if(joyObjT != null)
-			yPos += 0.6f;
-
-		// Pivot at bottom right, so localPosition places the button's bottom-right corner.
-		buttonGO.GetComponent<RectTransform>().pivot = new Vector2(1, 0);
-
-		buttonGO.transform.localPosition = new Vector3((ortSize / 10f) * orientCoef, yPos, 4f);
-		// Scale follows the view size against the starting orthographic size times 10, e.g. equal
-		// sizes keep 0.24.
-		buttonGO.transform.localScale = new Vector3(0.24f * ortSize / origOrtSize, 0.24f * ortSize / origOrtSize, 1f);
-
-		TMPro.TextMeshProUGUI tm = button.gameObject.transform.FindDeepChild("Text").GetComponent<TMPro.TextMeshProUGUI>();
-		tm.text = GetProperty("Default Control").value.ToString();
-
-		if(Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
-			tm.gameObject.SetActive(false);
-		else
-			tm.gameObject.SetActive(true);
 
 		GetComponent<Rigidbody2D>().freezeRotation = true;
 
@@ -263,28 +269,26 @@ public class KJumpBehavior : KBehavior {
 	void CheckGround()
 	{
 		Vector2 position = transform.position;
-		// Two rays start 0.1 inside each side edge and 0.75 of the height below the pivot,
-		// reaching 0.25 of the height plus a 0.05 skin.
+		// Two rays start 0.1 inside each side edge at the bottom edge and go straight down half
+		// the height plus a 0.05 skin, so a thin platform under the object counts as ground too.
 		position.x -= GetComponent<Collider2D>().bounds.size.x / 2f - 0.1f;
-		position.y -= GetComponent<Collider2D>().bounds.size.y * 0.75f;
+		position.y -= GetComponent<Collider2D>().bounds.size.y * 0.5f;
 
 		Vector2 position2 = transform.position;
 		position2.x += GetComponent<Collider2D>().bounds.size.x / 2f - 0.1f;
-		position2.y -= GetComponent<Collider2D>().bounds.size.y * .75f;
+		position2.y -= GetComponent<Collider2D>().bounds.size.y * .5f;
 
 		float skinWidth = 0.05f;
-		float checkDist = GetComponent<Collider2D>().bounds.size.y * 0.25f + skinWidth;
+		float checkDist = GetComponent<Collider2D>().bounds.size.y * 0.5f + skinWidth;
 
-		// The direction is the normalised offset of the start point from Vector2.up, not straight
-		// down; the debug lines draw straight down instead.
-		RaycastHit2D[] hit = Physics2D.RaycastAll(position, (position - Vector2.up).normalized, checkDist);
-		RaycastHit2D[] hit2 = Physics2D.RaycastAll(position2, (position2 - Vector2.up).normalized, checkDist);
+		RaycastHit2D[] hit = Physics2D.RaycastAll(position, -Vector2.up, checkDist);
+		RaycastHit2D[] hit2 = Physics2D.RaycastAll(position2, -Vector2.up, checkDist);
 
 		Debug.DrawLine(position, position - Vector2.up * checkDist, Color.red);
 		Debug.DrawLine(position2, position2 - Vector2.up * checkDist, Color.red);
 
 		// Both flags are reset each physics step; the last hit of the right ray wins
-		// collidedWithObject.
+		// collidedWithObject. isMidJump still holds whether the last step was off the ground.
 		onGround = false;
 		collidedWithObject = null;
 
@@ -293,8 +297,9 @@ public class KJumpBehavior : KBehavior {
 			if(hits.collider.gameObject != gameObject) {
 				onGround = true;
 
-				// finishedJump is set on every grounded step, not only on landing after a jump.
-				finishedJump = true;
+				// finishedJump is set only on the step that lands after one off the ground.
+				if(isMidJump)
+					finishedJump = true;
 				// Landing puts the object back on layer 0, undoing the layer 11 set for
 				// jump-through platforms.
 				gameObject.layer = 0;
@@ -308,12 +313,14 @@ public class KJumpBehavior : KBehavior {
 			if(hits.collider.gameObject != gameObject) {
 				onGround = true;
 
-				finishedJump = true;
+				if(isMidJump)
+					finishedJump = true;
 				gameObject.layer = 0;
 
 				collidedWithObject = hits.collider.gameObject.GetComponent<KObject>();
 			}
 		}
+		isMidJump = !onGround;
 	}
 
 	void CheckCeiling () {
@@ -381,8 +388,9 @@ public class KJumpBehavior : KBehavior {
 		if(Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer)
 			tempColor.a = 0.5f;
 
-		// Needs a button; the tint is darkened by 0.2 per channel for 0.25 seconds.
-		button.UpdateColor(tempColor);
+		// The button's tint, if there is one, is darkened by 0.2 per channel for 0.25 seconds.
+		if(button != null)
+			button.UpdateColor(tempColor);
 
 		Invoke("ResetButtonColor", 0.25f);
 	}
@@ -393,7 +401,8 @@ public class KJumpBehavior : KBehavior {
 		if(Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer)
 			tempColor.a = 0.5f;
 
-		button.UpdateColor(tempColor);
+		if(button != null)
+			button.UpdateColor(tempColor);
 	}
 
 	public bool JumpedOn(KObject obj) {

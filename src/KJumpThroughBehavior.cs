@@ -24,12 +24,12 @@ public class KJumpThroughBehavior : KBehavior {
 	IEnumerator DelayAddComponentPlatformEffector2D() {
 		yield return new WaitForSeconds(0.1f);
 
-		// After 0.1 seconds every kinematic body in the scene, not only this one, gets an effector
-		// and has its collider marked as used by it.
+		// After 0.1 seconds every kinematic body in the scene with a collider, not only this one,
+		// gets an effector and has its collider marked as used by it.
 		Rigidbody2D[] rigids = FindObjectsOfType<Rigidbody2D>();
 
 		foreach (Rigidbody2D kinematicRigid in rigids) {
-			if(kinematicRigid.isKinematic) {
+			if(kinematicRigid.isKinematic && kinematicRigid.GetComponent<Collider2D>() != null) {
 				kinematicRigid.gameObject.GetComponent<Collider2D>().usedByEffector = true;
 
 				// An effector is added only when missing, so running again adds no second one.

@@ -101,7 +101,10 @@ public class KMoveBehavior : KBehavior
 
 	public override void PropertyUpdated (string propertyName)
 	{
-
+		// Without physics Update stops writing velocity once inactive, so the body is stopped here.
+		if(propertyName == "Active" && behaviorRunning && !(bool)GetProperty("Active").value && !(bool)GetProperty("Physics").value) {
+			GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+		}
 	}
 	
 	#region Runtime toggling logic

@@ -212,7 +212,7 @@ public class KRecorderBehavior : KBehavior {
 					// When playing backwards, the wrap goes to the last segment.
 					pathIndex = positions.Count - 2;
 					if ((string)GetProperty ("StartPositionType").value == "Relative Continuous") {
-						startPosition = this.transform.position - positions [positions.Count - 2];
+						startPosition = this.transform.position - positions [positions.Count - 1];
 						DrawLine ();
 					}
 				}

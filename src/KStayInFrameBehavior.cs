@@ -82,11 +82,11 @@ public class KStayInFrameBehavior : KBehavior
         }
 
         // An object past one edge reappears at the opposite edge by adding or subtracting one
-        // frame width or the frame height less the vertical offset.
+        // frame width or the frame height less twice the vertical offset.
         if (currentLocation.x < (offset)) { currentLocation.x += width; isChanged = true; }
-        if (currentLocation.y < (vertOffset)) { currentLocation.y += (height - vertOffset); isChanged = true; }
+        if (currentLocation.y < (vertOffset)) { currentLocation.y += (height - 2 * vertOffset); isChanged = true; }
         if (currentLocation.x > (width + offset)) { currentLocation.x -= width; isChanged = true; }
-        if (currentLocation.y > (height - vertOffset)) { currentLocation.y -= (height - vertOffset); isChanged = true; }
+        if (currentLocation.y > (height - vertOffset)) { currentLocation.y -= (height - 2 * vertOffset); isChanged = true; }
 
         if (isChanged == true)
         {

@@ -95,6 +95,9 @@ public class KTiltToMoveBehavior : KBehavior
 
 	public override void PropertyUpdated(string propertyName)
 	{
+		// Without physics Update stops writing velocity once inactive, so the body is stopped here.
+		if (propertyName == "Active" && behaviorRunning && !(bool)GetProperty("Active").value && !(bool)GetProperty("Physics").value)
+			GetComponent<Rigidbody2D>().velocity = Vector2.zero;
 	}
 
 	private void UpdateAngle() {
@@ -199,8 +202,8 @@ public class KTiltToMoveBehavior : KBehavior
 		}
 
 		// translateVector comes from the latest Update; it is applied as force on each physics
-		// step.
-		if ((bool)GetProperty("Physics").value) {
+		// step while active, as Update stops refreshing it once inactive.
+		if ((bool)GetProperty("Physics").value && (bool)GetProperty("Active").value) {
 			GetComponent<Rigidbody2D>().AddForce(translateVector);
 		}
 	}

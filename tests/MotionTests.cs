@@ -69,6 +69,27 @@ public class MotionTests
     }
 
     [Fact]
+    public void MoversSetInactiveStopPushingTheirBodies()
+    {
+        string later = P.Condition("System", "System", "RanLongerThan", 0.3f);
+        P.Run(P.Project(new[] {
+                Obj("M", 0, 0, B("KMoveBehavior", "Move Towards", "Object", "B")), Obj("B", 2, 0),
+                Obj("T", 0, 3, B("KTiltToMoveBehavior", "Tilt To Move", "Physics", true)), Obj("U", 0, -3, B("KTiltToMoveBehavior", "Tilt To Move")),
+                Obj("C", -3, 3, B("K8DirectionMoveBehavior", "Control Pad", "Physics", true)), Obj("D", -3, -3, B("K8DirectionMoveBehavior", "Control Pad")) },
+            P.Rule(When(later), P.Action("M", "Move Towards", "SetActive", false), P.Action("T", "Tilt To Move", "SetActive", false),
+                P.Action("U", "Tilt To Move", "SetActive", false), P.Action("C", "Control Pad", "SetJoystickActive", false), P.Action("D", "Control Pad", "SetJoystickActive", false))),
+            20, "1 accel 0.4 0 0", "1 keydown D");
+        Assert.Equal(Vector2.zero, Vel("M"));
+        Assert.Equal(Vector2.zero, Vel("U"));
+        Assert.Equal(Vector2.zero, Vel("D"));
+        Vector2 t = Vel("T"), c = Vel("C");
+        Assert.True(t.x > 0 && c.x > 0);
+        ExampleScene.Run(10);
+        Assert.Equal(t, Vel("T"));
+        Assert.Equal(c, Vel("C"));
+    }
+
+    [Fact]
     public void ControlPadMovesByItsKeysAndEachPadKeepsItsJoystick()
     {
         // Q's pad first shares the default joystick of P, then switches to the arrows and releases it.
@@ -181,6 +202,17 @@ public class MotionTests
         Assert.Equal(new Vector3(0, -1, 0), P.Pos("F"));
     }
 
+    [Fact]
+    public void DragEndingWithPhysicsSwitchedOffKeepsTheBodysGravity()
+    {
+        ExampleScene.Load(P.Project(new[] { Obj("E", -1, 0, Body(true), B("KDragBehavior", "Drag", "Physics", true)) },
+            P.Rule(When(P.Condition("E", "Drag", "IsDragging")), P.Action("E", "Drag", "SetPhysics", false))));
+        ExampleScene.Run(12, new[] { "5 mousedown " + Screen(-1, 0), "6 mousemove " + Screen(-1, 0.2f), "8 mouseup " + Screen(-1, 0.2f) });
+        Rigidbody2D body = P.Go("E").GetComponent<Rigidbody2D>();
+        Assert.Equal(1f, body.gravityScale);
+        Assert.False(body.isKinematic);
+    }
+
     static string Jumpers(params string[] more)
     {
         return P.Project(new[] {
@@ -220,17 +252,52 @@ public class MotionTests
     }
 
     [Fact]
+    public void AJumperWithoutAButtonJumpsAndGetsOneForANewKey()
+    {
+        P.Run(P.Project(new[] { Obj("N", 0, 0, B("KJumpBehavior", "Jump", "Default Control", "None")), Obj("G", 0, -1), Obj("J", 3, 0, B("KJumpBehavior", "Jump")) }), 5);
+        P.Go("N").GetComponent<KJumpBehavior>().Jump(50f);
+        Assert.Equal(35f, Vel("N").y, 1);
+        KBehavior jump = ExampleScene.Manager.GetObject("J").GetBehaviorByName("Jump");
+        jump.SetProperty("Default Control", "None");
+        jump.SetProperty("Default Control", "W");
+        Assert.NotNull(UI("W"));
+        ExampleScene.Run(10);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void OnlyGroundBelowCountsAndALandingFinishesTheJumpOnce()
+    {
+        // A falls beside a tall wall and lands on G once; J, on the W key, stands on H from the start.
+        P.Run(P.Project(new[] {
+                Obj("A", 2, 1, B("KJumpBehavior", "Jump")), P.Object("W", B("KBaseBehavior", "Base", "Position", new Vector3(3, 1, 0), "Scale", new Vector3(1, 3, 1))),
+                Obj("G", 2, -1), Obj("J", -3, 0, B("KJumpBehavior", "Jump", "Default Control", "W")), Obj("H", -3, -1), Obj("MA", -4, 4), Obj("MJ", -4, 2) },
+            P.Rule(When(P.Condition("A", "Jump", "FinishedJump")), Mark("MA")),
+            P.Rule(When(P.Condition("J", "Jump", "FinishedJump")), Mark("MJ"))),
+            10, "5 keydown Space");
+        Assert.True(Vel("A").y <= 0, "no jump in the air beside the wall");
+        ExampleScene.Run(60);
+        Assert.Equal(0f, P.Pos("A").y, 2);
+        Assert.Equal(359f, Angle("MA"), 1);
+        Assert.Equal(0f, Angle("MJ"), 1);
+    }
+
+    [Fact]
     public void AJumperPassesUpThroughAJumpThroughPlatformAndLandsOnIt()
     {
-        P.Run(P.Project(new[] {
+        ExampleScene.Load(P.Project(new[] {
             Obj("J", 0, 0, B("KJumpBehavior", "Jump")), Obj("G", 0, -1),
-            P.Object("P", B("KBaseBehavior", "Base", "Position", new Vector3(0, 1.1f, 0), "Scale", new Vector3(2, 0.2f, 1)), B("KJumpThroughBehavior", "Jump Through")) }),
-            14, "10 keydown Space", "11 keyup Space");
+            P.Object("P", B("KBaseBehavior", "Base", "Position", new Vector3(0, 1.1f, 0), "Scale", new Vector3(2, 0.2f, 1)), B("KJumpThroughBehavior", "Jump Through")) }));
+        new GameObject("Body without a collider").AddComponent<Rigidbody2D>().isKinematic = true;
+        ExampleScene.Run(14, new[] { "10 keydown Space", "11 keyup Space" });
         Assert.NotNull(P.Go("P").GetComponent<PlatformEffector2D>());
         Assert.Equal(11, P.Go("J").layer);
         ExampleScene.Run(250);
         Assert.Equal(1.7f, P.Pos("J").y, 2);
         Assert.Equal(0, P.Go("J").layer);
+        ExampleScene.Run(2, new[] { "1 keydown Space" });
+        Assert.True(Vel("J").y > 30f, "jumps again from the platform");
+        Assert.Empty(EngineLoop.Errors);
     }
 
     [Fact]
@@ -266,6 +333,16 @@ public class MotionTests
     }
 
     [Fact]
+    public void AnExplosionJoinedToAnotherObjectBlastsWhereItIs()
+    {
+        P.Run(P.Project(new[] {
+                Obj("Holder", -3, 3, B("KJoinBehavior", "Join", "Join To", "X")), Obj("X", 3, 3, B("KExplosionForceBehavior", "Explosion Force", "Radius", 2f)),
+                Obj("Near", 4.5f, 3, Body()) },
+            P.Rule(When(P.Condition("System", "System", "RanLongerThan", 0.1f)), P.Action("X", "Explosion Force", "Explode"))), 6);
+        Assert.True(Vel("Near").x > 0, "pushed away from where the joined explosion is");
+    }
+
+    [Fact]
     public void StayInFrameStopsReflectsOrWrapsAtTheScreenEdge()
     {
         P.Run(P.Project(new[] {
@@ -283,6 +360,26 @@ public class MotionTests
         Assert.Equal(new Vector2(0, 20), Vel("S3"));
         Assert.InRange(Angle("M"), 300f, 359f);
         Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void WrapAroundOnATallScreenKeepsInsideTheFrame()
+    {
+        // On a tall screen the frame leaves out a band of 181 / 2 pixels at the top and bottom; the
+        // run is restarted so the behaviour measures the new screen.
+        ExampleScene.Load(P.Project(new[] { Obj("S", 0, -0.5f, Body(), B("KStayInFrameBehavior", "Stay In Frame", "Reaction", "Wrap Around")) },
+            P.Rule(When(P.Condition("System", "System", "SceneStart")), P.Action("S", "Physics", "SetVelocity", new Vector3(0, -2, 0)))));
+        UnityEngine.Screen.width = 720;
+        UnityEngine.Screen.height = 1280;
+        ExampleScene.Manager.Stop();
+        ExampleScene.Manager.Run();
+        float edge = 1.25f * (1 - 181f / 1280);
+        for (int frame = 0; frame < 16; frame++)
+        {
+            ExampleScene.Run(1);
+            Assert.InRange(P.Pos("S").y, -edge, edge);
+        }
+        Assert.True(P.Pos("S").y > 0, "wrapped to the top");
     }
 
     [Fact]
