@@ -388,12 +388,16 @@ public class MotionTests
         P.Run(P.Project(new[] {
             Obj("R1", 0, 0, B("KRecorderBehavior", "Move Recorder", "Path", "0,0,0|10,0,0|")),
             Obj("R2", -1, 1, B("KRecorderBehavior", "Move Recorder", "Path", "0,0,0|0,-10,0|", "StartPositionType", "Relative", "EndActionType", "Stop")),
-            Obj("R3", 1, -1, B("KRecorderBehavior", "Move Recorder", "Path", "5,5,0|")) }), 30);
+            Obj("R3", 1, -1, B("KRecorderBehavior", "Move Recorder", "Path", "5,5,0|")),
+            Obj("R4", 0, 0, B("KRecorderBehavior", "Move Recorder", "Path", "0,0,0|5,0,0|10,0,0|", "StartPositionType", "Relative Continuous", "Speed", -1f)) }), 30);
         Assert.Equal(0.98f, P.Pos("R1").x, 2);
         Assert.Equal(0.02f, P.Pos("R2").y, 2);
+        Assert.Equal(-0.98f, P.Pos("R4").x, 2);
         ExampleScene.Run(30);
         Assert.Equal(0.98f, P.Pos("R1").x, 2);
         Assert.Equal(0f, P.Pos("R2").y, 3);
+        // Backwards laps go on from where the last one ended, as steadily as the first.
+        Assert.Equal(-1.96f, P.Pos("R4").x, 2);
         Assert.Equal(new Vector3(1, -1, 0), P.Pos("R3"));
     }
 
