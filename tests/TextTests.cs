@@ -107,7 +107,7 @@ public class TextTests
         Run(Project(new[] {
             Object("Clock", Vector3.zero, Behavior("KTimerLabelBehavior", "Timer Label", "Value", "1")),
             Object("Lap", Vector3.up, Behavior("KTimerLabelBehavior", "Timer Label", "Active", false)) },
-            Rule(new[] { Space() }, Action("Clock", "Timer Label", "ToggleTimer"), Action("Lap", "Timer Label", "SetTimer", "3"),
+            Rule(new[] { Space() }, Action("Clock", "Timer Label", "ToggleTimer"), Action("Lap", "Timer Label", "SetTimer", "3603"),
                 Action("Lap", "Timer Label", "ToggleTimer")),
             Rule(new[] { Condition("Clock", "Timer Label", "GreaterThan", "1"), Condition("Lap", "Timer Label", "LessThan", "1") },
                 Action("Lap", "Timer Label", "SetColor", Color.red))), 10, PressSpace);
@@ -119,7 +119,7 @@ public class TextTests
         Assert.Equal(Color.red, Of<TextMeshPro>("Lap").colorGradient.topLeft);
         ExampleScene.Run(6);
         Assert.Equal(stopped, clock.text);
-        Assert.Matches("^03:(199|200)$", Of<TextMeshPro>("Lap").text);
+        Assert.Matches("^3603:(199|200)$", Of<TextMeshPro>("Lap").text);
         Assert.Empty(EngineLoop.Errors);
     }
 
