@@ -33,7 +33,6 @@ public class KParticleFireworksBehavior : KParticleBaseBehavior
         AddProperty("Depth Index", _depthIndex) ;
         AddAction("SetDepthIndex", new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_set_depth", "unset")) ;
         
-		KObject _myRoot = ThisObject ; 
 		Vector3 _pos = Vector3.zero ;
 				
 		if(transform.Find(behaviorName) == null)
