@@ -112,7 +112,7 @@ public class KEventManager : MonoBehaviour {
 				if (cond.GetType () == typeof(KEventBlockPhrase)) {
 					var p = (KEventBlockPhrase)cond;
 					if (p.parameters != null && p.parameters.Length > 0
-						&& p.parameters [0].GetType () == typeof(KeyCode)) {
+						&& p.parameters [0] is KeyCode) {
 						list.Add ((KeyCode)p.parameters [0]);
 					}
 				}

@@ -33,7 +33,8 @@ public class BaseBehaviorTests
             Rule(new[] { Key("KeyUp", KeyCode.Space) }, Base("A", "MoveLeft", 5f)),
             Rule(new[] { Key("ClickDown", KeyCode.Mouse0) }, Base("B", "MoveUp", 1f)),
             Rule(new[] { Key("Clicked", KeyCode.Mouse0) }, Base("B", "MoveRight", 0.1f)),
-            Rule(new[] { Key("ClickUp", KeyCode.Mouse0) }, Base("B", "MoveLeft", 5f))),
+            Rule(new[] { Key("ClickUp", KeyCode.Mouse0) }, Base("B", "MoveLeft", 5f)),
+            Rule(new[] { If("A", "LargerThan", SceneObject("Ghost")) }, Base("B", "MoveDown", 9f))), // no such object: false, keys still read
             12, "2 keydown Space", "3 keydown RightArrow", "7 keyup RightArrow", "8 keyup Space",
             "2 mousedown 10 10", "6 mouseup 10 10");
 
