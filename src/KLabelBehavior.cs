@@ -25,16 +25,16 @@ public class KLabelBehavior : KBehavior
 		AddCategoryIcon (behaviorName, "GUIElements/B_Text.png");
 		AddCategoryIcon ("Position", "Behaviors/Position.png");
 
-		Dictionary<string,object> settings1 = new Dictionary<string, object>();
-		settings1.Add("isMultiLine", true);
+		Dictionary<string,object> textSettings = new Dictionary<string, object>();
+		textSettings.Add("isMultiLine", true);
 
-		AddProperty("Text", 	new KProperty(KProperty.KPropertyGUI.Text, 		"Text", 	"lbl_dsp_text", "Edit text in Appearance tab",settings1));
+		AddProperty("Text", 	new KProperty(KProperty.KPropertyGUI.Text, 		"Text", 	"lbl_dsp_text", "Edit text in Appearance tab",textSettings));
 
-		Dictionary<string,object> settings = new Dictionary<string, object>();
-		settings.Add("listMembers", new string[] {"Left","Center","Right"});
+		Dictionary<string,object> alignmentSettings = new Dictionary<string, object>();
+		alignmentSettings.Add("listMembers", new string[] {"Left","Center","Right"});
 
-		AddProperty("Alignment", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_aligment", "Center", settings));
-		AddAction ("SetAlignment", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_set_aligment", "Center", settings));
+		AddProperty("Alignment", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_aligment", "Center", alignmentSettings));
+		AddAction ("SetAlignment", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_set_aligment", "Center", alignmentSettings));
 
 		AddProperty("Color", 	new KProperty(KProperty.KPropertyGUI.Color, 	"Appearance", 	"lbl_dsp_color", 	Color.black));
 		AddAction 	("SetColor", new KProperty(KProperty.KPropertyGUI.Color, 	"Appearance", 	"lbl_dsp_set_color", 	Color.black));
@@ -42,35 +42,35 @@ public class KLabelBehavior : KBehavior
 		AddProperty("Color2", 	new KProperty(KProperty.KPropertyGUI.Color, 	"Appearance", 	"lbl_dsp_color2", 	Color.black));
 		AddAction 	("SetColor2", new KProperty(KProperty.KPropertyGUI.Color, 	"Appearance", 	"lbl_dsp_set_color2", 	Color.black));
 
-		Dictionary<string,object> astrssings2 = new Dictionary<string, object>();
-		astrssings2.Add("lowerBound", 0.0f);
-		astrssings2.Add("upperBound", 100.0f);
-		astrssings2.Add("stepSize", 0.1f);
+		Dictionary<string,object> opacitySettings = new Dictionary<string, object>();
+		opacitySettings.Add("lowerBound", 0.0f);
+		opacitySettings.Add("upperBound", 100.0f);
+		opacitySettings.Add("stepSize", 0.1f);
 
-		AddProperty("Opacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_opacity", 100.0f, astrssings2));
-		AddAction("SetOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_set_opacity", 100.0f, astrssings2));
+		AddProperty("Opacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_opacity", 100.0f, opacitySettings));
+		AddAction("SetOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_set_opacity", 100.0f, opacitySettings));
 
 		AddProperty("Multiple Lines", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName,	"lbl_dsp_mul_line",	true, null));
 		AddAction("SetMultipleLines", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName,	"lbl_dsp_set_mul_line", true, null));
 
-		Dictionary<string,object> settings3 = new Dictionary<string, object>();
-		settings3.Add("lowerBound", 10.0f);
-		settings3.Add("upperBound", 500.0f);
-		settings3.Add("stepSize", 1.0f);
-		settings3.Add("units", "px");
+		Dictionary<string,object> maxWidthSettings = new Dictionary<string, object>();
+		maxWidthSettings.Add("lowerBound", 10.0f);
+		maxWidthSettings.Add("upperBound", 500.0f);
+		maxWidthSettings.Add("stepSize", 1.0f);
+		maxWidthSettings.Add("units", "px");
 
-		AddProperty("Max Width", 	new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, 	"lbl_dsp_max_width", 10.0f, settings3));
-		AddAction("SetMaxWidth", 	new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, 	"lbl_dsp_set_max_width", 10.0f, settings3));
+		AddProperty("Max Width", 	new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, 	"lbl_dsp_max_width", 10.0f, maxWidthSettings));
+		AddAction("SetMaxWidth", 	new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, 	"lbl_dsp_set_max_width", 10.0f, maxWidthSettings));
 
-		Dictionary<string,object> fs = new Dictionary<string, object>();
-		fs.Add("listMembers", FontManager.I.newfontsNames);
+		Dictionary<string,object> fontSettings = new Dictionary<string, object>();
+		fontSettings.Add("listMembers", FontManager.I.newfontsNames);
 
 		// Only the first font is offered as the default. The "Font" handler always applies
 		// newfonts[0], whatever value is stored.
-		KProperty prop = new KProperty(KProperty.KPropertyGUI.List,	behaviorName, "lbl_dsp_font", FontManager.I.newfontsNames [0], fs);
+		KProperty prop = new KProperty(KProperty.KPropertyGUI.List,	behaviorName, "lbl_dsp_font", FontManager.I.newfontsNames [0], fontSettings);
 		prop.showInInspector = false;
 		AddProperty("Font", prop);
-		KProperty propAction = new KProperty(KProperty.KPropertyGUI.List,	behaviorName, "lbl_dsp_set_font", FontManager.I.newfontsNames [0], fs);
+		KProperty propAction = new KProperty(KProperty.KPropertyGUI.List,	behaviorName, "lbl_dsp_set_font", FontManager.I.newfontsNames [0], fontSettings);
 		propAction.showInInspector = false;
 		AddAction("SetFont",  propAction);
 
