@@ -270,8 +270,7 @@ public class KLabelBehavior : KBehavior
 	//Condition
 	public string Text ()
 	{
-		string text = (string)GetProperty("Text").value;
-		return text;
+		return (string)GetProperty("Text").value;
 		
 	}
 	
