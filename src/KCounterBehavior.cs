@@ -106,7 +106,7 @@ public class KCounterBehavior : KBehavior
 
                     //update event blocks
                     KEventManager em = KEventManager.GetInstance();
-                    KSceneObject em_ThisObject = (KSceneObject)ThisObject;
+                    KSceneObject thisSceneObject = (KSceneObject)ThisObject;
                     if (em.Events != null)
                     {
                         foreach (KEventSentence e in em.Events)
@@ -119,7 +119,7 @@ public class KCounterBehavior : KBehavior
                                     // Only phrases bound to this object and naming the old
                                     // behaviour as both behaviour and category are repointed;
                                     // phrases on other objects are left alone.
-                                    if ((b.subscribedObject == em_ThisObject) && (b.behaviorName == oldName) && (b.categoryName == oldName))
+                                    if ((b.subscribedObject == thisSceneObject) && (b.behaviorName == oldName) && (b.categoryName == oldName))
                                     {
                                         b.behaviorName = uniqueName;
                                         b.categoryName = uniqueName;
@@ -130,12 +130,12 @@ public class KCounterBehavior : KBehavior
                     }
 
                     //update the class stuff
-                    if (em_ThisObject.Class != null && em_ThisObject.Class != "None" && !String.IsNullOrEmpty(em_ThisObject.Class))
+                    if (thisSceneObject.Class != null && thisSceneObject.Class != "None" && !String.IsNullOrEmpty(thisSceneObject.Class))
                     {
-                        List<KSceneObject> classList = KBaseEnviromentManager.GetInstance().GetObjectClass(em_ThisObject.Class);
+                        List<KSceneObject> classList = KBaseEnviromentManager.GetInstance().GetObjectClass(thisSceneObject.Class);
                         if (classList != null)
                         {
-                            foreach (KSceneObject o in KBaseEnviromentManager.GetInstance().GetObjectClass(em_ThisObject.Class))
+                            foreach (KSceneObject o in KBaseEnviromentManager.GetInstance().GetObjectClass(thisSceneObject.Class))
                             {
                                 KBehavior foundBehavior = o.GetBehaviorByName(oldName);
                                 if(foundBehavior != null) 
