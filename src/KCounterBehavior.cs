@@ -255,7 +255,6 @@ public class KCounterBehavior : KBehavior
         // stays level while the object turns.
         while (displayObj != null)
         {
-            Vector3 pos = gameObject.transform.position;
             displayObj.transform.eulerAngles = new Vector3(0, 0, 0f);
             yield return null;
         }
