@@ -170,11 +170,11 @@ public class KTimerLabelBehavior : KBehavior
 				case "Opacity":
 					Color c1 = (Color)GetProperty("Color").value;
 				Color c2 = (Color)GetProperty("Color2").value;
-				float o = (float)GetProperty("Opacity").value;
+				float opacity = (float)GetProperty("Opacity").value;
 				// Opacity is given as 0–100 and applies to both gradient colours. Example: 40
 				// gives an alpha of 0.4.
-				c1.a = o / 100f;
-				c2.a = o / 100f;
+				c1.a = opacity / 100f;
+				c2.a = opacity / 100f;
 				// Color covers the top vertices and Color2 the bottom ones, giving a vertical
 				// gradient.
 				textMeshPro.colorGradient = new VertexGradient(c1, c1, c2, c2);
@@ -184,10 +184,10 @@ public class KTimerLabelBehavior : KBehavior
 			break;
 
 			case "Font Size":
-			float s1;
-			if (float.TryParse((GetProperty("Font Size").value.ToString()), out s1)) {
+			float fontSize;
+			if (float.TryParse((GetProperty("Font Size").value.ToString()), out fontSize)) {
 				// The stored size is ten times the TextMeshPro size. Example: 7 gives 0.7.
-				textMeshPro.fontSize = s1/10.0f;
+				textMeshPro.fontSize = fontSize/10.0f;
 			}
 				StartCoroutine(UpdateBounds());
 				break;
