@@ -58,15 +58,15 @@ public class KScoreBarBehavior:KBehavior
 
         // GetComponentInChildren also checks this object, so an existing collider is reused before
         // a new one is added here.
-        BoxCollider2D bc2 = gameObject.GetComponentInChildren<BoxCollider2D>();
-        if (bc2 == null)
+        BoxCollider2D boxCollider = gameObject.GetComponentInChildren<BoxCollider2D>();
+        if (boxCollider == null)
         {
-            bc2 = gameObject.AddComponent<BoxCollider2D>();
+            boxCollider = gameObject.AddComponent<BoxCollider2D>();
         }
         // Collider height is a tenth of the y scale. For example, a localScale of (4, 2) gives a
         // size of (4, 0.2).
-        bc2.size = new Vector3((transform.localScale.x), (transform.localScale.y * .1f), 1);
-        bc2.offset = Vector3.zero;
+        boxCollider.size = new Vector3((transform.localScale.x), (transform.localScale.y * .1f), 1);
+        boxCollider.offset = Vector3.zero;
 
         // Min, Max and Value start as strings; PropertyUpdated parses them to floats.
         KProperty minValueK = new KProperty(KProperty.KPropertyGUI.Text, behaviorName, "lbl_dsp_min", "0");
