@@ -175,12 +175,10 @@ public class KScoreBarBehavior:KBehavior
                 }
                 else
                 {
-                    float newScaleX = Mathf.Abs((value - minValue) / (maxValue - minValue));
-
                     // Relies on the prefab layout: the first child holds ProgressBar and
                     // CanvasGroup, and its first child holds the fill Image.
-                    ProgressBar barPropertyScript = (ProgressBar)progressBarObject.transform.GetChild(0).GetComponent<ProgressBar>();
-                    barPropertyScript.RefreshUI(value - minValue, maxValue - minValue);
+                    ProgressBar progressBar = progressBarObject.transform.GetChild(0).GetComponent<ProgressBar>();
+                    progressBar.RefreshUI(value - minValue, maxValue - minValue);
                 }
 
                 break;
