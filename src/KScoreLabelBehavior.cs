@@ -115,7 +115,7 @@ public class KScoreLabelBehavior : KBehavior
                     }
                 }
                 string txt = GetProperty("Value").value.ToString();
-                textMeshPro.text = txt+"";
+                textMeshPro.text = txt;
                 // Shows exactly the characters of the current text. For example, 3.5 gives "3.5"
                 // and a count of 3.
                 textMeshPro.maxVisibleCharacters=txt.Length;
