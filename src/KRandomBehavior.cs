@@ -106,8 +106,8 @@ public class KRandomBehavior : KBehavior {
 					// Objects of the same class get the same rename, so class members stay
 					// consistent.
 					if (sObj.Class != null && sObj.Class != "None" && !string.IsNullOrEmpty(sObj.Class)) {
-						var sameNameinScene = KBaseEnviromentManager.GetInstance().GetObjectClass(sObj.Class);
-						foreach(var tmpSObj in sameNameinScene) {
+						var sameClassObjects = KBaseEnviromentManager.GetInstance().GetObjectClass(sObj.Class);
+						foreach(var tmpSObj in sameClassObjects) {
 							var b = tmpSObj.GetBehaviorByName(prevName);
 							if (b != null) {
 								tmpSObj.GetBehaviorByName(prevName).SetProperty("Name", newName);
