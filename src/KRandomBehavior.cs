@@ -119,23 +119,23 @@ public class KRandomBehavior : KBehavior {
 			break;
 			case "Maximum Value":
 				if (GetProperty("Maximum Value").value.GetType() == typeof(string)) {
-					var rt = 0f;
-					var st = (string) GetProperty("Maximum Value").value;
+					var value = 0f;
+					var valueStr = (string) GetProperty("Maximum Value").value;
 					// Strips trailing '|' characters from the text entry. When the text parses, it
 					// is stored back as a float; text that does not parse stays, and counts as 0.
-					st = st.TrimEnd("|"[0]);
-					if (float.TryParse(st, out rt)) {
-						SetProperty("Maximum Value", rt);
+					valueStr = valueStr.TrimEnd("|"[0]);
+					if (float.TryParse(valueStr, out value)) {
+						SetProperty("Maximum Value", value);
 					}
 				}
 			break;
 			case "Minimum Value":
 				if (GetProperty("Minimum Value").value.GetType() == typeof(string)) {
-					var rt = 0f;
-					var st = (string) GetProperty("Minimum Value").value;
-					st = st.TrimEnd("|"[0]);
-					if (float.TryParse(st, out rt)) {
-						SetProperty("Minimum Value", rt);
+					var value = 0f;
+					var valueStr = (string) GetProperty("Minimum Value").value;
+					valueStr = valueStr.TrimEnd("|"[0]);
+					if (float.TryParse(valueStr, out value)) {
+						SetProperty("Minimum Value", value);
 					}
 				}
 			break;
