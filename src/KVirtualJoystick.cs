@@ -241,8 +241,7 @@ public class KVirtualJoystick : MonoBehaviour {
     {
         get
         {
-            // Converts radians to degrees: 57.2957795 is 180 divided by pi.
-            return 57.2957795f * Mathf.Atan2(AxisY, AxisX);
+            return Mathf.Rad2Deg * Mathf.Atan2(AxisY, AxisX);
         }
     }
 
