@@ -8,7 +8,6 @@ public class KSpriteBehavior : KBehavior
     protected GameObject spriteGameObject, rotationGameObject;
     protected delegate void SpriteChangeCompleteDelegate();
     protected SpriteChangeCompleteDelegate spriteChangeCompleteDelegate;
-    private static Dictionary<string, int> switchMap = null;
 
     public string lastUUID { get; protected set; }
 
@@ -50,7 +49,7 @@ public class KSpriteBehavior : KBehavior
             k.SetCallback(ref ((KSceneObject)ThisObject).baseBehavior.cameraViewDelegate);
             sprite = gameObject.GetComponent<SpriteRenderer>();
 
-            if ((sprite == null))
+            if (sprite == null)
             {
                 sprite = rotationGameObject.AddComponent<SpriteRenderer>();
                 sprite.material = Resources.Load<Material>("Materials/SpriteOffset");
@@ -77,23 +76,23 @@ public class KSpriteBehavior : KBehavior
         p0.showInInspector = false;
         AddProperty("SpriteUUID", p0);
 
-        Dictionary<string, object> pt1 = new Dictionary<string, object>();
-        pt1.Add("lowerBound", 0.0f);
-        pt1.Add("upperBound", 100.0f);
-        pt1.Add("stepSize", 1.0f);
+        Dictionary<string, object> opacityOptions = new Dictionary<string, object>();
+        opacityOptions.Add("lowerBound", 0.0f);
+        opacityOptions.Add("upperBound", 100.0f);
+        opacityOptions.Add("stepSize", 1.0f);
 
-        KProperty p1 = new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_opacity", 100.0f, pt1);
+        KProperty p1 = new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_opacity", 100.0f, opacityOptions);
         p1.border = KProperty.BorderType.Dotted;
         AddProperty("Opacity", p1);
 
-        Dictionary<string, object> pt4 = new Dictionary<string, object>();
-        pt4.Add("lowerBound", -10.0f);
-        pt4.Add("upperBound", 10.0f);
-        pt4.Add("stepSize", 0.1f);
-        pt4.Add("units", "a");
+        Dictionary<string, object> changeOpacityOptions = new Dictionary<string, object>();
+        changeOpacityOptions.Add("lowerBound", -10.0f);
+        changeOpacityOptions.Add("upperBound", 10.0f);
+        changeOpacityOptions.Add("stepSize", 0.1f);
+        changeOpacityOptions.Add("units", "a");
 
         AddAction("SetOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_set_opacity", 100.0f));
-        AddAction("ChangeOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_change_opacity", 1.0f, pt4));
+        AddAction("ChangeOpacity", new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_change_opacity", 1.0f, changeOpacityOptions));
         AddProperty("Color", new KProperty(KProperty.KPropertyGUI.Color, "Appearance", "lbl_dsp_color", Color.white));
         AddAction("SetColor", new KProperty(KProperty.KPropertyGUI.Color, "Appearance", "lbl_dsp_set_color", Color.white));
 
@@ -115,14 +114,14 @@ public class KSpriteBehavior : KBehavior
 
         AddProperty("Image Orientation", new KProperty(KProperty.KPropertyGUI.Angle, "Appearance", "lbl_dsp_image_orient", 0.0f));
 
-        Dictionary<string, object> pt2 = new Dictionary<string, object>();
-        pt2.Add("listMembers", new string[] {
+        Dictionary<string, object> colliderOptions = new Dictionary<string, object>();
+        colliderOptions.Add("listMembers", new string[] {
                 "Box",
                 "Circle",
                 "Polygon"
             });
 
-        AddProperty("Collider", new KProperty(KProperty.KPropertyGUI.List, "Appearance", "lbl_dsp_col", "Polygon", pt2));
+        AddProperty("Collider", new KProperty(KProperty.KPropertyGUI.List, "Appearance", "lbl_dsp_col", "Polygon", colliderOptions));
 
     }
 
@@ -321,12 +320,12 @@ public class KSpriteBehavior : KBehavior
                 }
 
 
-                float op = (float)this.GetProperty("Opacity").value;
-                Color ct = (Color)this.GetProperty("Color").value;
+                float opacity = (float)this.GetProperty("Opacity").value;
+                Color color = (Color)this.GetProperty("Color").value;
                 // Opacity is kept as 0..100 and becomes alpha 0..1 here, so 50 gives alpha 0.5 on
                 // top of the chosen colour.
-                ct.a = op / 100.0f;
-                this.sprite.color = ct;
+                color.a = opacity / 100.0f;
+                this.sprite.color = color;
                 break;
             case "Depth Index":
                 int index;
@@ -391,9 +390,9 @@ public class KSpriteBehavior : KBehavior
             case "Image Orientation":
                 float orientationDegrees = (float)GetProperty("Image Orientation").value;
 
-                Vector3 temp = rotationGameObject.transform.localEulerAngles;
-                temp.z = orientationDegrees;
-                rotationGameObject.transform.localEulerAngles = temp;
+                Vector3 localEulerAngles = rotationGameObject.transform.localEulerAngles;
+                localEulerAngles.z = orientationDegrees;
+                rotationGameObject.transform.localEulerAngles = localEulerAngles;
                 UpdateCollider();
                 break;
 
@@ -424,9 +423,9 @@ public class KSpriteBehavior : KBehavior
         // An object without a collider gets a plain box here first, so the new one takes the
         // default settings.
 		Collider2D oldCollider = this.GetComponent<Collider2D>() == null ? this.gameObject.AddComponent<BoxCollider2D>() : this.GetComponent<Collider2D>();
-        bool _enabled = oldCollider.enabled;
-        bool new_isTrigger = oldCollider.isTrigger;
-        PhysicsMaterial2D new_sharedMaterial = oldCollider.sharedMaterial;
+        bool wasEnabled = oldCollider.enabled;
+        bool isTrigger = oldCollider.isTrigger;
+        PhysicsMaterial2D sharedMaterial = oldCollider.sharedMaterial;
 
         string type = (string)GetProperty("Collider").value;
         Collider2D newCollider = null;
@@ -434,60 +433,60 @@ public class KSpriteBehavior : KBehavior
         if (type.Equals("Box"))
         {
             BoxCollider2D boxCollider = gameObject.AddComponent<BoxCollider2D>();
-            float tempX = sprite.sprite.bounds.size.x;
-            float tempY = sprite.sprite.bounds.size.y;
-            boxCollider.size = new Vector2(tempX, tempY);
+            float width = sprite.sprite.bounds.size.x;
+            float height = sprite.sprite.bounds.size.y;
+            boxCollider.size = new Vector2(width, height);
             newCollider = boxCollider;
 
         }
         else if (type.Equals("Circle"))
         {
             DestroyImmediate(gameObject.GetComponent<Collider2D>());
-            CircleCollider2D circleColider = gameObject.AddComponent<CircleCollider2D>();
-            circleColider.radius = sprite.sprite.bounds.size.x * 0.5f;
-            newCollider = circleColider;
+            CircleCollider2D circleCollider = gameObject.AddComponent<CircleCollider2D>();
+            circleCollider.radius = sprite.sprite.bounds.size.x * 0.5f;
+            newCollider = circleCollider;
         }
         else
         {
             // A polygon collider added to the Rotation child traces the sprite's outline; its
             // paths are copied onto this object, then it is destroyed, so only the collider on
             // this object remains.
-            PolygonCollider2D tempPColDimensions = rotationGameObject.AddComponent<PolygonCollider2D>();
+            PolygonCollider2D tracedCollider = rotationGameObject.AddComponent<PolygonCollider2D>();
             PolygonCollider2D newPolygonCollider = gameObject.AddComponent<PolygonCollider2D>();
             //dupe
-            newPolygonCollider.pathCount = tempPColDimensions.pathCount > 10 ? 1 : tempPColDimensions.pathCount;
+            newPolygonCollider.pathCount = tracedCollider.pathCount > 10 ? 1 : tracedCollider.pathCount;
 
             for (int j = 0; j < newPolygonCollider.pathCount; j++)
             {
-                Vector2[] temp = tempPColDimensions.GetPath(j);
+                Vector2[] path = tracedCollider.GetPath(j);
                 Vector2 scale = new Vector2(spriteGameObject.transform.localScale.x, spriteGameObject.transform.localScale.y);
                 // Each traced point is first rotated by the image orientation and then scaled by
                 // the flip signs on the Sprite child, so a flipped or turned picture gets a
                 // collider that lines up with what is drawn.
                 float rotation = rotationGameObject.transform.localEulerAngles.z;
 
-                for (int i = 0; i < temp.Length; i++)
+                for (int i = 0; i < path.Length; i++)
                 {
-                    Vector3 pathSegment = temp[i];
+                    Vector3 pathSegment = path[i];
                     pathSegment = (Quaternion.AngleAxis(rotation, Vector3.forward) * pathSegment);
 
                     pathSegment = new Vector2(pathSegment.x * scale.x, pathSegment.y * scale.y);
-                    temp[i] = pathSegment;
+                    path[i] = pathSegment;
                 }
-                newPolygonCollider.SetPath(j, temp);
+                newPolygonCollider.SetPath(j, path);
             }
 
-            DestroyImmediate(tempPColDimensions);
+            DestroyImmediate(tracedCollider);
             newCollider = newPolygonCollider;
         }
         // The old collider is removed only after the replacement exists, and its enabled, trigger
         // and physics material values, read beforehand, are copied onto the new one so switching
         // shape keeps how the object behaves in physics.
         DestroyImmediate(oldCollider);
-        newCollider.isTrigger = new_isTrigger;
-        newCollider.sharedMaterial = new_sharedMaterial;
+        newCollider.isTrigger = isTrigger;
+        newCollider.sharedMaterial = sharedMaterial;
 
-        newCollider.enabled = _enabled;
+        newCollider.enabled = wasEnabled;
     }
 
     public void SetImage(string spriteName)
