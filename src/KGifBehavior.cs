@@ -82,26 +82,26 @@ public class KGifBehavior : KBehavior {
               return;
           }
           
-          TextAsset themeAsset = Resources.Load<TextAsset> (string.Format ("Gifs/{0}", asset_uuid));
+          TextAsset gifAsset = Resources.Load<TextAsset> (string.Format ("Gifs/{0}", asset_uuid));
 
           // A gif that is not among the assets leaves the object without an image.
-          if (themeAsset == null)
+          if (gifAsset == null)
           {
               Destroy(spinner);
               return;
           }
           
-          Stream gifStream = new MemoryStream (themeAsset.bytes);
-          RBGifDecoder.RBGifDecoder rBGifDecoder = new RBGifDecoder.RBGifDecoder ();
-          rBGifDecoder.ReadGif (gifStream);
+          Stream gifStream = new MemoryStream (gifAsset.bytes);
+          RBGifDecoder.RBGifDecoder decoder = new RBGifDecoder.RBGifDecoder ();
+          decoder.ReadGif (gifStream);
 
-          rBGifDecoder.NextFrame ();
-          RBGifDecoder.RBGifFrame rBGifFrame = rBGifDecoder.GetCurrentFrame ();
+          decoder.NextFrame ();
+          RBGifDecoder.RBGifFrame firstFrame = decoder.GetCurrentFrame ();
 
           // The first decoded frame becomes a still sprite, so the object has an image and
           // collider bounds before playback starts.
-          Texture2D texture = new Texture2D (rBGifDecoder.GetFrameWidth (), rBGifDecoder.GetFrameHeight (), TextureFormat.RGBA32, false);
-          texture.LoadRawTextureData (rBGifFrame.Image);
+          Texture2D texture = new Texture2D (decoder.GetFrameWidth (), decoder.GetFrameHeight (), TextureFormat.RGBA32, false);
+          texture.LoadRawTextureData (firstFrame.Image);
           texture.Apply ();
 
           // The pivot is centred and 300 pixels per unit is used. This must match the value given
@@ -112,7 +112,7 @@ public class KGifBehavior : KBehavior {
 
           gifPlayer.SetPixelPerUnit (300);
 
-          gifPlayer.LoadFromBytes (themeAsset.bytes);
+          gifPlayer.LoadFromBytes (gifAsset.bytes);
 
           // Once the player shows its own first frame the still is no longer drawn, so it and its
           // texture are released.
@@ -292,7 +292,6 @@ public class KGifBehavior : KBehavior {
         gifPlayer.AutoPlay = false;
         gifPlayer.CacheFrames = true;
 
-        gifPlayer.CacheFrames = true;
         gifPlayer.OverrideTimeScale = true;
         // This time scale of 1.5 applies until the MultiplierAnimationSpeed property is updated.
         gifPlayer.TimeScale = 1.5f;
@@ -304,21 +303,21 @@ public class KGifBehavior : KBehavior {
         kp.showInInspector = false;
         AddProperty("GifUUID", kp);
         
-        Dictionary<string, object> dict = new Dictionary<string, object>();
-        dict.Add("lowerBound", 0f);
-        dict.Add("upperBound", 100f);
-        dict.Add("stepSize", 1f);
+        Dictionary<string, object> opacityOptions = new Dictionary<string, object>();
+        opacityOptions.Add("lowerBound", 0f);
+        opacityOptions.Add("upperBound", 100f);
+        opacityOptions.Add("stepSize", 1f);
 
-        kp = new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_opacity", 100f, dict);
+        kp = new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_opacity", 100f, opacityOptions);
         kp.border = KProperty.BorderType.Dotted;
         AddProperty("Opacity", kp);
 
         // This range of -10..10 in steps of 0.1 is used by the ChangeOpacity action.
-        Dictionary<string, object> dict2 = new Dictionary<string, object>();
-        dict2.Add("lowerBound", -10f);
-        dict2.Add("upperBound", 10f);
-        dict2.Add("stepSize", 0.1f);
-        dict2.Add("units", "a");
+        Dictionary<string, object> changeOpacityOptions = new Dictionary<string, object>();
+        changeOpacityOptions.Add("lowerBound", -10f);
+        changeOpacityOptions.Add("upperBound", 10f);
+        changeOpacityOptions.Add("stepSize", 0.1f);
+        changeOpacityOptions.Add("units", "a");
 
         AddProperty("Flipped Horizontally",
             new KProperty(KProperty.KPropertyGUI.Bool, "Appearance", "lbl_dsp_flip_horiz", false));
@@ -336,7 +335,7 @@ public class KGifBehavior : KBehavior {
             new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_set_opacity", 100f));
 
         AddAction("ChangeOpacity",
-           new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_change_opacity", 1f, dict2));
+           new KProperty(KProperty.KPropertyGUI.Slider, "Appearance", "lbl_dsp_change_opacity", 1f, changeOpacityOptions));
 
         AddProperty("Color",
             new KProperty(KProperty.KPropertyGUI.Color, "Appearance", "lbl_dsp_color", Color.white));
@@ -500,28 +499,28 @@ public class KGifBehavior : KBehavior {
                     sprite.color = color;
                     break;
                 case "Depth Index":
-                    int test;
+                    int depth;
                     // Text that does not parse as a number, such as the default "unset", leaves
                     // the sorting order unchanged.
-                    if (Int32.TryParse(GetProperty("Depth Index").value.ToString(), out test))
+                    if (Int32.TryParse(GetProperty("Depth Index").value.ToString(), out depth))
                     {
                         // Depth is clamped to the range 0..100. On the "Background" layer it is
                         // then shifted by -1000, so 50 becomes -950 and background objects always
                         // sort below any foreground depth.
-                        test = (test > 100) ? 100 : test;
-                        test = (test < 0) ? 0 : test;
+                        depth = (depth > 100) ? 100 : depth;
+                        depth = (depth < 0) ? 0 : depth;
 
                         KBaseBehavior baseBehavior = GetComponent<KBaseBehavior>();
 
                         String layer = ((string)(baseBehavior.GetProperty("Layer").value));
                         if (layer.Equals("Background"))
                         {
-                            test = test - 1000;
+                            depth = depth - 1000;
                         }
 
                         if (sprite != null)
                         {
-                            sprite.sortingOrder = test;
+                            sprite.sortingOrder = depth;
                         }
                     }
                     break;
@@ -638,16 +637,16 @@ public class KGifBehavior : KBehavior {
             // Adding a PolygonCollider2D to an object that has a SpriteRenderer makes Unity trace
             // a shape from the sprite. This temporary collider on the rotation child supplies that
             // traced outline, and it is destroyed once its paths are copied.
-            PolygonCollider2D monoCollider = rotationGameObject.AddComponent<PolygonCollider2D>();
+            PolygonCollider2D tracedCollider = rotationGameObject.AddComponent<PolygonCollider2D>();
             PolygonCollider2D currentCollider = gameObject.AddComponent<PolygonCollider2D>();
             
             // If the traced outline has more than 10 paths, only the first path is copied.
             // Otherwise every path is copied.
-            currentCollider.pathCount = monoCollider.pathCount > 10 ? 1 : monoCollider.pathCount;
+            currentCollider.pathCount = tracedCollider.pathCount > 10 ? 1 : tracedCollider.pathCount;
             
             for (int i = 0; i < currentCollider.pathCount; i++)
             {
-                Vector2[] path = monoCollider.GetPath(i);
+                Vector2[] path = tracedCollider.GetPath(i);
                 // The traced paths are in the rotation child's local space, but the collider sits
                 // on the root. Each point is therefore rotated by the image orientation and then
                 // scaled by the flip on the Sprite child, the same order the hierarchy applies
@@ -657,18 +656,18 @@ public class KGifBehavior : KBehavior {
                 
                 for (int j = 0; j < path.Length; j++)
                 {
-                    Vector3 point = (Vector3)path[j];
+                    Vector3 point = path[j];
                     // take point and rotate about the local origin
                     point = Quaternion.AngleAxis(rotation, Vector3.forward) * point;
                     // take point and scale according to gameobject scale
                     point = new Vector2(point.x * scale.x, point.y * scale.y);
-                    path[j] = (Vector2)point;
+                    path[j] = point;
                 }
                 
                 currentCollider.SetPath(i, path);
             }
             
-            DestroyImmediate(monoCollider);
+            DestroyImmediate(tracedCollider);
             
             activeCollider = currentCollider;
         }
