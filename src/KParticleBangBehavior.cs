@@ -297,7 +297,7 @@ public class KParticleBangBehavior : KParticleBaseBehavior
 	{
 		if(particlePrefab != null)
 		{
-			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>() as ParticleSystem[];
+			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>();
 			
 			foreach(ParticleSystem _part in allParticleSystems)
 			{
@@ -338,7 +338,7 @@ public class KParticleBangBehavior : KParticleBaseBehavior
 		
 		if(particlePrefab != null)
 		{
-			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>() as ParticleSystem[];
+			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>();
 
 			foreach(ParticleSystem _part in allParticleSystems)
 			{

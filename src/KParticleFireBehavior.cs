@@ -254,7 +254,7 @@ public class KParticleFireBehavior : KParticleBaseBehavior
 				List<KObject> _objs = _group.groupObjects;
 				foreach(KObject o in _objs)
 				{
-					KParticleFireBehavior _part = (KParticleFireBehavior) o.gameObject.GetComponent<KParticleFireBehavior>() ;
+					KParticleFireBehavior _part = o.gameObject.GetComponent<KParticleFireBehavior>() ;
 					if(_part)
 					{
 						_part.StopParticleSystemRecursively() ;
@@ -273,7 +273,7 @@ public class KParticleFireBehavior : KParticleBaseBehavior
 	{
 		if(particlePrefab != null)
 		{
-			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>() as ParticleSystem[];
+			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>();
 			
 			foreach(ParticleSystem _part in allParticleSystems)
 			{
@@ -299,7 +299,7 @@ public class KParticleFireBehavior : KParticleBaseBehavior
 	{
 		if(particlePrefab != null)
 		{
-			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>() as ParticleSystem[];
+			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>();
 
 			foreach(ParticleSystem _part in allParticleSystems)
 			{

@@ -152,7 +152,7 @@ public class KParticleFireworksBehavior : KParticleBaseBehavior
 	{
 		if(particlePrefab != null)
 		{
-			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>() as ParticleSystem[];
+			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>();
 			
 			foreach(ParticleSystem _part in allParticleSystems)
 			{
@@ -184,7 +184,7 @@ public class KParticleFireworksBehavior : KParticleBaseBehavior
 	{
 		if(particlePrefab != null)
 		{
-			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>() as ParticleSystem[];
+			ParticleSystem[] allParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>();
 		
 			foreach(ParticleSystem _part in allParticleSystems)
 			{

@@ -57,7 +57,7 @@ public class KParticleRainBehavior : KParticleBaseBehavior {
         
         KObject obj = ThisObject;
         // Without an owning object the prefab is spawned at the world origin.
-        if ((bool)obj) {
+        if (obj) {
             pos = obj.gameObject.transform.position;
         }
 
@@ -85,19 +85,19 @@ public class KParticleRainBehavior : KParticleBaseBehavior {
 
         switch (propertyName) {
             case "Color":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-                    if ((bool)sys) {
+                    if (sys) {
                         var main = sys.main;
                         main.startColor = (Color)GetProperty("Color").value;
                     }
                 }
                 break;
             case "Active":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
                     bool enable = (bool)GetProperty("Active").value;
-                    if ((bool)sys) {
+                    if (sys) {
                         var em = sys.emission;
                         em.enabled = enable;
                         if (enable) {
@@ -109,7 +109,7 @@ public class KParticleRainBehavior : KParticleBaseBehavior {
                 }
                 break;
             case "Number Of Particles":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     // Slider percentage to particles per second: 50 / 100 * 300 = 150, and 100
                     // gives the full 300.
                     float num = (float)GetProperty("Number Of Particles").value / 100f;
@@ -158,7 +158,7 @@ public class KParticleRainBehavior : KParticleBaseBehavior {
 
         if (particlePrefab != null) {
             ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-            if ((bool)sys) {
+            if (sys) {
                 var em = sys.emission;
                 emissionEnabled = em.enabled;
             }
@@ -205,7 +205,7 @@ public class KParticleRainBehavior : KParticleBaseBehavior {
 
         if (particlePrefab != null) {
             ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-            if ((bool)sys) {
+            if (sys) {
                 var em = sys.emission;
                 em.enabled = emissionEnabled;
             }

@@ -34,13 +34,13 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior {
         AddProperty("Offset", new KProperty(KProperty.KPropertyGUI.Vector3, behaviorName, "lbl_dsp_offset", new Vector3(0, 0, 0)));
         AddAction("SetOffset", new KProperty(KProperty.KPropertyGUI.Vector3, behaviorName, "lbl_dsp_set_offset", new Vector3(0, 0, 0)));
 
-        AddProperty("Flow Direction", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_flow_dir", (float)90.0f));
-        AddAction("SetFlowDirection", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_set_flow_dir", (float)90.0f));
+        AddProperty("Flow Direction", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_flow_dir", 90.0f));
+        AddAction("SetFlowDirection", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_set_flow_dir", 90.0f));
         
         Vector3 pos = Vector3.zero;
         
         KObject obj = ThisObject;
-        if ((bool)obj) {
+        if (obj) {
             pos = obj.gameObject.transform.position;
         }
 
@@ -71,19 +71,19 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior {
             // No "Color" property is registered by this behaviour, so this case only runs if one
             // is added elsewhere.
             case "Color":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-                    if ((bool)sys) {
+                    if (sys) {
                         var main = sys.main;
                         main.startColor = (Color)GetProperty("Color").value;
                     }
                 }
                 break;
             case "Active":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
                     bool enable = (bool)GetProperty("Active").value;
-                    if ((bool)sys) {
+                    if (sys) {
                         var em = sys.emission;
                         em.enabled = enable;
                     }
@@ -98,7 +98,7 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior {
                 break;
             
             case "Offset":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     Vector3 loff = (Vector3)GetProperty("Offset").value;
                     if (particlePrefab != null) {
                         // The offset is local, measured from the owning object the prefab is
@@ -129,7 +129,7 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior {
 
         if (particlePrefab != null) {
             ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-            if ((bool)sys) {
+            if (sys) {
                 var em = sys.emission;
                 emissionEnabled = em.enabled;
             }
@@ -169,7 +169,7 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior {
         StopParticleSystemRecursively();
         if (particlePrefab != null) {
             ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-            if ((bool)sys) {
+            if (sys) {
                 var em = sys.emission;
                 em.enabled = emissionEnabled;
             }

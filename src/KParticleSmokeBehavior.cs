@@ -48,8 +48,8 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
         AddProperty("Offset", new KProperty(KProperty.KPropertyGUI.Vector3, behaviorName, "lbl_dsp_offset", new Vector3(0, 0, 0), posDict));
         AddAction("SetOffset", new KProperty(KProperty.KPropertyGUI.Vector3, behaviorName, "lbl_dsp_set_offset", new Vector3(0, 0, 0), posDict));
 
-        AddProperty("Flow Direction", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_flow_dir", (float)90.0f));
-        AddAction("SetFlowDirection", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_set_flow_dir", (float)90.0f));
+        AddProperty("Flow Direction", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_flow_dir", 90.0f));
+        AddAction("SetFlowDirection", new KProperty(KProperty.KPropertyGUI.Angle, behaviorName, "lbl_dsp_set_flow_dir", 90.0f));
 
         AddProperty("Width", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_width", 8f));
 
@@ -63,7 +63,7 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
         Vector3 pos = Vector3.zero;
         
         KObject obj = ThisObject;
-        if ((bool)obj) {
+        if (obj) {
             pos = obj.gameObject.transform.position;
         }
 
@@ -96,19 +96,19 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
             // No "Color" property is registered by this behaviour, so this case only runs if one
             // is added elsewhere.
             case "Color":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-                    if ((bool)sys) {
+                    if (sys) {
                         var main = sys.main;
                         main.startColor = (Color)GetProperty("Color").value;
                     }
                 }
                 break;
             case "Active":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
                     bool enable = (bool)GetProperty("Active").value;
-                    if ((bool)sys) {
+                    if (sys) {
                         var em = sys.emission;
                         em.enabled = enable;
                         if (enable) {
@@ -121,7 +121,7 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
                 break;
             
             case "Offset":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     Vector3 loff = (Vector3)GetProperty("Offset").value;
                     if (particlePrefab != null) {
                         // The offset is local, measured from the owning object.
@@ -134,7 +134,7 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
                 ResetFlowDirection();
                 break;
             case "Width":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     // Slider to X scale: 8 / 1000 * 3 = 0.024 for the default, and 100 gives 0.3.
                     // Only X changes; Y and Z keep the prefab's scale.
                     float lscale = (float)GetProperty("Width").value / 1000f;
@@ -192,7 +192,7 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
 
         if (particlePrefab != null) {
             ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-            if ((bool)sys) {
+            if (sys) {
                 var em = sys.emission;
                 emissionEnabled = em.enabled;
             }
@@ -234,7 +234,7 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
 
         if (particlePrefab != null) {
             ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-            if ((bool)sys) {
+            if (sys) {
                 var em = sys.emission;
                 em.enabled = emissionEnabled;
             }

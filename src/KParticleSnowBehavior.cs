@@ -55,7 +55,7 @@ public class KParticleSnowBehavior : KParticleBaseBehavior {
         
         KObject obj = ThisObject;
         // Without an owning object the prefab is spawned at the world origin.
-        if ((bool)obj) {
+        if (obj) {
             pos = obj.gameObject.transform.position;
         }
 
@@ -81,19 +81,19 @@ public class KParticleSnowBehavior : KParticleBaseBehavior {
 
         switch (propertyName) {
             case "Color":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-                    if ((bool)sys) {
+                    if (sys) {
                         var main = sys.main;
                         main.startColor = (Color)GetProperty("Color").value;
                     }
                 }
                 break;
             case "Active":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
                     bool enable = (bool)GetProperty("Active").value;
-                    if ((bool)sys) {
+                    if (sys) {
                         var em = sys.emission;
                         em.enabled = enable;
                         if (enable) {
@@ -105,7 +105,7 @@ public class KParticleSnowBehavior : KParticleBaseBehavior {
                 }
                 break;
             case "Number Of Particles":
-                if ((bool)particlePrefab) {
+                if (particlePrefab) {
                     // Slider percentage to particles per second: 50 / 100 * 300 = 150; 0 stops new
                     // particles.
                     float num = (float)GetProperty("Number Of Particles").value / 100f;
@@ -153,7 +153,7 @@ public class KParticleSnowBehavior : KParticleBaseBehavior {
 
         if (particlePrefab != null) {
             ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-            if ((bool)sys) {
+            if (sys) {
                 var em = sys.emission;
                 emissionEnabled = em.enabled;
             }
@@ -195,7 +195,7 @@ public class KParticleSnowBehavior : KParticleBaseBehavior {
 
         if (particlePrefab != null) {
             ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
-            if ((bool)sys) {
+            if (sys) {
                 var em = sys.emission;
                 em.enabled = emissionEnabled;
             }
