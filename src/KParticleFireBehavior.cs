@@ -7,13 +7,6 @@ using UnityEngine;
 /// </summary>
 public class KParticleFireBehavior : KParticleBaseBehavior 
 {
-	/// <summary>
-	/// Not used in the code shown.
-	/// </summary>
-	private static Dictionary<string, int> bc;
-
-
-
 	public string prefabName = "Particles/Prefabs/Fire_1" ;
 
 	public KDirection flowDirection; 
