@@ -112,8 +112,8 @@ public class KParticleRainBehavior : KParticleBaseBehavior {
                 if (particlePrefab) {
                     // Slider percentage to particles per second: 50 / 100 * 300 = 150, and 100
                     // gives the full 300.
-                    float num = (float)GetProperty("Number Of Particles").value / 100f;
-                    num *= maxParticles;
+                    float rate = (float)GetProperty("Number Of Particles").value / 100f;
+                    rate *= maxParticles;
                     
                     if (particlePrefab != null) {
                         // Assumes the prefab root carries a ParticleSystem; unlike the other cases
@@ -121,7 +121,7 @@ public class KParticleRainBehavior : KParticleBaseBehavior {
                         ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
                         var em = sys.emission;
 
-                        em.rateOverTime = num;
+                        em.rateOverTime = rate;
                     }
                 }
                 break;

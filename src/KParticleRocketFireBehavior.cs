@@ -121,8 +121,8 @@ public class KParticleRocketFireBehavior : KParticleBaseBehavior {
     /// 90; the default 90 therefore gives a 180 degree spin.
     /// </summary>
     void ResetFlowDirection() {
-        float loff = (float)GetProperty("Flow Direction").value;
-        particlePrefab.transform.localRotation = Quaternion.AngleAxis(loff + 90.0f, Vector3.forward) * Quaternion.Euler(90, 0, 0);
+        float angle = (float)GetProperty("Flow Direction").value;
+        particlePrefab.transform.localRotation = Quaternion.AngleAxis(angle + 90.0f, Vector3.forward) * Quaternion.Euler(90, 0, 0);
     }
 
     public void OnObjectSelected() {

@@ -137,12 +137,12 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
                 if (particlePrefab) {
                     // Slider to X scale: 8 / 1000 * 3 = 0.024 for the default, and 100 gives 0.3.
                     // Only X changes; Y and Z keep the prefab's scale.
-                    float lscale = (float)GetProperty("Width").value / 1000f;
-                    lscale *= sliderMultiplier;
+                    float scaledWidth = (float)GetProperty("Width").value / 1000f;
+                    scaledWidth *= sliderMultiplier;
                     if (particlePrefab != null) {
-                        Vector3 loff = particlePrefab.transform.localScale;
-                        loff.x = lscale;
-                        particlePrefab.transform.localScale = loff;
+                        Vector3 localScale = particlePrefab.transform.localScale;
+                        localScale.x = scaledWidth;
+                        particlePrefab.transform.localScale = localScale;
                     }
                 }
                 break;
@@ -176,8 +176,8 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
     /// default 90 gives 180.
     /// </summary>
     void ResetFlowDirection() {
-        float loff = (float)GetProperty("Flow Direction").value;
-        particlePrefab.transform.localRotation = Quaternion.AngleAxis(loff + 90.0f, Vector3.forward) * Quaternion.Euler(90, 0, 0);
+        float angle = (float)GetProperty("Flow Direction").value;
+        particlePrefab.transform.localRotation = Quaternion.AngleAxis(angle + 90.0f, Vector3.forward) * Quaternion.Euler(90, 0, 0);
     }
 
 

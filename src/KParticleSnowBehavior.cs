@@ -108,8 +108,8 @@ public class KParticleSnowBehavior : KParticleBaseBehavior {
                 if (particlePrefab) {
                     // Slider percentage to particles per second: 50 / 100 * 300 = 150; 0 stops new
                     // particles.
-                    float num = (float)GetProperty("Number Of Particles").value / 100f;
-                    num *= maxParticles;
+                    float rate = (float)GetProperty("Number Of Particles").value / 100f;
+                    rate *= maxParticles;
                     
                     if (particlePrefab != null) {
                         // Assumes the prefab root has a ParticleSystem; this case does not
@@ -117,7 +117,7 @@ public class KParticleSnowBehavior : KParticleBaseBehavior {
                         ParticleSystem sys = particlePrefab.GetComponent<ParticleSystem>();
                         var em = sys.emission;
 
-                        em.rateOverTime = num;
+                        em.rateOverTime = rate;
                     }
                 }
                 break;
