@@ -40,22 +40,22 @@ public class KFadeBehavior : KBehavior
         {
             { "listMembers", new string[] { "Fade In", "Fade Out", "Fade To Opacity" } }
         };
-        KProperty transitionDirt = new KProperty(
+        KProperty transitionProperty = new KProperty(
             KProperty.KPropertyGUI.List,
             behaviorName, "lbl_dsp_transition",
             "Fade In", transitionOptions);
-        AddProperty("Transition", transitionDirt);
+        AddProperty("Transition", transitionProperty);
 
-        KProperty swingDirt = new KProperty(
+        KProperty swingProperty = new KProperty(
             KProperty.KPropertyGUI.Bool,
             behaviorName, "lbl_dsp_swing", false);
-        AddProperty("Swing", swingDirt);
+        AddProperty("Swing", swingProperty);
 
         // Percentage; it is divided by 100 before use, so 50 means half opacity.
-        KProperty fadeToDirt = new KProperty(
+        KProperty fadeToProperty = new KProperty(
             KProperty.KPropertyGUI.Slider,
             behaviorName, "lbl_dsp_fade_to", 0.0f);
-        AddProperty("Fade To", fadeToDirt);
+        AddProperty("Fade To", fadeToProperty);
 
 
         Dictionary<string, object> speedOptions = new Dictionary<string, object>
@@ -65,16 +65,16 @@ public class KFadeBehavior : KBehavior
             { "stepSize", .25f },
             { "units", "s" }
         };
-        KProperty speedDirt = new KProperty(
+        KProperty speedProperty = new KProperty(
             KProperty.KPropertyGUI.Slider,
             behaviorName, "lbl_dsp_duration", 0.5f,
             speedOptions);
-        AddProperty("Speed", speedDirt);
+        AddProperty("Speed", speedProperty);
 
-        KProperty startDirt = new KProperty(
+        KProperty fadeOnStartProperty = new KProperty(
             KProperty.KPropertyGUI.Bool,
             behaviorName, "lbl_dsp_fade_start", true);
-        AddProperty("Fade on start", startDirt);
+        AddProperty("Fade on start", fadeOnStartProperty);
 
         // Actions
         AddAction("FadeToOpacity", new KProperty(KProperty.KPropertyGUI.None, behaviorName, "lbl_dsp_fade_to_opacity"));
@@ -174,34 +174,34 @@ public class KFadeBehavior : KBehavior
             child.color = c;
         }
 
-        Image[] children2 = gameObject.GetComponentsInChildren<Image>();
-        foreach (Image child2 in children2)
+        Image[] images = gameObject.GetComponentsInChildren<Image>();
+        foreach (Image image in images)
         {
-            Color c = child2.color;
+            Color c = image.color;
             c.a = 0.0f;
-            child2.color = c;
+            image.color = c;
         }
 
-        TextMeshProUGUI[] children3 = gameObject.GetComponentsInChildren<TextMeshProUGUI>();
-        foreach (TextMeshProUGUI child3 in children3)
+        TextMeshProUGUI[] uiTexts = gameObject.GetComponentsInChildren<TextMeshProUGUI>();
+        foreach (TextMeshProUGUI uiText in uiTexts)
         {
-            Color c = child3.colorGradient.topLeft;
-            Color b = child3.colorGradient.bottomLeft;
+            Color c = uiText.colorGradient.topLeft;
+            Color b = uiText.colorGradient.bottomLeft;
             c.a = 0.0f;
             b.a = 0.0f;
             // Only the top-left and bottom-left gradient colours are read, so the right-side
             // colours become copies of the left side.
-            child3.colorGradient = new VertexGradient(c, c, b,b);
+            uiText.colorGradient = new VertexGradient(c, c, b,b);
         }
 
-        TextMeshPro[] children4 = gameObject.GetComponentsInChildren<TextMeshPro>();
-        foreach (TextMeshPro child4 in children4)
+        TextMeshPro[] texts = gameObject.GetComponentsInChildren<TextMeshPro>();
+        foreach (TextMeshPro text in texts)
         {
-            Color c = child4.colorGradient.topLeft;
-            Color b = child4.colorGradient.bottomLeft;
+            Color c = text.colorGradient.topLeft;
+            Color b = text.colorGradient.bottomLeft;
             c.a = 0.0f;
             b.a = 0.0f;
-            child4.colorGradient = new VertexGradient(c, c, b, b);
+            text.colorGradient = new VertexGradient(c, c, b, b);
         }
 
 
@@ -296,7 +296,6 @@ public class KFadeBehavior : KBehavior
         SpriteRenderer sprite = (SpriteRenderer)userDic["sprite"];
         Color cstart = sprite.color;
         Color cend = sprite.color;
-        cend = sprite.color;
         cend.a = f;
         // Speed is read when each coroutine starts; changing it mid-fade has no effect on fades
         // already running.
@@ -328,7 +327,6 @@ public class KFadeBehavior : KBehavior
         Image sprite = (Image)userDic["sprite"];
         Color cstart = sprite.color;
         Color cend = sprite.color;
-        cend = sprite.color;
         cend.a = f;
         float timeTo = (float)GetProperty("Speed").value;
         float time = timeTo;
@@ -386,8 +384,6 @@ public class KFadeBehavior : KBehavior
         Color cstart2 = sprite.colorGradient.bottomLeft;
         Color cend = sprite.colorGradient.topLeft;
         Color cend2 = sprite.colorGradient.bottomLeft;
-        cend = sprite.colorGradient.topLeft;
-        cend2 = sprite.colorGradient.bottomLeft;
         cend.a = f;
         cend2.a = f;
         float timeTo = (float)GetProperty("Speed").value;
@@ -431,20 +427,17 @@ public class KFadeBehavior : KBehavior
 
     public bool TransitionStarted()
     {
-        bool result = true;
-        return updateTransitionStarted == result;
+        return updateTransitionStarted;
     }
 
     public bool TransitionComplete()
     {
-        bool result = true;
-        return updateTransitionEnded == result;
+        return updateTransitionEnded;
     }
 
     public bool Transitioning()
     {
-        bool result = true;
-        return transitioning == result;
+        return transitioning;
     }
 
     // Animation Sampler.
