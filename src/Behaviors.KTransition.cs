@@ -50,8 +50,8 @@ public class KTransitionBehavior : KBehavior
                                                                 "Scale in", "Spin in",
                                                                 "Out to left","Out to right","Out to top", "Out to bottom",
                                                                 "Scale out","Spin out"});
-        KProperty move = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_transition", "In from left", transitionTypeModifiers);
-        AddProperty("Transition", move);
+        KProperty transitionProperty = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_transition", "In from left", transitionTypeModifiers);
+        AddProperty("Transition", transitionProperty);
 
         Dictionary<string, object> styleModifiers = new Dictionary<string, object>();
         // These must match the case labels in Sample. "None" falls through to the linear default.
@@ -399,8 +399,7 @@ public class KTransitionBehavior : KBehavior
     /// </summary>
     public bool TransitionStarted()
     {
-        bool invalue = true;
-        return (updateTransitionStarted == invalue);
+        return updateTransitionStarted;
     }
 
     /// <summary>
@@ -408,8 +407,7 @@ public class KTransitionBehavior : KBehavior
     /// </summary>
     public bool TransitionComplete()
     {
-        bool invalue = true;
-        return (updateTransitionEnded == invalue);
+        return updateTransitionEnded;
     }
 
     /// <summary>
@@ -417,8 +415,7 @@ public class KTransitionBehavior : KBehavior
     /// </summary>
     public bool Transitioning()
     {
-        bool invalue = true;
-        return (transitioning == invalue);
+        return transitioning;
     }
     #endregion Condition Methods
 
