@@ -35,9 +35,9 @@ public class KTrailEffectBehavior : KBehavior
 
 		AddAction("SetEndWidth", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_end_width", 0.0f));
 
-		KProperty trailGlowPropty = new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_glow", false);
+		KProperty glowProperty = new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_glow", false);
 
-		AddProperty("Glow", trailGlowPropty);
+		AddProperty("Glow", glowProperty);
 
 		// The child's name is the lookup key. Renaming it makes every later setup create a
 		// duplicate trail.
