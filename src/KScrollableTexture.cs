@@ -47,17 +47,17 @@ public class KScrollableTexture : KBehavior {
             }
             return;
         }
-        var ScrollDirection = (float)GetProperty("ScrollDirection").value;
-        var ScrollSpeed = (float)GetProperty("ScrollSpeed").value;
+        var scrollDirection = (float)GetProperty("ScrollDirection").value;
+        var scrollSpeed = (float)GetProperty("ScrollSpeed").value;
 
         // Direction is the rotation of +X by ScrollDirection degrees about Z; 90 degrees gives (0,
         // 1).
-        Vector3 direction = Quaternion.AngleAxis(ScrollDirection, Vector3.forward) * Vector3.right;
+        Vector3 direction = Quaternion.AngleAxis(scrollDirection, Vector3.forward) * Vector3.right;
         foreach(Renderer renderer in srs) {
             // The offset moves against the direction vector; at speed 2 and 0 degrees, x drops by
             // 2 per second.
-            renderer.material.SetVector("_Offset", new Vector4(renderer.material.GetVector("_Offset").x + -direction.x * ScrollSpeed * Time.deltaTime,
-                                                               renderer.material.GetVector("_Offset").y + -direction.y * ScrollSpeed * Time.deltaTime,
+            renderer.material.SetVector("_Offset", new Vector4(renderer.material.GetVector("_Offset").x + -direction.x * scrollSpeed * Time.deltaTime,
+                                                               renderer.material.GetVector("_Offset").y + -direction.y * scrollSpeed * Time.deltaTime,
                                                                0,
                                                                0)
                                         );
@@ -100,9 +100,9 @@ public class KScrollableTexture : KBehavior {
     public void ChangeScrollSpeedOverTime(float f) {
         // The input is divided by 100 and scaled by frame time; f = 6 adds 0.06 speed per second
         // when called every frame.
-        var newf = f/100f * Time.deltaTime;
-        var v = (float)GetProperty("ScrollSpeed").value + newf;
-        SetProperty("ScrollSpeed", v);
+        var speedChange = f/100f * Time.deltaTime;
+        var speed = (float)GetProperty("ScrollSpeed").value + speedChange;
+        SetProperty("ScrollSpeed", speed);
     }
 
     /// <summary>
