@@ -54,12 +54,12 @@ public class KSoundBehavior : KBehavior {
         behaviorClassName = "KSoundBehavior";
         version = new[] { 2, 0, 0 };
         AddCategoryIcon(behaviorName, "Behaviors/b_sound.png");
-        KProperty sNameProperty = new KProperty(KProperty.KPropertyGUI.Text, "Appearance", "AudioUUID", null);
-        sNameProperty.showInInspector = false;
-        AddProperty("AudioUUID", sNameProperty);
-        KProperty fixSoundNameProperty = new KProperty(KProperty.KPropertyGUI.Text, "Appearance", "SoundName", string.Empty);
-        fixSoundNameProperty.showInInspector = false;
-        AddProperty("SoundName", fixSoundNameProperty);
+        KProperty audioUUIDProperty = new KProperty(KProperty.KPropertyGUI.Text, "Appearance", "AudioUUID", null);
+        audioUUIDProperty.showInInspector = false;
+        AddProperty("AudioUUID", audioUUIDProperty);
+        KProperty soundNameProperty = new KProperty(KProperty.KPropertyGUI.Text, "Appearance", "SoundName", string.Empty);
+        soundNameProperty.showInInspector = false;
+        AddProperty("SoundName", soundNameProperty);
         CheckAudioClip();
         // Gives SoundName half a second to be set before Timeout removes this behavior.
         StartCoroutine(Timeout());
@@ -84,10 +84,10 @@ public class KSoundBehavior : KBehavior {
         normalizedSlider.Add("stepSize", 1f);
         Dictionary<string, object> stringList = new Dictionary<string, object>();
         stringList.Add("listMembers", new[] {"Sfx", "Music"});
-        Dictionary<string, object> dbfslider = new Dictionary<string, object>();
-        dbfslider.Add("lowerBound", -100f);
-        dbfslider.Add("upperBound", 100f);
-        dbfslider.Add("stepSize", 1f);
+        Dictionary<string, object> changeSlider = new Dictionary<string, object>();
+        changeSlider.Add("lowerBound", -100f);
+        changeSlider.Add("upperBound", 100f);
+        changeSlider.Add("stepSize", 1f);
         AddProperty("Volume", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_sound_volume", 100f));
         AddProperty("Loop", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_sound_loop", false));
         AddProperty("Volume Group", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_volume_group", "Sfx", stringList));
@@ -98,8 +98,8 @@ public class KSoundBehavior : KBehavior {
         // SetVolume works on the 0 to 100 scale, while the change actions below take -100 to 100
         // deltas.
         AddAction("SetVolume", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_volume", 0f, normalizedSlider));
-        AddAction("ChangeVolume", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_volume", 0f, dbfslider));
-        AddAction("ChangeVolumeOverTime", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_volume_over_time", 0f, dbfslider));
+        AddAction("ChangeVolume", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_volume", 0f, changeSlider));
+        AddAction("ChangeVolumeOverTime", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_change_volume_over_time", 0f, changeSlider));
         AddAction("SetVolumeGroup", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_play_set_volume_group", "Sfx", stringList));
 
         CheckAudioClip();
@@ -256,8 +256,8 @@ public class KSoundBehavior : KBehavior {
     public void ChangeVolumeOverTime(float f) {
         // Scaled by frame time so that calling it every frame changes volume by f units per
         // second.
-        var newf = f * Time.deltaTime;
-        SetProperty("Volume", (float.Parse(GetProperty("Volume").value.ToString()) + newf));
+        var change = f * Time.deltaTime;
+        SetProperty("Volume", (float.Parse(GetProperty("Volume").value.ToString()) + change));
     }
 
     /// <summary>
