@@ -13,10 +13,10 @@ public class KSprite : MonoBehaviour
     /// </summary>
     public void SetCallback(ref KBaseBehavior.CameraViewDelegate cameraViewDelegate)
     {
-        cameraViewDelegate = new KBaseBehavior.CameraViewDelegate(InCameraViewChanged);
+        cameraViewDelegate = new KBaseBehavior.CameraViewDelegate(IsInCameraView);
     }
 
-    private bool InCameraViewChanged()
+    private bool IsInCameraView()
     {
         return inCameraView;
     }
