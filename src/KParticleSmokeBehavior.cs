@@ -55,9 +55,9 @@ public class KParticleSmokeBehavior : KParticleBaseBehavior {
 
         AddAction("SetWidth", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_width", 8f));
 
-        KProperty tempKP = new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_depth", "unset");
-        tempKP.showInInspector = false;
-        AddProperty("Depth Index", tempKP);
+        KProperty depth = new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_depth", "unset");
+        depth.showInInspector = false;
+        AddProperty("Depth Index", depth);
         AddAction("SetDepthIndex", new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_set_depth", "unset"));
         
         Vector3 pos = Vector3.zero;

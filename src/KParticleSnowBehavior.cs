@@ -46,9 +46,9 @@ public class KParticleSnowBehavior : KParticleBaseBehavior {
 
         AddAction("SetNumberOfParticles", new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_num_part", 50f));
 
-        KProperty tempKP = new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_depth", "unset");
-        tempKP.showInInspector = false;
-        AddProperty("Depth Index", tempKP);
+        KProperty depth = new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_depth", "unset");
+        depth.showInInspector = false;
+        AddProperty("Depth Index", depth);
         AddAction("SetDepthIndex", new KProperty(KProperty.KPropertyGUI.Text, "Position", "lbl_dsp_set_depth", "unset"));
         
         Vector3 pos = Vector3.zero;
