@@ -1248,7 +1248,7 @@ public class KBaseBehavior : KBehavior,
 		if (gameObject.layer != obj.gameObject.layer)
 		{
 			// E.g. we are closer to camera
-			if (obj.gameObject.layer == 8)
+			if (obj.gameObject.layer == KConstants.SceneUILayer)
 			{
 				pos = sceneUICamera.WorldToScreenPoint(obj.transform.position);
 				pos = Camera.main.ScreenToWorldPoint(pos);
@@ -1256,8 +1256,8 @@ public class KBaseBehavior : KBehavior,
 			}
 			// E.g. UI object seting to world object
 			else if (
-				(gameObject.layer == 0 && obj.gameObject.layer == 13)
-				|| (gameObject.layer == 13 && obj.gameObject.layer == 0))
+				(gameObject.layer == KConstants.SceneDefaultLayer && obj.gameObject.layer == KConstants.SceneBGLayer)
+				|| (gameObject.layer == KConstants.SceneBGLayer && obj.gameObject.layer == KConstants.SceneDefaultLayer))
 			{
 				pos = obj.gameObject.transform.position;
 			}
@@ -1499,7 +1499,7 @@ public class KBaseBehavior : KBehavior,
 		{
 			Vector3 fromPoint;
 
-			if (gameObject.layer == 0 ||
+			if (gameObject.layer == KConstants.SceneDefaultLayer ||
 				gameObject.layer == 11 ||
 				gameObject.layer == 12)
 			{
@@ -1512,7 +1512,7 @@ public class KBaseBehavior : KBehavior,
 
 			Vector3 toPoint;
 
-			if (obj.gameObject.layer == 0 ||
+			if (obj.gameObject.layer == KConstants.SceneDefaultLayer ||
 				obj.gameObject.layer == 11 ||
 				obj.gameObject.layer == 12)
 			{
