@@ -635,7 +635,7 @@ public class KBaseEnviromentManager: MonoBehaviour {
 
 		GameObject newGameObject = new GameObject();
 		//start on the default layer
-		newGameObject.gameObject.layer = 0;
+		newGameObject.gameObject.layer = KConstants.SceneDefaultLayer;
 		//add it to the scene as a child
 		newGameObject.transform.parent = this.rootObject.transform;
 		newGameObject.transform.localScale = Vector3.one;
@@ -809,7 +809,7 @@ public class KBaseEnviromentManager: MonoBehaviour {
 		string objName = (string)js["Object Name"];
 		
 		GameObject newGameObject = new GameObject();
-		newGameObject.gameObject.layer = 0;
+		newGameObject.gameObject.layer = KConstants.SceneDefaultLayer;
 
 		Vector3 defaultPos = Camera.main.transform.position;
 		newGameObject.transform.parent = this.rootObject.transform;
@@ -888,7 +888,7 @@ public class KBaseEnviromentManager: MonoBehaviour {
 		// The copy starts under the scene root on the default layer, and its position is set only
 		// after all behaviors have been copied.
 		result.transform.parent = this.rootObject.transform;
-		result.layer = 0;
+		result.layer = KConstants.SceneDefaultLayer;
 		KSceneObject kObject = result.AddComponent<KSceneObject>();
 		this.AddEditorBehaviors(result);
 

@@ -62,7 +62,7 @@ public class KGroupManager
         KBaseEnviromentManager environment = KBaseEnviromentManager.GetInstance();
 
         GameObject parent = new GameObject("Group");
-        parent.layer = 0;
+        parent.layer = KConstants.SceneDefaultLayer;
         parent.transform.parent = environment.rootObject.transform;
         parent.transform.localScale = Vector3.one;
         KSceneObject owner = parent.AddComponent<KSceneObject>();
