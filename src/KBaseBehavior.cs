@@ -1788,8 +1788,7 @@ public class KBaseBehavior : KBehavior,
 	/// <param name="m">M.</param>
 	public bool IsMaterial(string m)
 	{
-		bool rv = true;
-		return ((string)GetProperty("Material").value).Equals(m) == rv;
+		return ((string)GetProperty("Material").value).Equals(m);
 	}
 
 	/// <summary>
@@ -1934,8 +1933,7 @@ public class KBaseBehavior : KBehavior,
 	/// <returns><c>true</c>, if touch was tted, <c>false</c> otherwise.</returns>
 	public bool TouchDown()
 	{
-		bool tv = true;
-		return updateClicked == tv;
+		return updateClicked;
 	}
 
 	/// <summary>
@@ -1944,8 +1942,7 @@ public class KBaseBehavior : KBehavior,
 	/// <returns><c>true</c>, if touch was helded, <c>false</c> otherwise.</returns>
 	public bool TouchHeld()
 	{
-		bool tv = true;
-		return pressed == tv;
+		return pressed;
 	}
 
 	/// <summary>
@@ -1954,8 +1951,7 @@ public class KBaseBehavior : KBehavior,
 	/// <returns><c>true</c>, if touch was upped, <c>false</c> otherwise.</returns>
 	public bool TouchUp()
 	{
-		bool tv = true;
-		return updateClickRelease == tv;
+		return updateClickRelease;
 	}
 
 	/// <summary>
