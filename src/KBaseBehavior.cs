@@ -307,16 +307,16 @@ public class KBaseBehavior : KBehavior,
 		AddAction("TranslateRightOverTime", new KProperty(KProperty.KPropertyGUI.Number, "Movement", "lbl_dsp_move_right_side_time", null, velooption));
 
 		// Rotation
+		Dictionary<string, System.Object> degreesPerSecondOption = new Dictionary<string, System.Object>();
+		degreesPerSecondOption.Add("units", "degrees/s");
+
 		Dictionary<string, System.Object> degreesOption = new Dictionary<string, System.Object>();
-		degreesOption.Add("units", "degrees/s");
+		degreesOption.Add("units", "degrees");
 
-		Dictionary<string, System.Object> degreesOption2 = new Dictionary<string, System.Object>();
-		degreesOption2.Add("units", "degrees");
-
-		AddAction("RotateCounterClockwiseOverTime", new KProperty(KProperty.KPropertyGUI.Number, "Angle", "lbl_dsp_rot_counter_time", null, degreesOption));
-		AddAction("RotateClockwiseOverTime", new KProperty(KProperty.KPropertyGUI.Number, "Angle", "lbl_dsp_rot_clock_time", null, degreesOption));
-		AddAction("RotateCounterClockwise", new KProperty(KProperty.KPropertyGUI.Number, "Angle", "lbl_dsp_rot_counter", null, degreesOption2));
-		AddAction("RotateClockwise", new KProperty(KProperty.KPropertyGUI.Number, "Angle", "lbl_dsp_rot_clock", null, degreesOption2));
+		AddAction("RotateCounterClockwiseOverTime", new KProperty(KProperty.KPropertyGUI.Number, "Angle", "lbl_dsp_rot_counter_time", null, degreesPerSecondOption));
+		AddAction("RotateClockwiseOverTime", new KProperty(KProperty.KPropertyGUI.Number, "Angle", "lbl_dsp_rot_clock_time", null, degreesPerSecondOption));
+		AddAction("RotateCounterClockwise", new KProperty(KProperty.KPropertyGUI.Number, "Angle", "lbl_dsp_rot_counter", null, degreesOption));
+		AddAction("RotateClockwise", new KProperty(KProperty.KPropertyGUI.Number, "Angle", "lbl_dsp_rot_clock", null, degreesOption));
 		AddAction("FaceObject", new KProperty(KProperty.KPropertyGUI.List, "Angle", "lbl_dsp_face", null, objOption));
 
 
