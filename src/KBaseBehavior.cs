@@ -1432,10 +1432,10 @@ public class KBaseBehavior : KBehavior,
 		// The percentage is added to the scale rather than multiplied into it. Grow(10) adds 0.1
 		// to X and Y, so 1.0 becomes 1.1 and 2.0 becomes 2.1.
 		float percentChange = p / 100;
-		Vector3 oldScale = gameObject.transform.localScale;
-		oldScale.x = oldScale.x + percentChange;
-		oldScale.y = oldScale.y + percentChange;
-		SetProperty("Scale", oldScale);
+		Vector3 scale = gameObject.transform.localScale;
+		scale.x = scale.x + percentChange;
+		scale.y = scale.y + percentChange;
+		SetProperty("Scale", scale);
 	}
 
 	/// <summary>
@@ -1447,10 +1447,10 @@ public class KBaseBehavior : KBehavior,
 		// Subtracts p/100 from X and Y. Nothing here stops the scale from reaching zero or going
 		// below it.
 		float percentChange = p / 100;
-		Vector3 oldScale = gameObject.transform.localScale;
-		oldScale.x = oldScale.x - percentChange;
-		oldScale.y = oldScale.y - percentChange;
-		SetProperty("Scale", oldScale);
+		Vector3 scale = gameObject.transform.localScale;
+		scale.x = scale.x - percentChange;
+		scale.y = scale.y - percentChange;
+		SetProperty("Scale", scale);
 	}
 
 	/// <summary>
@@ -1462,19 +1462,19 @@ public class KBaseBehavior : KBehavior,
 		// The percentage is per second and is scaled by frame time. At 50 %/s and a deltaTime of
 		// 0.02, scale grows by 0.01 in that frame.
 		float percentChange = (p / 100) * Time.deltaTime;
-		Vector3 oldScale = gameObject.transform.localScale;
-		oldScale.x = oldScale.x + percentChange;
-		oldScale.y = oldScale.y + percentChange;
-		SetProperty("Scale", oldScale);
+		Vector3 scale = gameObject.transform.localScale;
+		scale.x = scale.x + percentChange;
+		scale.y = scale.y + percentChange;
+		SetProperty("Scale", scale);
 	}
 
 	public void ShrinkOverTime(float p)
 	{
 		float percentChange = (p / 100) * Time.deltaTime;
-		Vector3 oldScale = gameObject.transform.localScale;
-		oldScale.x = oldScale.x - percentChange;
-		oldScale.y = oldScale.y - percentChange;
-		SetProperty("Scale", oldScale);
+		Vector3 scale = gameObject.transform.localScale;
+		scale.x = scale.x - percentChange;
+		scale.y = scale.y - percentChange;
+		SetProperty("Scale", scale);
 	}
 
 	/// <summary>
