@@ -55,8 +55,7 @@ public class KEventBoolExpValue
 			// Throws if the watched object no longer has a behaviour with this name, since the
 			// result is used without a null check.
 			KBehavior  behavior = watchedObject.GetBehaviorByName(behaviorName);
-            object value = behavior.InvokeMethod(expressionName, null);
-            return value;
+            return behavior.InvokeMethod(expressionName, null);
         }
         return value;
     }
@@ -164,20 +163,17 @@ public class KEventBoolExpValue
 
     public static bool operator <=(KEventBoolExpValue l, KEventBoolExpValue r)
     {
-        int comp = Compare(l.GetValue(), r.GetValue());
-        return comp <= 0;
+        return Compare(l.GetValue(), r.GetValue()) <= 0;
     }
 
     public static bool operator >(KEventBoolExpValue l, KEventBoolExpValue r)
     {
-        int comp = Compare(l.GetValue(), r.GetValue());
-        return comp > 0;
+        return Compare(l.GetValue(), r.GetValue()) > 0;
     }
 
     public static bool operator >=(KEventBoolExpValue l, KEventBoolExpValue r)
     {
-        int comp = Compare(l.GetValue(), r.GetValue());
-        return comp >= 0;
+        return Compare(l.GetValue(), r.GetValue()) >= 0;
     }
 
     public override bool Equals(object obj)
