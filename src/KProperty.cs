@@ -116,8 +116,7 @@ public class KProperty {
 					}
 					string resPath = string.Format("Textures Imported/Event Chips/{0}/{1}", behavior.BehaviorClassName, tmpPropertyName);
 					// Strips any extension, because resource paths are given without one.
-					string res = Path.GetDirectoryName(resPath) + "/" + System.IO.Path.GetFileNameWithoutExtension(resPath);
-					return res;
+					return Path.GetDirectoryName(resPath) + "/" + Path.GetFileNameWithoutExtension(resPath);
 				}
 			}
 			else {
@@ -204,19 +203,19 @@ public class KProperty {
 		else if(cachedType == typeof(Rect).ToString())
 			res = (Rect) js.ToJSON("value");
 		else if(cachedType == typeof(string).ToString())
-			res = (string) js.ToString("value");
+			res = js.ToString("value");
 		else if(cachedType == typeof(int).ToString())
-			res = (int) js.ToInt("value");
+			res = js.ToInt("value");
 		else if(cachedType == typeof(float).ToString())
-			res = (float) js.ToFloat("value");
+			res = js.ToFloat("value");
 		else if(cachedType == typeof(bool).ToString())
-			res = (bool) js.ToBoolean("value");
+			res = js.ToBoolean("value");
 		else if(cachedType == typeof(KSceneObject).ToString())
 			res = KBaseEnviromentManager.GetInstance().GetObject(js.ToString("value"));
 		else if(cachedType == typeof(AudioClip).ToString())
 			res = LocalSingletonBehaviour<AudioManager>.I.GetSoundByName(js.ToString("value"));
 		else if(cachedType == typeof(KeyCode).ToString())
-			res = (KeyCode) js.ToKeyCode("value");
+			res = js.ToKeyCode("value");
 		else
 			res = js["value"];
 		return res;
