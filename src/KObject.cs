@@ -43,7 +43,7 @@ public class KObject : MonoBehaviour
         }
 
         // The requesting object always gets the component, even when it already has one.
-        KBehavior newBoss = ComponentHelper.AddComponent(this.gameObject, behaviorStr) as KBehavior;
+        KBehavior newBehavior = ComponentHelper.AddComponent(this.gameObject, behaviorStr) as KBehavior;
 
         // Check unique behavior
         GalnoVo.LibraryDataCommon currentBehavior = null;
@@ -59,7 +59,7 @@ public class KObject : MonoBehaviour
             }
         }
 
-        KBehavior.BehaviorAttribute unique = newBoss != null ? newBoss.AttributeMask : KBehavior.BehaviorAttribute.Undefined;
+        KBehavior.BehaviorAttribute attributeMask = newBehavior != null ? newBehavior.AttributeMask : KBehavior.BehaviorAttribute.Undefined;
         if (null != currentBehavior)
         {
             string stringAttribute = currentBehavior.attributes;
@@ -68,7 +68,7 @@ public class KObject : MonoBehaviour
             {
                 // Each comma-separated entry must be an exact enum name or Enum.Parse throws.
                 KBehavior.BehaviorAttribute currentAttribute = (KBehavior.BehaviorAttribute)Enum.Parse(typeof(KBehavior.BehaviorAttribute), element);
-                unique |= currentAttribute;
+                attributeMask |= currentAttribute;
             }
         }
 
@@ -88,11 +88,11 @@ public class KObject : MonoBehaviour
                         }
 
                         // ObjectBase behaviours are never copied to group members.
-                        if ((unique & KBehavior.BehaviorAttribute.ObjectBase) != 0)
+                        if ((attributeMask & KBehavior.BehaviorAttribute.ObjectBase) != 0)
                         {
                             continue;
                         }
-                        else if ((unique & KBehavior.BehaviorAttribute.MultipleAllowed) != 0)
+                        else if ((attributeMask & KBehavior.BehaviorAttribute.MultipleAllowed) != 0)
                         {
                             ComponentHelper.AddComponent(child.gameObject, behaviorStr);
                         }
@@ -105,7 +105,7 @@ public class KObject : MonoBehaviour
             }
         }
 
-        return newBoss;
+        return newBehavior;
     }
 
     public void RemoveBehavior(string behaviorName)
