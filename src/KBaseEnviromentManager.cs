@@ -937,12 +937,12 @@ public class KBaseEnviromentManager: MonoBehaviour {
 			List <KEventSentence> events = new List<KEventSentence>(KEventManager.GetInstance().Events);
 			foreach(KEventSentence evt in events) {
 				bool shouldDup = false;
-				KEventSentence cppy = evt.Copy();
+				KEventSentence copy = evt.Copy();
 				// Event rules are copied only when one of their phrases points at the source
 				// object, and those references are moved to the new object. A copy in which the
 				// source object is the first parameter of a CloneObject phrase is dropped, so the
 				// clone never gets a rule that clones it.
-				foreach(KEventBlock block in cppy.GetBlocks()) {
+				foreach(KEventBlock block in copy.GetBlocks()) {
 					if (block.GetType() == typeof(KEventBlockPhrase)) {
 						KEventBlockPhrase phrase = (KEventBlockPhrase)block;
 						if (phrase.subscribedObject == objectToDup) {
@@ -964,7 +964,7 @@ public class KBaseEnviromentManager: MonoBehaviour {
 					}
 				}
 				if (shouldDup) {
-					KEventManager.GetInstance().AddNewEventSentence(cppy);
+					KEventManager.GetInstance().AddNewEventSentence(copy);
 				}
 			}
 		}
@@ -976,7 +976,7 @@ public class KBaseEnviromentManager: MonoBehaviour {
 		// owner's "Scale" property.
 		if (newBeh != null && newBeh.IsGroupOwner()) {
 			//See what we have in groups
-			KObjectGroup otdGroup = this.groupManager.GroupForOwnerGameObject(kObject.gameObject);
+			KObjectGroup sourceGroup = this.groupManager.GroupForOwnerGameObject(kObject.gameObject);
 			//We have ownership of a new group since if an object is a host we cant put him in any other group
 			KObjectGroup newGroup = this.groupManager.CreateGroup(null);
 			
@@ -992,14 +992,14 @@ public class KBaseEnviromentManager: MonoBehaviour {
 			// old one does until the whole group is moved to cloneAtObj below.
 			kObject.transform.position = objectToDup.transform.position;
 			//Fill the owner up with the other group owner's items
-			foreach (KObject obj in otdGroup.groupObjects) {
+			foreach (KObject obj in sourceGroup.groupObjects) {
 				// This recursive call passes the member as cloneAtObj, which places each member
 				// clone where the member is and marks it createdAtRuntime.
 				KObject cloneObject =  this.DuplicateObject(obj, duplicateEvents, obj);
 				if (cloneObject != null) {
 					Vector3 scale = (Vector3)newBeh.GetProperty("Scale").value;
 					Vector3 pastScale = cloneObject.transform.localScale;
-					cloneObject.transform.localScale = new Vector3(pastScale.x * scale.x, pastScale.y * scale.y, pastScale.z * scale.z);;
+					cloneObject.transform.localScale = new Vector3(pastScale.x * scale.x, pastScale.y * scale.y, pastScale.z * scale.z);
 					this.groupManager.AddToGroup(newGroup, cloneObject, true);
 				}
 			}
