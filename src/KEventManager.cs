@@ -269,9 +269,9 @@ public class KEventManager : MonoBehaviour {
 					}
 
 				}else if (block.GetType () == typeof(KEventBlockPhrase)) {
-					var action = (KEventBlockPhrase)block;
-					if (action.eventType == KEventBlockPhrase.EventType.Condition) {
-                        var results = action.RunAction();
+					var phrase = (KEventBlockPhrase)block;
+					if (phrase.eventType == KEventBlockPhrase.EventType.Condition) {
+                        var results = phrase.RunAction();
                         var b = false;
                         // A group condition is true when any object in the group matched, e.g.
                         // results [false, true, false] give true. A null result (a method that
@@ -281,12 +281,12 @@ public class KEventManager : MonoBehaviour {
                             b |= results[i] is bool && (bool)results[i];
                         }
 
-                        if (action.groupEvent) {
+                        if (phrase.groupEvent) {
                             selectionStack.Push(results);
                         }
 
                         stack.Push(b);
-					} else if (action.eventType == KEventBlockPhrase.EventType.Action) {
+					} else if (phrase.eventType == KEventBlockPhrase.EventType.Action) {
 
 						bool doAction;
 						// With no conditions, actions always run.
@@ -302,20 +302,20 @@ public class KEventManager : MonoBehaviour {
                         {
                             // Rebuilds the affected set from the combined selection, mapping each
                             // true index to the object at that index in the action's group.
-                            if(action.affectedSelectionEvent && selectionStack.Count > 0)
+                            if(phrase.affectedSelectionEvent && selectionStack.Count > 0)
                             {
                                 ResetAffectedObjects();
                                 lastResults = selectionStack.Pop();
                                 for(int i = 0; i < lastResults.Count; i++)
                                 {
-                                    if((bool)lastResults[i] && i < KBaseEnviromentManager.GetInstance().ObjectClassLenght(action.groupName))
+                                    if((bool)lastResults[i] && i < KBaseEnviromentManager.GetInstance().ObjectClassLenght(phrase.groupName))
                                     {
-                                        var so = KBaseEnviromentManager.GetInstance().GetObjectClass(action.groupName)[i];
+                                        var so = KBaseEnviromentManager.GetInstance().GetObjectClass(phrase.groupName)[i];
                                         GetInstance().AddAffectedObject(so.Class, so);        
                                     }
                                 }
                             }
-                            action.RunAction();
+                            phrase.RunAction();
                         }
 					}
 				}
@@ -336,20 +336,20 @@ public class KEventManager : MonoBehaviour {
 		for (int i = events.Count - 1; i >= 0; i--) {
 			KEventSentence e = events [i];
 
-			bool brk = false;
+			bool removed = false;
 			for (int j = e.Conditions.Count - 1; j >= 0; j--) {
 				KEventBlock block = e.Conditions [j];
 				if (block.GetType ().Equals (typeof(KEventBlockPhrase))) {
 					KEventBlockPhrase nBlock = (KEventBlockPhrase)block;
 					if (nBlock.subscribedObject == obj || (nBlock.parameters != null && nBlock.parameters.Length != 0 && nBlock.parameters[0] == obj)) {
 						events.Remove (e);
-						brk = true;
+						removed = true;
 						break;
 					}	
 				}
 			}
 			// Skips the action scan once the sentence is already removed.
-			if (brk)
+			if (removed)
 				continue;
 
 
@@ -359,7 +359,7 @@ public class KEventManager : MonoBehaviour {
 					KEventBlockPhrase nBlock = (KEventBlockPhrase)block;
 					if (nBlock.subscribedObject == obj || (nBlock.parameters != null && nBlock.parameters.Length != 0 && nBlock.parameters[0] == obj)) {
 						events.Remove (e);
-						brk = true;
+						removed = true;
 						break;
 					}	
 				}
