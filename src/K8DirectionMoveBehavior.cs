@@ -103,7 +103,7 @@ public class K8DirectionMoveBehavior : KBehavior
 		GameObject joy = Instantiate(Resources.Load("Editor Prefabs/VirtualJoystick")) as GameObject;
 		joy.transform.parent = KBaseEnviromentManager.GetInstance ().UIObjects.transform;
 		// Layer 8 must match the layer the UI camera picks on, or touches will miss the pad.
-		joy.layer = 8; // UI layer, for picking w the camera
+		joy.layer = KConstants.SceneUILayer; // UI layer, for picking w the camera
 		joy.name = (string)GetProperty("Default Controls").value;
 		joy.GetComponent<Canvas>().worldCamera = KBaseEnviromentManager.GetInstance ().UIObjects.transform.parent.GetComponent<Camera>();
 		TextMeshProUGUI text = joy.transform.FindDeepChild ("Text").GetComponent<TextMeshProUGUI> ();

@@ -49,7 +49,7 @@ public class KJoinBehavior : KBehavior {
 				
 				// Layer 8 objects sit under the UI camera, so the position is moved through screen
 				// space into the main camera's world, keeping its old depth.
-				if(joinObj.gameObject.layer == 8) {
+				if(joinObj.gameObject.layer == KConstants.SceneUILayer) {
 					Vector3 oldPos = runtimeSceneUI.GetComponent<Camera>().WorldToScreenPoint(joinObj.transform.position);
 					oldPos = Camera.main.ScreenToWorldPoint(oldPos);
 					oldPos.z = oldZ;
@@ -80,7 +80,7 @@ public class KJoinBehavior : KBehavior {
 
 				Vector3 pos;
 
-				if (joinObj.gameObject.layer == 8) {
+				if (joinObj.gameObject.layer == KConstants.SceneUILayer) {
 					pos = runtimeSceneUI.GetComponent<Camera>().WorldToScreenPoint(joinObj.transform.position);
 					pos = Camera.main.ScreenToWorldPoint(pos);
 					pos.z = z;

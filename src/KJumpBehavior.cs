@@ -78,7 +78,7 @@ public class KJumpBehavior : KBehavior {
 			buttonGO = Instantiate(Resources.Load("Editor Prefabs/AButton")) as GameObject;
 			buttonGO.transform.parent = KBaseEnviromentManager.GetInstance().UIObjects.transform;
 
-			buttonGO.layer = 8;
+			buttonGO.layer = KConstants.SceneUILayer;
 
 			buttonGO.transform.localScale = new Vector3(0.24f, 0.24f, 1f);
 
