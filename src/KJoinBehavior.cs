@@ -60,7 +60,7 @@ public class KJoinBehavior : KBehavior {
 
 				foreach (Transform child in joinObj.gameObject.GetComponentsInChildren<Transform>(true)) {
 					// Detached objects and all their children go back to layer 0.
-					child.gameObject.layer = 0;
+					child.gameObject.layer = KConstants.SceneDefaultLayer;
 				}
 			}
 		}

@@ -302,7 +302,7 @@ public class KJumpBehavior : KBehavior {
 					finishedJump = true;
 				// Landing puts the object back on layer 0, undoing the layer 11 set for
 				// jump-through platforms.
-				gameObject.layer = 0;
+				gameObject.layer = KConstants.SceneDefaultLayer;
 
 				collidedWithObject = hits.collider.gameObject.GetComponent<KObject>();
 			}
@@ -315,7 +315,7 @@ public class KJumpBehavior : KBehavior {
 
 				if(isMidJump)
 					finishedJump = true;
-				gameObject.layer = 0;
+				gameObject.layer = KConstants.SceneDefaultLayer;
 
 				collidedWithObject = hits.collider.gameObject.GetComponent<KObject>();
 			}

@@ -157,7 +157,7 @@ public class KMoveBehavior : KBehavior
 
 			Vector3 curr;
 			// Convert to screen space
-			if (gameObject.layer == 0 || gameObject.layer == 11 || gameObject.layer == 12) {
+			if (gameObject.layer == KConstants.SceneDefaultLayer || gameObject.layer == 11 || gameObject.layer == 12) {
 				curr = Camera.main.WorldToScreenPoint (transform.position);
 			} else {
 				 curr = sceneCamera.GetComponent<Camera>().WorldToScreenPoint (transform.position);
@@ -165,7 +165,7 @@ public class KMoveBehavior : KBehavior
 
 			Vector3 target;
 			// Convert to screen space
-			if (followObject.gameObject.layer == 0 || followObject.gameObject.layer == 11 || followObject.gameObject.layer == 12) {
+			if (followObject.gameObject.layer == KConstants.SceneDefaultLayer || followObject.gameObject.layer == 11 || followObject.gameObject.layer == 12) {
 				target = Camera.main.WorldToScreenPoint (followObject.gameObject.transform.position);
 			} else {
 				target = sceneCamera.GetComponent<Camera>().WorldToScreenPoint (followObject.gameObject.transform.position);

@@ -72,7 +72,7 @@ public class KStayInFrameBehavior : KBehavior
 
         // Objects on layers 0, 11 and 12 are measured with the main camera; all others use the
         // scene UI camera, and the same camera must convert the point back.
-        if (gameObject.layer == 0 || gameObject.layer == 11 || gameObject.layer == 12)
+        if (gameObject.layer == KConstants.SceneDefaultLayer || gameObject.layer == 11 || gameObject.layer == 12)
         {
             currentLocation = Camera.main.WorldToScreenPoint(this.transform.position);
         }
@@ -90,7 +90,7 @@ public class KStayInFrameBehavior : KBehavior
 
         if (isChanged == true)
         {
-            if (gameObject.layer == 0 || gameObject.layer == 11 || gameObject.layer == 12)
+            if (gameObject.layer == KConstants.SceneDefaultLayer || gameObject.layer == 11 || gameObject.layer == 12)
             {
                 this.transform.position = Camera.main.ScreenToWorldPoint(currentLocation);
             }
@@ -106,7 +106,7 @@ public class KStayInFrameBehavior : KBehavior
         float pad = (float)GetProperty("Padding").value;
         bool isChanged = false;
 
-        if (gameObject.layer == 0 || gameObject.layer == 11 || gameObject.layer == 12)
+        if (gameObject.layer == KConstants.SceneDefaultLayer || gameObject.layer == 11 || gameObject.layer == 12)
         {
             currentLocation = Camera.main.WorldToScreenPoint(this.transform.position);
         }
@@ -128,7 +128,7 @@ public class KStayInFrameBehavior : KBehavior
 
         if (isChanged == true)
         {
-            if (gameObject.layer == 0 || gameObject.layer == 11 || gameObject.layer == 12)
+            if (gameObject.layer == KConstants.SceneDefaultLayer || gameObject.layer == 11 || gameObject.layer == 12)
             {
                 this.transform.position = Camera.main.ScreenToWorldPoint(currentLocation);
             }
