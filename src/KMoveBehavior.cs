@@ -35,17 +35,17 @@ public class KMoveBehavior : KBehavior
 		AddAction ("SetObject", 					new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_set_obj", null, settings));
 		AddCondition("IsFollowingObject", 			new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_is_obj", null, settings));
 		
-		Dictionary<string,object> settings2 = new Dictionary<string,object>();
-		settings2.Add("lowerBound", 0.1f);
-		settings2.Add("upperBound", 7.072f );
-		settings2.Add("stepSize", 0.01f);
-		settings2.Add("units", "m/s");
+		Dictionary<string,object> speedSettings = new Dictionary<string,object>();
+		speedSettings.Add("lowerBound", 0.1f);
+		speedSettings.Add("upperBound", 7.072f );
+		speedSettings.Add("stepSize", 0.01f);
+		speedSettings.Add("units", "m/s");
 		// This names SpeedMathFunc below, so the string and the method name must stay in step.
-		settings2.Add("mathFunc", "SpeedMathFunc");
-		AddProperty("Speed", 						new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_speed", 0.5f, settings2));
-		AddAction ("SetSpeed", 						new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_speed", 0.5f, settings2));
-		AddCondition("IsSpeedGreaterThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_gr_speed", null, settings2));
-		AddCondition("IsSpeedLessThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_ls_speed", null, settings2));
+		speedSettings.Add("mathFunc", "SpeedMathFunc");
+		AddProperty("Speed", 						new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_speed", 0.5f, speedSettings));
+		AddAction ("SetSpeed", 						new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_speed", 0.5f, speedSettings));
+		AddCondition("IsSpeedGreaterThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_gr_speed", null, speedSettings));
+		AddCondition("IsSpeedLessThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_ls_speed", null, speedSettings));
 		
 		AddProperty("Rotate", 						new KProperty(KProperty.KPropertyGUI.Bool,  	behaviorName, "lbl_dsp_rotate", false));
 		AddAction ("SetRotate", 					new KProperty(KProperty.KPropertyGUI.Bool,  	behaviorName, "lbl_dsp_set_rotate", false));
@@ -53,33 +53,33 @@ public class KMoveBehavior : KBehavior
 
 		AddProperty("Physics", 						new KProperty(KProperty.KPropertyGUI.Bool, 	behaviorName, "lbl_dsp_physics", false));
 		
-		Dictionary<string,object> settings3 = new Dictionary<string,object>();
-		settings3.Add("listMembers", new string[] {"Towards", "Away"});
-		AddProperty("Direction", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_movement", "Towards", settings3));
-		AddAction ("SetDirection", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_set_movement", "Towards", settings3));
-		AddCondition("IsDirection", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_movement", null, settings3));
+		Dictionary<string,object> directionSettings = new Dictionary<string,object>();
+		directionSettings.Add("listMembers", new string[] {"Towards", "Away"});
+		AddProperty("Direction", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_movement", "Towards", directionSettings));
+		AddAction ("SetDirection", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_set_movement", "Towards", directionSettings));
+		AddCondition("IsDirection", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_movement", null, directionSettings));
 
-		Dictionary<string,object> settings4 = new Dictionary<string,object>();
-		settings4.Add("listMembers", new string[] {"All Directions", "Up/Down, Left/Right", "Left & Right", "Up & Down"});
-		AddProperty("Directions", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_dir", "All Directions", settings4));
-		AddAction ("SetDirections", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_set_dir", "All Directions", settings4));
-		AddCondition("IsDirections", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_dir", null, settings4));
+		Dictionary<string,object> directionsSettings = new Dictionary<string,object>();
+		directionsSettings.Add("listMembers", new string[] {"All Directions", "Up/Down, Left/Right", "Left & Right", "Up & Down"});
+		AddProperty("Directions", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_dir", "All Directions", directionsSettings));
+		AddAction ("SetDirections", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_set_dir", "All Directions", directionsSettings));
+		AddCondition("IsDirections", 					new KProperty(KProperty.KPropertyGUI.List,  	behaviorName, "lbl_dsp_dir", null, directionsSettings));
 
-		Dictionary<string,object> settings5 = new Dictionary<string,object>();
-		settings5.Add("lowerBound", 0.1f);
-		settings5.Add("upperBound", 50.0f );
-		settings5.Add("stepSize", 0.05f);
-		settings5.Add("units", "m");
-		settings5.Add("infinite", true);
-		AddProperty("Active Zone", 						new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_active_zone", 10.0f, settings5));
-		AddAction ("SetActiveZone", 					new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_active_zone", 10.0f, settings5));
-		AddCondition("IsActiveZoneGreaterThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_active_gr", null, settings5));
-		AddCondition("IsActiveZoneLessThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_active_ls", null, settings5));
+		Dictionary<string,object> zoneSettings = new Dictionary<string,object>();
+		zoneSettings.Add("lowerBound", 0.1f);
+		zoneSettings.Add("upperBound", 50.0f );
+		zoneSettings.Add("stepSize", 0.05f);
+		zoneSettings.Add("units", "m");
+		zoneSettings.Add("infinite", true);
+		AddProperty("Active Zone", 						new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_active_zone", 10.0f, zoneSettings));
+		AddAction ("SetActiveZone", 					new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_active_zone", 10.0f, zoneSettings));
+		AddCondition("IsActiveZoneGreaterThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_active_gr", null, zoneSettings));
+		AddCondition("IsActiveZoneLessThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_active_ls", null, zoneSettings));
 
-		AddProperty("Inactive Zone", 						new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_inactive_zone", 0.25f, settings5));
-		AddAction ("SetInactiveZone", 					new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_inactive_zone", 0.25f, settings5));
-		AddCondition("IsInactiveZoneGreaterThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_inactive_gr", null, settings5));
-		AddCondition("IsInactiveZoneLessThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_inactive_ls", null, settings5));
+		AddProperty("Inactive Zone", 						new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_inactive_zone", 0.25f, zoneSettings));
+		AddAction ("SetInactiveZone", 					new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_set_inactive_zone", 0.25f, zoneSettings));
+		AddCondition("IsInactiveZoneGreaterThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_inactive_gr", null, zoneSettings));
+		AddCondition("IsInactiveZoneLessThan", 			new KProperty(KProperty.KPropertyGUI.Slider, behaviorName, "lbl_dsp_inactive_ls", null, zoneSettings));
 	
 		// Objects not on layers 0, 11 or 12 rely on a camera existing at this path.
 		sceneCamera = GameObject.Find ("_Scene UI Root (2D)/Scene Camera");
