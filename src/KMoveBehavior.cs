@@ -204,11 +204,11 @@ public class KMoveBehavior : KBehavior
 		if(Mathf.Abs(translateVector.x) < followInactiveDistance && Mathf.Abs(translateVector.y) < followInactiveDistance) {
 			translateVector = Vector3.zero;
 		} else if(Mathf.Abs(translateVector.x) < followActiveDistance && Mathf.Abs(translateVector.y) < followActiveDistance) {
-			float slow = (float)GetProperty ("Speed").value;
+			float speed = (float)GetProperty ("Speed").value;
 			
             // The result does not depend on distance. After the ×10 below, Speed 0.5 gives a
             // velocity of 5.
-            translateVector = translateVector.normalized * slow;
+            translateVector = translateVector.normalized * speed;
 			
 			if((string)GetProperty("Direction").value == "Away") {
 				translateVector *= -1;
