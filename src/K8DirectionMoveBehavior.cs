@@ -519,9 +519,7 @@ public class K8DirectionMoveBehavior : KBehavior
 	//Conditional: is directions
 	public bool IsDirections(string s)
 	{
-		bool value = true;
-		// Comparing with true returns the plain equality result.
-		return ((string)GetProperty ("Directions").value == s) == value;
+		return (string)GetProperty ("Directions").value == s;
 	}
 
 	//CONDITIONAL: DIRECTION PRESSED

@@ -206,17 +206,17 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
     /// <summary>
     /// Checks if dragging has just started
     /// </summary>
-    public bool DraggingStarted() { bool val = true; return updateClicked == val; }
+    public bool DraggingStarted() { return updateClicked; }
 
     /// <summary>
     /// Checks if the object is being dragged
     /// </summary>
-    public bool IsDragging() { bool val = true; return pressed == val; }
+    public bool IsDragging() { return pressed; }
 
     /// <summary>
     /// Checks if the object has stopped being dragged
     /// </summary>
-    public bool DraggingEnded() { bool val = true; return updateClickRelease == val; }
+    public bool DraggingEnded() { return updateClickRelease; }
 
     /// <summary>
     /// Set if drag is active

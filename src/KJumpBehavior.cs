@@ -413,27 +413,21 @@ public class KJumpBehavior : KBehavior {
 	}
 
 	public bool StartedJump() {
-		bool test = true;
-
-		if(updateStartedJump == test)
+		if(updateStartedJump)
 			return true;
 
 		return false;
 	}
 
 	public bool FinishedJump() {
-		bool test = true;
-
-		if (updateFinishedJump == test)
+		if (updateFinishedJump)
 			return true;
 
 		return false;
 	}
 
 	public bool TouchingGround() {
-		bool test = true;
-
-		if(onGround == test)
+		if(onGround)
 			return true;
 
 		return false;

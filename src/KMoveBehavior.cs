@@ -326,14 +326,12 @@ public class KMoveBehavior : KBehavior
 
 	// Condition
 	public bool IsDirections(string s) {
-		bool bTemp = true;
-		return ((string)GetProperty("Directions").value).Equals(s) == bTemp;
+		return ((string)GetProperty("Directions").value).Equals(s);
 	}
 
 	// Condition
 	public bool IsDirection(string s) {
-		bool bTemp = true;
-		return ((string)GetProperty("Direction").value).Equals(s) == bTemp;
+		return ((string)GetProperty("Direction").value).Equals(s);
 	}
 
 	// Condition

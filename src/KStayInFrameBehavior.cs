@@ -190,9 +190,8 @@ public class KStayInFrameBehavior : KBehavior
 
     public bool IsReaction(string s)
     {
-        bool comparator = true;
         string r = (string)this.GetProperty("Reaction").value;
-        return (r.Equals(s)) == comparator;
+        return r.Equals(s);
     }
 
 }

@@ -294,8 +294,7 @@ public class KTiltToMoveBehavior : KBehavior
 	 */
 	public bool IsDirections(string s)
 	{
-		bool b = true;
 		// Plain string equality, so the value has to match a list member exactly, including case.
-		return ((string)GetProperty("Movement Directions").value).Equals(s) == b;
+		return ((string)GetProperty("Movement Directions").value).Equals(s);
 	}
 }
