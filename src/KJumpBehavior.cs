@@ -281,8 +281,8 @@ public class KJumpBehavior : KBehavior {
 		float skinWidth = 0.05f;
 		float checkDist = GetComponent<Collider2D>().bounds.size.y * 0.5f + skinWidth;
 
-		RaycastHit2D[] hit = Physics2D.RaycastAll(position, -Vector2.up, checkDist);
-		RaycastHit2D[] hit2 = Physics2D.RaycastAll(position2, -Vector2.up, checkDist);
+		RaycastHit2D[] leftHits = Physics2D.RaycastAll(position, -Vector2.up, checkDist);
+		RaycastHit2D[] rightHits = Physics2D.RaycastAll(position2, -Vector2.up, checkDist);
 
 		Debug.DrawLine(position, position - Vector2.up * checkDist, Color.red);
 		Debug.DrawLine(position2, position2 - Vector2.up * checkDist, Color.red);
@@ -292,9 +292,9 @@ public class KJumpBehavior : KBehavior {
 		onGround = false;
 		collidedWithObject = null;
 
-		foreach (RaycastHit2D hits in hit) {
-			if(hits.collider != null)
-			if(hits.collider.gameObject != gameObject) {
+		foreach (RaycastHit2D hit in leftHits) {
+			if(hit.collider != null)
+			if(hit.collider.gameObject != gameObject) {
 				onGround = true;
 
 				// finishedJump is set only on the step that lands after one off the ground.
@@ -304,20 +304,20 @@ public class KJumpBehavior : KBehavior {
 				// jump-through platforms.
 				gameObject.layer = KConstants.SceneDefaultLayer;
 
-				collidedWithObject = hits.collider.gameObject.GetComponent<KObject>();
+				collidedWithObject = hit.collider.gameObject.GetComponent<KObject>();
 			}
 		}
 
-		foreach (RaycastHit2D hits in hit2) {
-			if(hits.collider != null)
-			if(hits.collider.gameObject != gameObject) {
+		foreach (RaycastHit2D hit in rightHits) {
+			if(hit.collider != null)
+			if(hit.collider.gameObject != gameObject) {
 				onGround = true;
 
 				if(isMidJump)
 					finishedJump = true;
 				gameObject.layer = KConstants.SceneDefaultLayer;
 
-				collidedWithObject = hits.collider.gameObject.GetComponent<KObject>();
+				collidedWithObject = hit.collider.gameObject.GetComponent<KObject>();
 			}
 		}
 		isMidJump = !onGround;
