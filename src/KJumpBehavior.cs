@@ -100,15 +100,15 @@ public class KJumpBehavior : KBehavior {
 
 		if(propertyName == "Default Control") {
 			if(!((string)GetProperty("Default Control").value).Equals("None")) {
-				Transform joinObjT = KBaseEnviromentManager.GetInstance().UIObjects.transform.Search((string)GetProperty("Default Control").value);
+				Transform buttonT = KBaseEnviromentManager.GetInstance().UIObjects.transform.Search((string)GetProperty("Default Control").value);
 				
 				// Retain only runs when no button is held yet, so one behaviour adds at most one
 				// retain until Release.
-				if(joinObjT == null && button == null) {
+				if(buttonT == null && button == null) {
 					button = CreateJumpButton();
 					button.Retain();
-				} else if(joinObjT != null && button == null) {
-					button = joinObjT.gameObject.GetComponent<KButton>();
+				} else if(buttonT != null && button == null) {
+					button = buttonT.gameObject.GetComponent<KButton>();
 					button.Retain();
 				}
 			} else {
