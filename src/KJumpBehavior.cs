@@ -355,10 +355,10 @@ public class KJumpBehavior : KBehavior {
 		if(!behaviorRunning)
 			return;
 
-		KBaseBehavior spriteGO = GetComponent<KBaseBehavior>() as KBaseBehavior;
+		KBaseBehavior baseBehavior = GetComponent<KBaseBehavior>();
 
 		// Hidden objects skip the ground and ceiling checks, so onGround keeps its last value.
-		if(spriteGO != null && (bool)spriteGO.GetProperty("Hidden").value)
+		if(baseBehavior != null && (bool)baseBehavior.GetProperty("Hidden").value)
 			return;
 
 		CheckGround();
