@@ -58,9 +58,9 @@ public class K8DirectionMoveBehavior : KBehavior
 		KProperty physics = new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_physics", false);
 		AddProperty("Physics", physics);
 
-		Dictionary<string, object> value2 = new Dictionary<string, object>();
-		value2.Add("listMembers", new string[] { LEFT_JOYSTICK, RIGHT_JOYSTICK, "None"} );
-		KProperty defaultControls = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_controls", LEFT_JOYSTICK, value2);
+		Dictionary<string, object> controlsValue = new Dictionary<string, object>();
+		controlsValue.Add("listMembers", new string[] { LEFT_JOYSTICK, RIGHT_JOYSTICK, "None"} );
+		KProperty defaultControls = new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_controls", LEFT_JOYSTICK, controlsValue);
 		AddProperty("Default Controls", defaultControls);
 		AddProperty("visibleWhenNotActive", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_visible", true));
 		AddProperty("positionAtTouchLocation", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_center_touch", false));
@@ -79,9 +79,9 @@ public class K8DirectionMoveBehavior : KBehavior
 		AddAction("SetJoystickActive", new KProperty(KProperty.KPropertyGUI.Bool, behaviorName, "lbl_dsp_set_joy_active" ));		
 		AddProperty("Color", new KProperty(KProperty.KPropertyGUI.Color, behaviorName, "lbl_dsp_joy_color",Color.white));
 
-		Dictionary<string, object> value3 = new Dictionary<string, object>();
-		value3.Add("listMembers", new string[] { PRESS_RIGHT, PRESS_LEFT, PRESS_UP, PRESS_DOWN} );
-		AddCondition("DirectionPressed", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_dir_press", PRESS_RIGHT, value3));
+		Dictionary<string, object> pressedValue = new Dictionary<string, object>();
+		pressedValue.Add("listMembers", new string[] { PRESS_RIGHT, PRESS_LEFT, PRESS_UP, PRESS_DOWN} );
+		AddCondition("DirectionPressed", new KProperty(KProperty.KPropertyGUI.List, behaviorName, "lbl_dsp_dir_press", PRESS_RIGHT, pressedValue));
 	}
 
 	/// <summary>
