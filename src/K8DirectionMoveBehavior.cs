@@ -288,7 +288,7 @@ public class K8DirectionMoveBehavior : KBehavior
 
 	private void DefaultControlInput() 
 	{
-		float value = (float)GetProperty("Speed").value;
+		float speed = (float)GetProperty("Speed").value;
 		if(joystick != null)
 		{
 			if(joystick.Dragging)
@@ -297,7 +297,7 @@ public class K8DirectionMoveBehavior : KBehavior
 				// which acts as a dead zone.
 				rawVector = new Vector2(joystick.AxisX, joystick.AxisY);
 
-				translateVector = new Vector2(value * joystick.AxisX, value * joystick.AxisY);
+				translateVector = new Vector2(speed * joystick.AxisX, speed * joystick.AxisY);
 				wasJoystickBeingDragged = true;
 			}
 			else
@@ -315,7 +315,7 @@ public class K8DirectionMoveBehavior : KBehavior
 		{
 			if (Input.GetKey (KeyCode.W))
 			{
-				translateVector += Vector2.up * value;
+				translateVector += Vector2.up * speed;
 				// rawVector records only the last key checked, in the order W, S, A, D, so D beats
 				// A and A beats S. translateVector still sums every held key.
 				rawVector = Vector2.up;
@@ -323,20 +323,20 @@ public class K8DirectionMoveBehavior : KBehavior
 
 			if (Input.GetKey (KeyCode.S))
 			{
-				translateVector += -Vector2.up * value;
+				translateVector += -Vector2.up * speed;
 				rawVector = -Vector2.up;
 			}
 
 			if (Input.GetKey (KeyCode.A))
 			{
-				translateVector += -Vector2.right * value;
+				translateVector += -Vector2.right * speed;
 
 				rawVector = -Vector2.right;
 			}
 
 			if (Input.GetKey (KeyCode.D))
 			{
-				translateVector += (Vector2.right) * value;
+				translateVector += (Vector2.right) * speed;
 				rawVector = Vector2.right;
 			}
 
@@ -353,25 +353,25 @@ public class K8DirectionMoveBehavior : KBehavior
 		{
 			if (Input.GetKey (KeyCode.UpArrow))
 			{
-				translateVector += Vector2.up * value;
+				translateVector += Vector2.up * speed;
 				rawVector = Vector2.up;
 			}
 
 			if (Input.GetKey (KeyCode.DownArrow))
 			{
-				translateVector += -Vector2.up * value;
+				translateVector += -Vector2.up * speed;
 				rawVector = -Vector2.up;
 			}
 
 			if (Input.GetKey (KeyCode.LeftArrow))
 			{
-				translateVector += -Vector2.right * value;
+				translateVector += -Vector2.right * speed;
 				rawVector = -Vector2.right;
 			}
 
 			if (Input.GetKey (KeyCode.RightArrow))
 			{
-				translateVector += Vector2.right * value;
+				translateVector += Vector2.right * speed;
 				rawVector = Vector2.right;
 			}
 			if(!(bool)GetProperty("Physics").value)
