@@ -184,7 +184,7 @@ public class KPhysicsBehavior : KBehavior {
 	/// </summary>
 	private float GetMass() {
 		string massStr = GetProperty("Mass").value.ToString();
-		return Mathf.Sqrt( float.Parse((string)massStr) * 0.1f);
+		return Mathf.Sqrt( float.Parse(massStr) * 0.1f);
 	}
 	
 	/// <summary>
