@@ -126,14 +126,14 @@ public class KPhysicsBehavior : KBehavior {
 		AddAction("AddRelativeTorqueCounterClockwise", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_add_rel_torque_counter", null, opts));
 		AddAction("AddRelativeTorqueClockwise", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_add_rel_torque_clock", null, opts));
 		
-		var opts2 = new Dictionary<string, object>();
-		opts2.Add("units", "m/s");
+		var velocity_opts = new Dictionary<string, object>();
+		velocity_opts.Add("units", "m/s");
 		
-		AddAction("SetVelocity", new KProperty(KProperty.KPropertyGUI.Vector3, behaviorName, "lbl_dsp_set_vel", null, opts2));
-		AddAction("AccelerateByVelocity", new KProperty(KProperty.KPropertyGUI.Vector3, behaviorName, "lbl_dsp_acc_vel", null, opts2));
+		AddAction("SetVelocity", new KProperty(KProperty.KPropertyGUI.Vector3, behaviorName, "lbl_dsp_set_vel", null, velocity_opts));
+		AddAction("AccelerateByVelocity", new KProperty(KProperty.KPropertyGUI.Vector3, behaviorName, "lbl_dsp_acc_vel", null, velocity_opts));
 		
-		AddCondition("IsVelocityHigherThan", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_vel_gr", null, opts2));
-		AddCondition("IsVelocityLessThan", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_vel_ls", null,opts2));
+		AddCondition("IsVelocityHigherThan", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_vel_gr", null, velocity_opts));
+		AddCondition("IsVelocityLessThan", new KProperty(KProperty.KPropertyGUI.Number, behaviorName, "lbl_dsp_vel_ls", null,velocity_opts));
 		
 		// A group owner's collider would otherwise hit its own children's colliders. Only direct
 		// children are checked, not deeper descendants.
