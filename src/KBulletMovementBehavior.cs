@@ -78,16 +78,16 @@ public class KBulletMovementBehavior : KBehavior {
         bool bounce = (bool)GetProperty("Bounce Off Solids").value;
         if (bounce) {
             // Only the first contact's normal is used.
-            ContactPoint2D copy = collision.contacts[0];
+            ContactPoint2D contact = collision.contacts[0];
             
             // We need to also update the angle direction when bouncing
             // Or just snap to the correct angle if its fully set
             bool modAngle = !(bool)GetProperty("Modify Angle").value;
             // modAngle holds the negation, so the relativeVelocity branch replaces the reflection
             // when "Modify Angle" is false.
-            velocity = Vector3.Reflect(new Vector3(velocity.x, velocity.y, 0), new Vector3(copy.normal.x, copy.normal.y, 0));
+            velocity = Vector3.Reflect(new Vector3(velocity.x, velocity.y, 0), new Vector3(contact.normal.x, contact.normal.y, 0));
             if (modAngle) {
-                velocity = -Vector3.Reflect(new Vector3(collision.relativeVelocity.x, collision.relativeVelocity.y, 0), new Vector3(copy.normal.x, copy.normal.y, 0));
+                velocity = -Vector3.Reflect(new Vector3(collision.relativeVelocity.x, collision.relativeVelocity.y, 0), new Vector3(contact.normal.x, contact.normal.y, 0));
             }
             
             // Restores the speed from the last ResetVelocity, discarding any acceleration gained.
