@@ -33,8 +33,8 @@ public class KElbowJointBehavior : KBehavior
             lineRendererHolder.transform.localPosition = Vector3.zero;
             lineRendererHolder.name = string.Format("{0} {1}", behaviorClassName, behaviorName);
             lineRenderer = lineRendererHolder.AddComponent<LineRenderer>();
-            Material fixy = Resources.Load("JointBehaviorLineMaterial", typeof(Material)) as Material;
-            lineRenderer.material = fixy;
+            Material lineMaterial = Resources.Load("JointBehaviorLineMaterial", typeof(Material)) as Material;
+            lineRenderer.material = lineMaterial;
         }
         else
         {
