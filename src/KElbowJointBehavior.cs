@@ -316,9 +316,9 @@ public class KElbowJointBehavior : KBehavior
     /// <summary>
     /// am i useing the motor
     /// </summary>
-    public bool UsingMotor(bool rightValueStr)
+    public bool UsingMotor(bool rightValue)
     {
-        return (joint != null && joint.useMotor) == rightValueStr;
+        return (joint != null && joint.useMotor) == rightValue;
     }
 
     /// <summary>

@@ -283,9 +283,9 @@ public class KHingeJointBehavior : KBehavior
     /// <summary>
     /// These conditions read the joint; with no joint the motor counts as off.
     /// </summary>
-    public bool UsingMotor(bool rightValueStr)
+    public bool UsingMotor(bool rightValue)
     {
-        return (joint != null && joint.useMotor) == rightValueStr;
+        return (joint != null && joint.useMotor) == rightValue;
     }
 
     public bool MotorSpeedGreaterThan(float rightValue)
