@@ -28,7 +28,7 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
     /// </summary>
     private float deacceleration = 1;
 
-    float lastUseGravity;
+    float lastGravityScale;
     bool lastisKinematic;
     bool bodySaved;
 
@@ -116,7 +116,7 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
             {
                 // Direct dragging saves the gravity scale and kinematic state and switches both
                 // off, so the body does not fight the pointer. OnEndDrag puts them back.
-                lastUseGravity = gameObject.GetComponent<Rigidbody2D>().gravityScale;
+                lastGravityScale = gameObject.GetComponent<Rigidbody2D>().gravityScale;
                 lastisKinematic = gameObject.GetComponent<Rigidbody2D>().isKinematic;
                 GetComponent<Rigidbody2D>().gravityScale = 0;
                 GetComponent<Rigidbody2D>().isKinematic = true;
@@ -139,7 +139,7 @@ public class KDragBehavior : KBehavior, IDragHandler, IBeginDragHandler, IEndDra
         // switched since.
         if (bodySaved)
         {
-            GetComponent<Rigidbody2D>().gravityScale = lastUseGravity;
+            GetComponent<Rigidbody2D>().gravityScale = lastGravityScale;
             GetComponent<Rigidbody2D>().isKinematic = lastisKinematic;
             bodySaved = false;
         }
