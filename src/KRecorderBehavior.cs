@@ -159,19 +159,19 @@ public class KRecorderBehavior : KBehavior {
 				return;
 			}
 			float dist = 1;
-			Vector3 temp = Vector3.one;
+			Vector3 segment = Vector3.one;
 			// Both branches give the same segment length; only the sign of Speed decides whether
 			// the ratio rises or falls.
 			if ((float)GetProperty ("Speed").value < 0) {
 				if (pathIndex >= 0) {
-					temp = positions [pathIndex] - positions [pathIndex + 1];
+					segment = positions [pathIndex] - positions [pathIndex + 1];
 				}
 			} else {
 				if (positions.Count > 1) {
-					temp = positions [pathIndex + 1] - positions [pathIndex];
+					segment = positions [pathIndex + 1] - positions [pathIndex];
 				}
 			}
-			dist = temp.magnitude;
+			dist = segment.magnitude;
 
 			// The ratio advances by speed × dt × 10 / segment length, so the speed stays steady
 			// across segments of any length. For example, speed 1, dt 0.02 and a 0.5-unit segment
