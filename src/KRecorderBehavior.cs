@@ -21,7 +21,7 @@ public class KRecorderBehavior : KBehavior {
 	private bool playing;
 
 	private Vector3 lastPosition;
-	private bool tempRecordToggle;
+	private bool wasRecording;
 
 	private List<Vector3> positions;
 
@@ -240,9 +240,9 @@ public class KRecorderBehavior : KBehavior {
 		if ((bool)GetProperty ("RecordMovement").value) {
 			// The first step with recording on starts a new list, which discards the previous
 			// path.
-			if (!tempRecordToggle) {
+			if (!wasRecording) {
 				lastPosition = this.transform.position;
-				tempRecordToggle = true;
+				wasRecording = true;
 				positions = new List<UnityEngine.Vector3> ();
 				lastPosition = this.transform.position;
 				positions.Add (this.transform.position);
@@ -256,8 +256,8 @@ public class KRecorderBehavior : KBehavior {
 				positions.Add (this.transform.position);
 				DrawLine ();
 			}
-		} else if (tempRecordToggle) {
-			tempRecordToggle = false;
+		} else if (wasRecording) {
+			wasRecording = false;
 			DrawLine ();
 			SetProperty ("Path", EncodePath (positions));
 
