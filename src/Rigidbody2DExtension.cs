@@ -13,7 +13,7 @@ public static class Rigidbody2DExtension
         // is 0.75.
         float wearoff = 1 - (dir.magnitude / explosionRadius);
 
-        body.AddForce((Vector2)(dir.normalized * explosionForce * wearoff));
+        body.AddForce(dir.normalized * explosionForce * wearoff);
     }
 
     public static void AddExplosionForce(this Rigidbody2D body, float explosionForce, Vector3 explosionPosition, float explosionRadius, float upliftModifier)
@@ -21,12 +21,12 @@ public static class Rigidbody2DExtension
         var dir = (body.transform.position - explosionPosition);
         float wearoff = 1 - (dir.magnitude / explosionRadius);
         Vector3 baseForce = dir.normalized * explosionForce * wearoff;
-        body.AddForce((Vector2)baseForce);
+        body.AddForce(baseForce);
 
         // The uplift falloff uses the modifier in place of the distance, so the upward push is the
         // same for every body regardless of where it sits.
         float upliftWearoff = 1 - upliftModifier / explosionRadius;
-        Vector3 upliftForce = (Vector3)Vector2.up * explosionForce * upliftWearoff;
-        body.AddForce((Vector2)upliftForce);
+        Vector3 upliftForce = Vector2.up * explosionForce * upliftWearoff;
+        body.AddForce(upliftForce);
     }
 }
